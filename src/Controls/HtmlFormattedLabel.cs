@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+namespace POST.Controls
+{
+    /// <summary>
+    /// Adds no members, so it behaves exactly like Label except for its type.
+    /// </summary>
+    internal class HtmlFormattedLabel : Label
+    {
+        public HtmlFormattedLabel()
+        {
+        }
+    }
+}

@@ -1,0 +1,210 @@
+using POST.DataSources.ApiResponses;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace POST.DataSources
+{
+    public class IntradaySparkLineClient : IDisposable
+    {
+        public const string URL = "https://data.brokerage.example/mobilex/v1/chart/spark10min";
+
+        private readonly HttpClient _httpClient;
+        private static Lazy<IntradaySparkLineClient> _singletonFactory = new Lazy<IntradaySparkLineClient>(() => { return new IntradaySparkLineClient(); });
+        private readonly List<RequestPool> _requestQueue = new List<RequestPool>();
+        #region IDisposable Support
+        private bool disposedValue;
+        #endregion
+
+        public static IntradaySparkLineClient Default => _singletonFactory.Value;
+
+        public IntradaySparkLineClient()
+        {
+            _httpClient = new HttpClient();
+        }
+
+        public async Task<IReadOnlyDictionary<string, IntradaySparkLineData>> GetSparkLinesAsync(
+            ISet<string> stockCodes,
+            CancellationToken cancellationToken)
+        {
+            var sparkLineModelByStockCode = new Dictionary<string, IntradaySparkLineData>();
+            var stockCodeQueue = new Queue<string>(stockCodes);
+
+            while (stockCodeQueue.Any())
+            {
+                var batchStockCodes = new List<string>();
+
+                while (batchStockCodes.Count < 10 && stockCodeQueue.Any())
+                {
+                    batchStockCodes.Add(stockCodeQueue.Dequeue());
+                }
+
+                var url = URL + "?code=" + String.Join(",", batchStockCodes);
+
+                using (var httpRequest = new HttpRequestMessage(HttpMethod.Get, url))
+                {
+                    try
+                    {
+                        using (var httpResponse = await _httpClient.SendAsync(httpRequest, cancellationToken))
+                        {
+                            var content = await httpResponse.Content.ReadAsStringAsync();
+                            var resultArr = Newtonsoft.Json.JsonConvert.DeserializeObject<IntradaySparkLineData[]>(content);
+                            foreach (var result in resultArr)
+                            {
+                                sparkLineModelByStockCode.TryAdd(result.StockCode, result);
+                            }
+                        }
+                    }
+                    catch (OperationCanceledException)
+                    {
+                        throw;
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                        throw new OperationCanceledException();
+                    }
+                    catch
+                    {
+
+                    }
+                }
+            }
+
+            return sparkLineModelByStockCode;
+        }
+
+        public async Task<IntradaySparkLineData> GetSparkLineAsync(string stockCode, CancellationToken cancellationToken)
+        {
+            var result = await GetSparkLinesAsync(new HashSet<string> { stockCode }, cancellationToken);
+            if (result.TryGetValue(stockCode, out var model))
+            {
+                return model;
+            }
+            return null;
+        }
+
+        public async Task<IntradaySparkLineData> GetSparkLinePooledAsync(string stockCode, CancellationToken cancellationToken)
+        {
+            RequestPool requestPool;
+
+            if (_requestQueue.Count == 0 || _requestQueue.Last().Commenced)
+            {
+                requestPool = new RequestPool(this, stockCode);
+                _requestQueue.Add(requestPool);
+            }
+            else
+            {
+                requestPool = _requestQueue.Last();
+            }
+
+            return await requestPool.GetSparkLineAsync(stockCode, cancellationToken);
+        }
+
+        private class RequestPool
+        {
+            private readonly IntradaySparkLineClient _client;
+            private readonly ISet<string> _stockCodes;
+            private readonly CancellationTokenSource _commencementTrigger;
+            private readonly TaskCompletionSource<ISet<string>> _commencementSource;
+            private TaskCompletionSource<IReadOnlyDictionary<string, IntradaySparkLineData>> _completionSource;
+            public bool Commenced { get; private set; }
+
+            public RequestPool(IntradaySparkLineClient client, string stockCode)
+            {
+                _client = client ?? throw new ArgumentNullException(nameof(client));
+
+                if (stockCode == null) throw new ArgumentNullException(nameof(stockCode));
+                _stockCodes = new HashSet<string>
+                    {
+                        stockCode
+                    };
+
+                _commencementSource = new TaskCompletionSource<ISet<string>>();
+
+                Commenced = false;
+                _commencementTrigger = new CancellationTokenSource(TimeSpan.FromMilliseconds(500));
+                _commencementTrigger.Token.Register(Commence);
+            }
+
+            public async Task<IntradaySparkLineData> GetSparkLineAsync(string stockCode, CancellationToken cancellationToken)
+            {
+                lock (this)
+                {
+                    if (Commenced)
+                    {
+                        throw new InvalidOperationException("This RequestPool is already locked.");
+                    }
+                }
+
+                bool added = _stockCodes.Add(stockCode);
+
+                if (added && _stockCodes.Count >= 10)
+                {
+                    Commence();
+                }
+
+                var stockCodes = await _commencementSource.Task;
+
+                if (_completionSource == null)
+                {
+                    _completionSource = new TaskCompletionSource<IReadOnlyDictionary<string, IntradaySparkLineData>>();
+
+                    try
+                    {
+                        _completionSource.SetResult(await _client.GetSparkLinesAsync(stockCodes, cancellationToken));
+                    }
+                    catch (Exception ex)
+                    {
+                        _completionSource.SetException(ex);
+                    }
+                }
+
+                var completion = await _completionSource.Task;
+                if (completion.TryGetValue(stockCode, out var model))
+                {
+                    return model;
+                }
+
+                return null;
+            }
+
+            private void Commence()
+            {
+                lock (this)
+                {
+                    if (!Commenced)
+                    {
+                        Commenced = true;
+                        _client._requestQueue.Remove(this);
+                        _commencementTrigger.Dispose();
+                        _commencementSource.SetResult(_stockCodes);
+                    }
+                }
+            }
+        }
+
+        #region IDisposable Support
+        protected virtual void Dispose(bool disposing)
+        {
+            if (!disposedValue)
+            {
+                if (disposing)
+                {
+                    _httpClient.CancelPendingRequests();
+                    _httpClient.Dispose();
+                }
+
+                disposedValue = true;
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,44 @@
+using POST.Models;
+using POST.Utilities.StateManagement;
+using System;
+using Redux;
+using static POST.Stores.MarketMoversViewModeStore.Actions;
+
+namespace POST.Stores
+{
+    /// <summary>
+    /// Market movers view mode, loaded from AppSettings and written back on each SetViewMode.
+    /// </summary>
+    public class MarketMoversViewModeStore : Store<ViewMode>
+    {
+        public MarketMoversViewModeStore() : base(Reduce, initialState: AppSettings.MarketMoversViewMode) { }
+
+        private static ViewMode Reduce(ViewMode state, IAction action)
+        {
+            switch (action)
+            {
+                case SetViewMode a:
+                    var newState = a.ViewMode;
+                    // The setting is written before the new state is returned, so the saved value
+                    // matches every dispatch.
+                    AppSettings.MarketMoversViewMode = newState;
+                    return newState;
+
+                default:
+                    throw new NotImplementedException($"Action {action.GetType()} is not supported in {nameof(MarketMoversViewModeStore)}.");
+            }
+        }
+
+        public IAction SetViewMode(ViewMode viewMode) => Dispatch(new SetViewMode(viewMode));
+
+        private static class Actions
+        {
+            public class SetViewMode : IAction
+            {
+                public ViewMode ViewMode { get; }
+
+                public SetViewMode(ViewMode viewMode) => ViewMode = viewMode;
+            }
+        }
+    }
+}

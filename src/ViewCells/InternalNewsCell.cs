@@ -1,0 +1,78 @@
+namespace POST.ViewCells {
+    using System;
+    
+    
+    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute(@"C:\Kerja\PostMobileX\post-mobile-x 20210129_2 Tax StockInit Syariah Background\POST\POST\ViewCells\InternalNewsCell.xaml")]
+    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
+    public class InternalNewsCell : global::Xamarin.Forms.ViewCell {
+        
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
+        private global::Xamarin.Forms.StackLayout SaveButtonLabel;
+        
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
+        private global::Xamarin.Forms.StackLayout SavedButtonLabel;
+        
+        public InternalNewsCell() {
+            this.InitializeComponent();
+        }
+
+        /// <summary>
+        /// Cells are reused while the list scrolls, so the save state is read again each time the
+        /// cell appears rather than once in the constructor.
+        /// </summary>
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+
+            this.UpdateSaveButton();
+        }
+
+        private void UpdateSaveButton()
+        {
+            // Skips the update when no news item is bound yet.
+            if (!(this.BindingContext is DataSources.ApiResponses.InternalNews item))
+                return;
+
+            // Keeps exactly one of the two overlapping labels in column 0 visible. The SAVED label
+            // starts hidden in the XAML, so SAVE shows until Saved is read here.
+            this.SaveButtonLabel.IsVisible = !(this.SavedButtonLabel.IsVisible = item.Saved);
+        }
+
+        private void SaveButton_Clicked(object sender, EventArgs e)
+        {
+            if (!(this.BindingContext is DataSources.ApiResponses.InternalNews item))
+                return;
+
+            if (item.Saved)
+            {
+                Store.SavedNewsCollection.RemoveNews(item);
+            }
+            else
+            {
+                Store.SavedNewsCollection.AddNews(item);
+            }
+
+            // The store call does not refresh this cell, so the labels are recomputed here. This
+            // assumes AddNews and RemoveNews update item.Saved; otherwise the labels would not
+            // flip.
+            this.UpdateSaveButton();
+        }
+
+        private async void ShareButton_Clicked(object sender, EventArgs e)
+        {
+            if (!(this.BindingContext is DataSources.ApiResponses.InternalNews item))
+                return;
+
+            // The share link is the host prefix joined straight onto FileName, so FileName must
+            // begin with "/".
+            await global::Xamarin.Forms.DependencyService.Get<POST.Services.IShareDialog>().ShowAsync(item.Title, item.Notes, "http://chart.example:8080" + item.FileName);
+        }
+        
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
+        private void InitializeComponent() {
+            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(InternalNewsCell));
+            SaveButtonLabel = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.StackLayout>(this, "SaveButtonLabel");
+            SavedButtonLabel = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.StackLayout>(this, "SavedButtonLabel");
+        }
+    }
+}

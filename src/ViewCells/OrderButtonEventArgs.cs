@@ -1,0 +1,17 @@
+using POST.Models.Primitives;
+
+namespace POST.ViewCells
+{
+    /// <summary>
+    /// Event payload for an order-button press; Price is fixed at construction.
+    /// </summary>
+    public class OrderButtonEventArgs
+    {
+        public Price Price { get; }
+
+        public OrderButtonEventArgs(Price price)
+        {
+            Price = price;
+        }
+    }
+}

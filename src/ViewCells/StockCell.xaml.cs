@@ -1,0 +1,381 @@
+using POST.Constants;
+using POST.Controls;
+using POST.Converters;
+using POST.Models;
+using System;
+using System.Globalization;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
+using Xamarin.Forms.Xaml;
+using XLabs.Forms.Behaviors;
+
+namespace POST.ViewCells
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class StockCell : ViewCell
+    {
+        public event StockCellEventHandler StockCellSingleTap;
+        public event StockCellEventHandler StockCellLongPress;
+
+        private bool isBlinking;
+
+        public StockCell()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// The handlers are added with +=, in addition to any that are attached later through the
+        /// events.
+        /// </summary>
+        public StockCell(StockCellEventHandler StockCellSingleTap, StockCellEventHandler StockCellLongPress)
+        {
+            InitializeComponent();
+            this.StockCellSingleTap += StockCellSingleTap;
+            this.StockCellLongPress += StockCellLongPress;
+        }
+
+        /// <summary>
+        /// Both gestures are ignored while the binding context is not a Stock, so handlers always
+        /// get a non-null stock in the event args.
+        /// </summary>
+        async void GesturesContentView_GestureRecognized(object sender, GestureResult e)
+        {
+            var StockItem = BindingContext as Stock;
+            if (StockItem != null)
+            {
+                switch (e.GestureType)
+                {
+                    case XLabs.Forms.Controls.GestureType.SingleTap:
+                        StockCellSingleTap?.Invoke(this, new StockCellEventArgs(StockItem));
+                        break;
+                    case XLabs.Forms.Controls.GestureType.LongPress:
+                        StockCellLongPress?.Invoke(this, new StockCellEventArgs(StockItem));
+                        break;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Everything is redrawn on each appearance because cells are reused. Each field is either
+        /// shown as a data label or as its "null" placeholder, never both. Any exception from a
+        /// missing nullable value is swallowed, which leaves the rest of the cell as it was before.
+        /// </summary>
+        protected override void OnAppearing()
+        {
+            var StockItem = BindingContext as Stock;
+            if (StockItem != null)
+            {
+                try
+                {
+                    gridChangeForeground.BackgroundColor = StockItem.ChangeForeground;
+                    lblStockCode.TextColor = StockItem.StockCodeForeground;
+
+                    // HasMagnitudes is taken to mean that Volume has a value; line 74 reads .Value
+                    // without checking it.
+                    if (StockItem.HasMagnitudes)
+                    {
+                        lblVolNull.IsVisible = false;
+                        lblValNull.IsVisible = false;
+                        lblVolData.IsVisible = true;
+                        lblValData.IsVisible = true;
+
+                        OrderOfMagnitudeConverter orderOfMagnitudeConverter = new OrderOfMagnitudeConverter();
+                        lblVolData.Text = $"Vol: {(orderOfMagnitudeConverter.Convert(StockItem.Magnitudes.Volume.Value, typeof(string), null, CultureInfo.CurrentCulture)).ToString()}";
+                        lblValData.Text = $"Val: {(orderOfMagnitudeConverter.Convert(StockItem.Magnitudes.Value, typeof(string), null, CultureInfo.CurrentCulture)).ToString()}";
+                    }
+                    else
+                    {
+                        lblVolNull.IsVisible = true;
+                        lblValNull.IsVisible = true;
+                        lblVolData.IsVisible = false;
+                        lblValData.IsVisible = false;
+                    }
+
+                    // The chart only gets a new code when the cell now shows a different stock;
+                    // the same stock just refreshes. A leftover highlight from the old stock is
+                    // hidden here so it does not show on the new one.
+                    if (ChartIntradaySparkLine.StockCode == StockItem.Id.Code)
+                    {
+                        ChartIntradaySparkLine.Refresh();
+                    }
+                    else
+                    {
+                        ChartIntradaySparkLine.StockCode = StockItem.Id.Code;
+                        frameHighlight.IsVisible = false;
+                    }
+
+                    // Previous.Value is read without a check once IsInitialized is true; if it is
+                    // null the exception ends the whole update through the catch.
+                    if (StockItem.IsInitialized)
+                    {
+                        lblPrev.IsVisible = true;
+                        var previousIntradayFormattedText = new FormattedString();
+                        previousIntradayFormattedText.Spans.Add(new Span
+                        {
+                            Text = "Prev: ",
+                            ForegroundColor = Colors.FieldValueDefaultColor
+                        });
+                        previousIntradayFormattedText.Spans.Add(new Span
+                        {
+                            Text = StockItem.Previous.Value.ToString("N0"),
+                            ForegroundColor = Colors.UnchangedForeground
+                        });
+                        lblPrev.FormattedText = previousIntradayFormattedText;
+                    }
+                    else
+                    {
+                        lblPrev.IsVisible = false;
+                    }                
+                    
+                    if (StockItem.OHLC != null)
+                    {
+                        lblOpenNull.IsVisible = false;
+                        lblOpenData.IsVisible = true;
+                        lblHighNull.IsVisible = false;
+                        lblHighData.IsVisible = true;
+                        lblLowNull.IsVisible = false;
+                        lblLowData.IsVisible = true;
+
+                        var OpenFormattedText = new FormattedString();
+                        OpenFormattedText.Spans.Add(new Span
+                        {
+                            Text = "Open: ",
+                            ForegroundColor = Colors.FieldValueDefaultColor
+                        });
+                        OpenFormattedText.Spans.Add(new Span
+                        {
+                            Text = StockItem.OHLC.Value.Open.ToString("N0"),
+                            ForegroundColor = StockItem.OpenPriceForeground
+                        });
+                        lblOpenData.FormattedText = OpenFormattedText;
+
+                        var HighFormattedText = new FormattedString();
+                        HighFormattedText.Spans.Add(new Span
+                        {
+                            Text = "High: ",
+                            ForegroundColor = Colors.FieldValueDefaultColor
+                        });
+                        HighFormattedText.Spans.Add(new Span
+                        {
+                            Text = StockItem.OHLC.Value.High.ToString("N0"),
+                            ForegroundColor = StockItem.HighPriceForeground
+                        });
+                        lblHighData.FormattedText = HighFormattedText;
+
+                        var LowFormattedText = new FormattedString();
+                        LowFormattedText.Spans.Add(new Span
+                        {
+                            Text = "Low: ",
+                            ForegroundColor = Colors.FieldValueDefaultColor
+                        });
+                        LowFormattedText.Spans.Add(new Span
+                        {
+                            Text = StockItem.OHLC.Value.Low.ToString("N0"),
+                            ForegroundColor = StockItem.LowPriceForeground
+                        });
+                        lblLowData.FormattedText = LowFormattedText;
+                    }
+                    else
+                    {
+                        lblOpenNull.IsVisible = true;
+                        lblOpenData.IsVisible = false;
+                        lblHighNull.IsVisible = true;
+                        lblHighData.IsVisible = false;
+                        lblLowNull.IsVisible = true;
+                        lblLowData.IsVisible = false;
+                    }
+
+                    if (StockItem.HasBestBidPrice)
+                    {
+                        lblBidNull.IsVisible = false;
+                        lblBidData.IsVisible = true;
+
+                        var BidFormattedText = new FormattedString();
+                        BidFormattedText.Spans.Add(new Span
+                        {
+                            Text = "Bid: ",
+                            ForegroundColor = Colors.FieldValueDefaultColor
+                        });
+                        BidFormattedText.Spans.Add(new Span
+                        {
+                            Text = StockItem.BestBidPrice.Value.ToString("N0"),
+                            ForegroundColor = StockItem.BestBidPriceForeground
+                        });
+                        lblBidData.FormattedText = BidFormattedText;
+                    }
+                    else
+                    {
+                        lblBidNull.IsVisible = true;
+                        lblBidData.IsVisible = false;
+                    }
+
+                    if (StockItem.HasBestOfferPrice)
+                    {
+                        lblAskNull.IsVisible = false;
+                        lblAskData.IsVisible = true;
+
+                        var AskFormattedText = new FormattedString();
+                        AskFormattedText.Spans.Add(new Span
+                        {
+                            Text = "Ask: ",
+                            ForegroundColor = Colors.FieldValueDefaultColor
+                        });
+                        AskFormattedText.Spans.Add(new Span
+                        {
+                            Text = StockItem.BestOfferPrice.Value.ToString("N0"),
+                            ForegroundColor = StockItem.BestOfferPriceForeground
+                        });
+                        lblAskData.FormattedText = AskFormattedText;
+                    }
+                    else
+                    {
+                        lblAskNull.IsVisible = true;
+                        lblAskData.IsVisible = false;
+                    }
+
+                    // The stock code label doubles as a marker of what this recycled cell last
+                    // showed: a match means the same stock was re-bound with new data, so the
+                    // price is compared to the old one and may blink; a mismatch means a different
+                    // stock, so its labels are filled without blinking.
+                    if (lblStockCode.Text == StockItem.Id.Code)
+                    {
+                        // The previous price is read back from the label text rather than kept in
+                        // a field, so it only holds the value last written by
+                        // SetPriceLabelForeground. The text is formatted with "N0" under the
+                        // current culture and parsed the same way, so group separators survive the
+                        // round trip; any decimals were already dropped by "N0".
+                        if (decimal.TryParse(lblLastOrPrevious.Text, out decimal tempDeci))
+                        {
+                            if (StockItem.LastOrPrevious.Value > tempDeci)
+                            {
+                                blinkPriceBackgroundAsync(Colors.GainBackground);
+                            }
+                            else if (StockItem.LastOrPrevious.Value < tempDeci)
+                            {
+                                blinkPriceBackgroundAsync(Colors.LoseBackground);
+                            }
+                        }
+                        else //Initial Load. Fields are empty and fail TryParse
+                        {
+                            // With no readable previous price the comparison is against zero, so
+                            // any positive price blinks green, a negative one red, and exactly
+                            // zero does not blink.
+                            var temp = default(decimal);
+
+                            if (StockItem.LastOrPrevious.Value > temp)
+                            {
+                                blinkPriceBackgroundAsync(Colors.GainBackground);
+                            }
+                            else if (StockItem.LastOrPrevious.Value < temp)
+                            {
+                                blinkPriceBackgroundAsync(Colors.LoseBackground);
+                            }
+                        }
+                    }
+                    else
+                    {
+                        lblStockCode.Text = StockItem.Id.Code;
+                        SetPriceLabelForeground();
+                    }
+
+
+                    // This runs after the price block on purpose, so the decoration is set whether
+                    // or not a blink was started.
+                    lblStockCode.TextDecorations = StockItem.TextDecoration;
+                }
+                catch (Exception)
+                {
+                }
+            }
+
+            base.OnAppearing();
+        }
+
+        void SetPriceLabelForeground()
+        {
+            // This is a direct cast, so it throws if the binding context is not a Stock. Callers
+            // only reach it after the "as" check in OnAppearing succeeds.
+            var StockItem = (Stock)BindingContext;
+
+            if (StockItem.LastOrPrevious.HasValue)
+            {
+                lblLastOrPrevious.Text = StockItem.LastOrPrevious.Value.ToString("N0");
+                lblLastOrPrevious.TextColor = StockItem.ChangeForeground;
+            }
+            else
+            {
+                // Clearing the text also makes the next TryParse fail, so the following update
+                // compares against zero.
+                lblLastOrPrevious.Text = "";
+            }
+
+            if (StockItem.ChangePercent.HasValue)
+            {
+                // The three sections cover positive, negative and zero; for example 1.234 gives
+                // "+1.23%", -0.5 gives "-0.50%", and 0 gives "0.00%". The % is escaped so the
+                // value is not multiplied by 100.
+                lblChangePercent.Text = StockItem.ChangePercent.Value.ToString("+0.00\\%;-0.00\\%;0.00\\%");
+                lblChangePercent.TextColor = StockItem.ChangeForeground;
+            }
+            else
+            {
+                lblChangePercent.Text = "";
+            }
+
+            if (StockItem.Change.HasValue)
+            {
+                // Zero is shown as "+0". For example 1500 gives "+1,500", and -20 gives "-20".
+                lblChangePoint.Text = StockItem.Change.Value.ToString("+#,##0;-#,##0;+0");
+                lblChangePoint.TextColor = StockItem.ChangeForeground;
+            }
+            else
+            {
+                lblChangePoint.Text = "";
+            }
+        }
+
+        void SetPriceLabelForegroundToWhite()
+        {
+            lblLastOrPrevious.TextColor = Colors.FieldValueDefaultColor;
+            lblChangePercent.TextColor = Colors.FieldValueDefaultColor;
+            lblChangePoint.TextColor = Colors.FieldValueDefaultColor;
+        }
+
+        /// <summary>
+        /// Fire-and-forget flash of about 500 ms. While one flash runs, later calls are dropped
+        /// rather than queued, so a second price change inside that window shows no flash; the
+        /// labels still end up on the latest values because line 326 reads the binding context
+        /// again after the delay.
+        /// </summary>
+        async void blinkPriceBackgroundAsync(Color colorBackground)
+        {
+            if (isBlinking)
+            {
+                return;
+            }
+
+            isBlinking = true;
+
+            // The new values are written first and then only their colour is set to the default,
+            // so the new price is visible in plain text over the coloured frame; after the delay
+            // the change colour comes back.
+            SetPriceLabelForeground();
+            SetPriceLabelForegroundToWhite();
+
+            frameHighlight.BackgroundColor = colorBackground;
+            frameHighlight.IsVisible = true;
+
+            // The flag is reset only after the await, and any exception thrown here escapes the
+            // async void method, so isBlinking would stay true and the cell would never blink
+            // again.
+            await Task.Delay(500);
+
+            frameHighlight.IsVisible = false;
+            SetPriceLabelForeground();
+
+            isBlinking = false;
+        }
+    }
+}
