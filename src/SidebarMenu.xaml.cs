@@ -10,7 +10,6 @@ using POST.Models;
 using POST.Pages;
 using POST.Dialogs;
 using POST.Pages.StockPages;
-using POST.Redux;
 using POST.Services;
 using MenuItem = POST.Models.MenuItem;
 

@@ -30,7 +30,7 @@ namespace POST.DataSources
 
         public BrokerAccDistClient()
         {
-            _httpClient = new HttpClient();
+            _httpClient = new HttpClient(new ServerAddress());
         }
 
         /// <summary>

@@ -21,15 +21,13 @@ namespace POST.DataSources
 
         public BrokerInitClient()
         {
-            _httpClient = new HttpClient();
+            _httpClient = new HttpClient(new ServerAddress());
         }
 
         public async Task<List<BrokerInitMessage>> GetBrokerInitAsync(CancellationToken cancellationToken)
         {
-            // The unescaped '.' in the id splits it at its first character after the lazy BrokerId
-            // group, so BrokerId takes only what precedes the first character that can start the
-            // market part; Type is read unquoted and must be an integer.
-            var regex = "\\{\"data\":\\[\"(?<BrokerCode>.*?)\",\"(?<BrokerName>.*?)\",(?<Type>.*?)],\"id\":\"(?<BrokerId>.*?).(?<marketTypeString>.*?)\"}";
+            // The id is "<broker id>.<market>"; Type is read unquoted and must be an integer.
+            var regex = "\\{\"data\":\\[\"(?<BrokerCode>.*?)\",\"(?<BrokerName>.*?)\",(?<Type>.*?)],\"id\":\"(?<BrokerId>.*?)\\.(?<marketTypeString>.*?)\"}";
             var lstBrokerInitMessage = new List<BrokerInitMessage>();
             using (var httpRequest = new HttpRequestMessage(HttpMethod.Get, ATHENA_URL_MI_BROKERINIT))
             using (var httpResponse = await _httpClient.SendAsync(httpRequest, cancellationToken))

@@ -21,7 +21,7 @@ namespace POST.DataSources
 
         public CompanyProfileClient()
         {
-            _httpClient = new HttpClient();
+            _httpClient = new HttpClient(new ServerAddress());
         }
 
         public async Task<CompanyProfile> GetCompanyProfileAsync(string stockCode, CancellationToken cancellationToken)

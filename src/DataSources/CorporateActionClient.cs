@@ -20,7 +20,7 @@ namespace POST.DataSources
 
         public CorporateActionClient()
         {
-            _httpClient = new HttpClient();
+            _httpClient = new HttpClient(new ServerAddress());
         }
 
         public async Task<CorporateAction[]> GetCorporateActionAsync(string stockCode, CancellationToken cancellationToken)

@@ -140,10 +140,10 @@ namespace POST.DataSources
                 {
                     #region Stock Initialization & Quotes
 
-                    // Init messages are only collected while the stock is not yet in the store, so
-                    // a repeated load skips stocks already known. Each message refreshes the
-                    // timestamp, and the Receiving timeout is measured from the last chunk.
-                    case StockInitMessage message when !Store.StockById.GetState().ContainsKey(new StockId(message.StockCode, message.MarketType)):
+                    // Every init message is collected, because Init replaces the whole table. Each
+                    // message refreshes the timestamp, and the Receiving timeout is measured from
+                    // the last chunk.
+                    case StockInitMessage message:
                         Current.State.StockInitState = StockInitState.Receiving;
                         Current.State.StockInitRequestedOrReceived = DateTime.Now;
 
@@ -415,8 +415,8 @@ namespace POST.DataSources
 
         public DataFeedClient()
         {
-            Host = DEFAULT_HOST;
-            Port = DEFAULT_PORT;
+            Host = ServerAddress.DataFeedHost(DEFAULT_HOST);
+            Port = ServerAddress.DataFeedPort(DEFAULT_PORT);
         }
 
         public DataFeedClient(string host, int port)
@@ -498,46 +498,17 @@ namespace POST.DataSources
                             {
                                 // Only the length is awaited outside the semaphore. The body read
                                 // and the parse then hold the shared buffer.
-                                int readCount = await networkStream.ReadAsync(packetSizeBuffer, 0, 2);
+                                await ReadExactlyAsync(networkStream, packetSizeBuffer, 2);
 
                                 await BUFFER_SEMAPHORE.WaitAsync();
 
                                 try
                                 {
-                                    // On a short header read, whatever is available is drained
-                                    // into the buffer and discarded, which resynchronises on a
-                                    // later header.
-                                    if (readCount < 2)
-                                    {
-                                        if (_tcpClient?.Available > 0)
-                                        {
-                                            readCount = await networkStream.ReadAsync(BUFFER, 0, BUFFER_SIZE);
-
-                                            ParseFailed?.Invoke(this, new ParseFailedEventArgs(readCount, "Stream contains less than 2 bytes."));
-                                        }
-
-                                        continue;
-                                    }
-
                                     // Big-endian length. For example, 0x01 0x2C gives 300. The
                                     // maximum of 65535 always fits in BUFFER_SIZE.
                                     int packetSize = ((int)packetSizeBuffer[0] << 8) | packetSizeBuffer[1];
 
-                                    // One read may return fewer bytes than asked for. In that case
-                                    // the packet is treated as broken rather than read again.
-                                    readCount = await networkStream.ReadAsync(BUFFER, 0, packetSize);
-
-                                    if (readCount != packetSize)
-                                    {
-                                        if (_tcpClient?.Available > 0)
-                                        {
-                                            readCount = await networkStream.ReadAsync(BUFFER, 0, BUFFER_SIZE);
-
-                                            ParseFailed?.Invoke(this, new ParseFailedEventArgs(readCount, "Stream contains less bytes than expected."));
-                                        }
-
-                                        continue;
-                                    }
+                                    await ReadExactlyAsync(networkStream, BUFFER, packetSize);
 
                                     HandlePacket(0, packetSize);
                                 }
@@ -587,6 +558,20 @@ namespace POST.DataSources
             catch (Exception exception) when (exception != null)
             {
 
+            }
+        }
+
+        /// <summary>
+        /// Reads until count bytes have come, however the stream splits them. A stream closed by
+        /// the server throws IOException, which ends the receive loop with Disconnected.
+        /// </summary>
+        private static async Task ReadExactlyAsync(NetworkStream stream, byte[] buffer, int count)
+        {
+            for (int read = 0; read < count;)
+            {
+                int n = await stream.ReadAsync(buffer, read, count - read);
+                if (n == 0) throw new IOException("Connection closed by the server.");
+                read += n;
             }
         }
         #endregion
@@ -679,7 +664,7 @@ namespace POST.DataSources
                         DataReceived?.Invoke(this, new DataReceivedEventArgs(new IndexChartMessage(BUFFER, offset, size)));
                         break;
                     case MessageType.IndexChartEnd:
-                        DataReceived?.Invoke(this, new DataReceivedEventArgs(new IndexChartMessage(BUFFER, offset, size)));
+                        DataReceived?.Invoke(this, new DataReceivedEventArgs(new IndexChartEndMessage(BUFFER, offset, size)));
                         break;
                     default:
                         ParseFailed?.Invoke(this, new ParseFailedEventArgs(size, $"Unknown message type: {messageType}"));

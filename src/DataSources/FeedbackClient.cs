@@ -20,7 +20,7 @@ namespace POST.DataSources
 
         public FeedbackClient()
         {
-            _httpClient = new HttpClient();
+            _httpClient = new HttpClient(new ServerAddress());
         }
 
         public async Task<string> SendFeedbackAsync(

@@ -19,7 +19,7 @@ namespace POST.DataSources
 
         public FinancialsClient()
         {
-            _httpClient = new HttpClient();
+            _httpClient = new HttpClient(new ServerAddress());
         }
 
         public async Task<Financials> GetFinancialsAsync(

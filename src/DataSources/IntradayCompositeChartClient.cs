@@ -17,7 +17,7 @@ namespace POST.DataSources
 
         public IntradayCompositeChartClient()
         {
-            _httpClient = new HttpClient();
+            _httpClient = new HttpClient(new ServerAddress());
         }
 
         public async Task<IntradayIndexChartData[]> GetIntradayIndexChartAsync(CancellationToken cancellationToken)

@@ -23,7 +23,7 @@ namespace POST.DataSources
 
         public IntradaySparkLineClient()
         {
-            _httpClient = new HttpClient();
+            _httpClient = new HttpClient(new ServerAddress());
         }
 
         public async Task<IReadOnlyDictionary<string, IntradaySparkLineData>> GetSparkLinesAsync(
@@ -54,7 +54,7 @@ namespace POST.DataSources
                             var resultArr = Newtonsoft.Json.JsonConvert.DeserializeObject<IntradaySparkLineData[]>(content);
                             foreach (var result in resultArr)
                             {
-                                sparkLineModelByStockCode.TryAdd(result.StockCode, result);
+                                if (!sparkLineModelByStockCode.ContainsKey(result.StockCode)) sparkLineModelByStockCode.Add(result.StockCode, result);
                             }
                         }
                     }

@@ -21,7 +21,7 @@ namespace POST.DataSources
 
         public NewsClient()
         {
-            _httpClient = new HttpClient();
+            _httpClient = new HttpClient(new ServerAddress());
         }
 
         public async Task<ICollection<InternalNews>> GetInternalNewsFeedAsync(

@@ -20,7 +20,7 @@ namespace POST.DataSources
 
         public RemarksClient()
         {
-            _httpClient = new HttpClient();
+            _httpClient = new HttpClient(new ServerAddress());
         }
 
         public async Task<RemarksResponse> GetRemarksAsync(

@@ -23,7 +23,7 @@ namespace POST.DataSources
 
         public SparkLineClient()
         {
-            _httpClient = new HttpClient();
+            _httpClient = new HttpClient(new ServerAddress());
         }
 
         public async Task<IReadOnlyDictionary<string, SparkLineData>> GetSparkLinesAsync(
@@ -37,9 +37,9 @@ namespace POST.DataSources
             {
                 var batchStockCodes = new List<string>();
 
-                while (batchStockCodes.Count < 10 && stockCodeQueue.TryDequeue(out var stockCode))
+                while (batchStockCodes.Count < 10 && stockCodeQueue.Any())
                 {
-                    batchStockCodes.Add(stockCode);
+                    batchStockCodes.Add(stockCodeQueue.Dequeue());
                 }
 
                 var url = URL + "?code=" + String.Join(",", batchStockCodes);

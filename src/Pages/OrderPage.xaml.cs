@@ -1,4 +1,3 @@
-using POST.ViewModels;
 using POST.DataSources;
 using System;
 using Xamarin.Forms;

@@ -2,7 +2,6 @@ using Redux;
 using POST.DataSources.ApiResponses;
 using POST.DataSources.DataFeedMessages;
 using POST.Models;
-using POST.Utilities.StateManagement;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -16,7 +15,7 @@ namespace POST.Stores
     /// Holds one broker per code and market type. Brokers are mutable objects, so quote updates
     /// change them in place and return the same dictionary instance.
     /// </summary>
-    public class BrokerByIdStore : Store<IReadOnlyDictionary<BrokerId, Broker>>
+    public class BrokerByIdStore : Redux.Store<IReadOnlyDictionary<BrokerId, Broker>>
     {
         public BrokerByIdStore() : base(Reduce, new Dictionary<BrokerId, Broker>()) { }
 
@@ -111,7 +110,7 @@ namespace POST.Stores
 
         public IAction Clear() => Dispatch(new Actions.Clear());
 
-        private static class Actions
+        internal static class Actions
         {
             public class Init : IAction
             {

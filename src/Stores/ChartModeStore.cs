@@ -1,5 +1,4 @@
 using POST.Models;
-using POST.Utilities.StateManagement;
 using System;
 using Redux;
 using static POST.Stores.ChartModeStore.Actions;
@@ -10,7 +9,7 @@ namespace POST.Stores
     /// Chart mode that survives restarts: it starts from AppSettings and every change is written
     /// back.
     /// </summary>
-    public class ChartModeStore : Store<ChartMode>
+    public class ChartModeStore : Redux.Store<ChartMode>
     {
         public ChartModeStore() : base(Reduce, initialState: AppSettings.ChartMode) { }
 
@@ -32,7 +31,7 @@ namespace POST.Stores
 
         public IAction SetChartMode(ChartMode chartMode) => Dispatch(new SetChartMode(chartMode));
 
-        private static class Actions
+        internal static class Actions
         {
             public class SetChartMode : IAction
             {

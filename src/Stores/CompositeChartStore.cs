@@ -1,6 +1,5 @@
 using POST.DataSources.ApiResponses;
 using POST.Models;
-using POST.Utilities.StateManagement;
 using System;
 using Redux;
 using static POST.Stores.CompositeChartStore.Actions;
@@ -10,7 +9,7 @@ namespace POST.Stores
     /// <summary>
     /// State is null until Set or the first intraday update arrives, and Clear returns it to null.
     /// </summary>
-    public class CompositeChartStore : Store<IndexChart>
+    public class CompositeChartStore : Redux.Store<IndexChart>
     {
         public CompositeChartStore() : base(Reduce) { }
 
@@ -48,7 +47,7 @@ namespace POST.Stores
 
         public IAction Clear() => Dispatch(new Actions.Clear());
 
-        private static class Actions
+        internal static class Actions
         {
             public class Set : IAction
             {

@@ -2,10 +2,10 @@ using POST.DataSources.DataFeedMessages;
 using POST.Extensions;
 using POST.Models;
 using POST.Models.Primitives;
-using POST.Utilities.StateManagement;
 using Redux;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using static POST.Stores.CurrencyByCodeStore.Actions;
 
 namespace POST.Stores
@@ -14,7 +14,7 @@ namespace POST.Stores
     /// Currency quotes keyed by code. Existing Currency objects are updated in place, and new codes
     /// are added to a copied dictionary.
     /// </summary>
-    public class CurrencyByCodeStore : Store<IReadOnlyDictionary<string, Currency>>
+    public class CurrencyByCodeStore : Redux.Store<IReadOnlyDictionary<string, Currency>>
     {
         public CurrencyByCodeStore() : base(Reduce, new Dictionary<string, Currency>()) { }
 
@@ -32,7 +32,7 @@ namespace POST.Stores
                 case UpdateQuotes a:
                     // The copy means later readers of the previous state never see added codes.
                     // Entries already present are still shared and change in place.
-                    var mutableClone = new Dictionary<string, Currency>(state);
+                    var mutableClone = state.ToDictionary(kv => kv.Key, kv => kv.Value);
                     foreach (var currencyMessage in a.CurrencyMessages)
                     {
                         // A code repeated within one batch updates the same entry, so its last
@@ -54,7 +54,7 @@ namespace POST.Stores
 
         public IAction UpdateQuotes(IReadOnlyCollection<CurrencyMessage> currencyMessages) => Dispatch(new UpdateQuotes(currencyMessages));
 
-        private static class Actions
+        internal static class Actions
         {
             public class UpdateQuotes : IAction
             {

@@ -1,5 +1,4 @@
 using POST.Models;
-using POST.Utilities.StateManagement;
 using System;
 using Redux;
 using static POST.Stores.CurrentDisplayStockStore.Actions;
@@ -9,7 +8,7 @@ namespace POST.Stores
     /// <summary>
     /// Starts on AALI in the RG market until a stock is chosen.
     /// </summary>
-    public class CurrentDisplayStockStore : Store<StockId>
+    public class CurrentDisplayStockStore : Redux.Store<StockId>
     {
         public CurrentDisplayStockStore() : base(Reduce, new StockId("AALI", MarketType.RG)) { }
 
@@ -52,7 +51,7 @@ namespace POST.Stores
 
         public IAction SetMarketTypeNG() => Dispatch(new SetMarketTypeNG());
 
-        private static class Actions
+        internal static class Actions
         {
             public class SetStock : IAction
             {

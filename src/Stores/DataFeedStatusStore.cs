@@ -1,5 +1,4 @@
 using POST.DataSources;
-using POST.Utilities.StateManagement;
 using System;
 using Redux;
 using static POST.Stores.DataFeedStatusStore.Actions;
@@ -9,7 +8,7 @@ namespace POST.Stores
     /// <summary>
     /// Starts Unconnected and only changes through SetStatus. Any other action throws.
     /// </summary>
-    public class DataFeedStatusStore : Store<DataFeedStatus>
+    public class DataFeedStatusStore : Redux.Store<DataFeedStatus>
     {
         public DataFeedStatusStore() : base(Reduce, DataFeedStatus.Unconnected) { }
 
@@ -27,7 +26,7 @@ namespace POST.Stores
 
         public IAction SetStatus(DataFeedStatus status) => Dispatch(new SetStatus(status));
 
-        private static class Actions
+        internal static class Actions
         {
             public class SetStatus : IAction
             {

@@ -1,5 +1,4 @@
 using POST.DataSources.ApiResponses;
-using POST.Utilities.StateManagement;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,7 +11,7 @@ namespace POST.Stores
     /// Snippet list for the news feed. SetContent swaps in the full article at the matching
     /// position.
     /// </summary>
-    public class ExternalNewsFeedStore : Store<IReadOnlyList<ExternalNewsSnippet>>
+    public class ExternalNewsFeedStore : Redux.Store<IReadOnlyList<ExternalNewsSnippet>>
     {
         public ExternalNewsFeedStore() : base(Reduce, new List<ExternalNewsSnippet>()) { }
 
@@ -49,7 +48,7 @@ namespace POST.Stores
 
         public IAction SetContent(ExternalNews news) => Dispatch(new SetContent(news));
 
-        private static class Actions
+        internal static class Actions
         {
             public class UpdateNewsFeed : IAction
             {

@@ -1,6 +1,5 @@
 using POST.DataSources.DataFeedMessages;
 using POST.Models;
-using POST.Utilities.StateManagement;
 using System;
 using System.Collections.Generic;
 using Redux;

@@ -1,5 +1,4 @@
 using POST.Models;
-using POST.Utilities.StateManagement;
 using System;
 using Redux;
 using static POST.Stores.IndicesSortKeyStore.Actions;
@@ -10,7 +9,7 @@ namespace POST.Stores
     /// Sort key for the indices view. It is stored in the WatchListSortKey setting, the same
     /// setting a watch list might also use.
     /// </summary>
-    public class IndicesSortKeyStore : Store<SortKey>
+    public class IndicesSortKeyStore : Redux.Store<SortKey>
     {
         public IndicesSortKeyStore() : base(Reduce, initialState: AppSettings.WatchListSortKey) { }
 
@@ -32,7 +31,7 @@ namespace POST.Stores
 
         public IAction SortBy(SortKey sortKey) => Dispatch(new SortBy(sortKey));
 
-        private static class Actions
+        internal static class Actions
         {
             public class SortBy : IAction
             {

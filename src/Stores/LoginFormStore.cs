@@ -1,5 +1,4 @@
 using POST.Models;
-using POST.Utilities.StateManagement;
 using System;
 using Redux;
 using static POST.Stores.LoginFormStore.Actions;
@@ -10,7 +9,7 @@ namespace POST.Stores
     /// Login form state, mirrored into AppSettings on every change so it is restored at the next
     /// launch.
     /// </summary>
-    public class LoginFormStore : Store<LoginForm>
+    public class LoginFormStore : Redux.Store<LoginForm>
     {
         public LoginFormStore() : base(Reduce, initialState: AppSettings.LoginForm) { }
 
@@ -47,7 +46,7 @@ namespace POST.Stores
 
         public IAction Clear() => Dispatch(new Clear());
 
-        private static class Actions
+        internal static class Actions
         {
             public class Set : IAction
             {

@@ -1,5 +1,4 @@
 using POST.Models;
-using POST.Utilities.StateManagement;
 using System;
 using Redux;
 using static POST.Stores.MarketMoversViewModeStore.Actions;
@@ -9,7 +8,7 @@ namespace POST.Stores
     /// <summary>
     /// Market movers view mode, loaded from AppSettings and written back on each SetViewMode.
     /// </summary>
-    public class MarketMoversViewModeStore : Store<ViewMode>
+    public class MarketMoversViewModeStore : Redux.Store<ViewMode>
     {
         public MarketMoversViewModeStore() : base(Reduce, initialState: AppSettings.MarketMoversViewMode) { }
 
@@ -31,7 +30,7 @@ namespace POST.Stores
 
         public IAction SetViewMode(ViewMode viewMode) => Dispatch(new SetViewMode(viewMode));
 
-        private static class Actions
+        internal static class Actions
         {
             public class SetViewMode : IAction
             {

@@ -51,7 +51,7 @@ namespace POST.Stores
                     return new OrderTrackingList(a.OrderTrackingCode, a.JsxId, a.SharesPerlot);
             }
 
-            throw new NotImplementedException($"Action {action.GetType()} is not supported in {nameof(WatchedStockIdsStore)}.");
+            throw new NotImplementedException($"Action {action.GetType()} is not supported in {nameof(OrderTrackingStore)}.");
         }
 
         public IAction Clear(string orderTrackingCode, string jsxId, long sharesPerlot) =>

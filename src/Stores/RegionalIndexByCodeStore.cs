@@ -4,6 +4,7 @@ using POST.Models;
 using Redux;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace POST.Stores
 {
@@ -33,7 +34,7 @@ namespace POST.Stores
                 case Actions.UpdateQuotes a:
                     // Copying the dictionary gives subscribers a new reference, though the
                     // RegionalIndex objects already present are shared and mutated.
-                    var updateResult = new Dictionary<string, RegionalIndex>(state);
+                    var updateResult = state.ToDictionary(kv => kv.Key, kv => kv.Value);
                     foreach (var regionalIndexMessage in a.RegionalIndexMessages)
                     {
                         // TypeOrRegion is set only when the index is first added; later messages

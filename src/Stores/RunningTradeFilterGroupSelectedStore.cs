@@ -26,7 +26,7 @@ namespace POST.Stores
                     return itemSelected;
             }
 
-            throw new NotImplementedException($"Action {action.GetType()} is not supported in {nameof(WatchListSortKeyStore)}.");
+            throw new NotImplementedException($"Action {action.GetType()} is not supported in {nameof(RunningTradeFilterGroupSelectedStore)}.");
         }
 
         public IAction Set(string itemSeleted) => Dispatch(new Actions.Set(itemSeleted));

@@ -38,30 +38,28 @@ namespace POST.Stores
             
             var now = DateTime.Now;
 
-            // The first action after a flush opens a new batch and starts both timers.
-            if (!_lastAppend.HasValue)
+            lock (_buffer)
             {
-                _buffer.Add(action);
-                _lastAppend = now;
-                _lastFlush = now;
-            }
-            else if (now.Subtract(_lastAppend.Value) >= CoalesceInterval || now.Subtract(_lastFlush.Value) >= FlushInterval)
-            {
-                _buffer.Add(action);
-                // Receives the shared buffer, not a copy, and the buffer is never cleared here.
-                var dispatchedAction = _actionDispatcher(_buffer);
-                if (dispatchedAction == null)
-                    throw new ArgumentNullException(nameof(dispatchedAction));
-                _lastAppend = null;
-                _lastFlush = now;
-            }
-            else
-            {
-                _buffer.Add(action);
-                _lastAppend = now;
-                // Within the window the action is only buffered; a later call or the delayed check
-                // below sends it.
-                return;
+                // The first action after a flush opens a new batch and starts both timers.
+                if (!_lastAppend.HasValue)
+                {
+                    _buffer.Add(action);
+                    _lastAppend = now;
+                    _lastFlush = now;
+                }
+                else if (now.Subtract(_lastAppend.Value) >= CoalesceInterval || now.Subtract(_lastFlush.Value) >= FlushInterval)
+                {
+                    _buffer.Add(action);
+                    Flush(now);
+                }
+                else
+                {
+                    _buffer.Add(action);
+                    _lastAppend = now;
+                    // Within the window the action is only buffered; a later call or the delayed check
+                    // below sends it.
+                    return;
+                }
             }
 
             if (DelayTask == null && _lastAppend.HasValue)
@@ -71,19 +69,31 @@ namespace POST.Stores
                 {
                     DelayTask = Task.Delay(FlushInterval);
                     await DelayTask;
+                    // After the wait, the buffer is sent once input has been quiet for about the
+                    // coalesce interval, allowing the tolerance, so a burst's tail is not held back.
+                    while (_lastAppend.HasValue && DateTime.Now.Subtract(_lastAppend.Value).Add(_coalesceTolerance) < CoalesceInterval)
+                        await Task.Delay(CoalesceInterval);
                     DelayTask = null;
-                    // After the wait, the buffer is sent only if input has been quiet for about
-                    // the coalesce interval, allowing the tolerance.
-                    if (_lastAppend.HasValue && (DateTime.Now.Subtract(_lastAppend.Value).Add(_coalesceTolerance) >= CoalesceInterval)) 
+                    lock (_buffer)
                     {
-                        var dispatchedAction = _actionDispatcher(_buffer);
-                        if (dispatchedAction == null)
-                            throw new ArgumentNullException(nameof(dispatchedAction));
-                        _lastAppend = null;
-                        _lastFlush = now;
+                        if (_lastAppend.HasValue)
+                            Flush(DateTime.Now);
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Hands on a copy of what arrived since the last flush and empties the buffer.
+        /// </summary>
+        private void Flush(DateTime now)
+        {
+            var dispatchedAction = _actionDispatcher(new List<TAction>(_buffer));
+            _buffer.Clear();
+            if (dispatchedAction == null)
+                throw new ArgumentNullException(nameof(dispatchedAction));
+            _lastAppend = null;
+            _lastFlush = now;
         }
 
         private Task DelayTask;

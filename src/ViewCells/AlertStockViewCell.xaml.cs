@@ -1,6 +1,5 @@
 using POST.Infrastructures;
 using POST.Models;
-using POST.Redux;
 using POST.Redux.States;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -81,7 +81,7 @@ namespace POST.ViewCells
                 // into the UI thread.
                 try
                 {
-                    var detail = await NewsClient.Default.GetExternalNewsAsync(snippet.MessageNo);
+                    var detail = await NewsClient.Default.GetExternalNewsAsync(snippet.MessageNo, System.Threading.CancellationToken.None);
 
                     // Storing the fetched article means a later share or save of this snippet
                     // carries the full content instead of the short text.

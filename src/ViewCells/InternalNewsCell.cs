@@ -2,15 +2,8 @@ namespace POST.ViewCells {
     using System;
     
     
-    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute(@"C:\Kerja\PostMobileX\post-mobile-x 20210129_2 Tax StockInit Syariah Background\POST\POST\ViewCells\InternalNewsCell.xaml")]
     [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    public class InternalNewsCell : global::Xamarin.Forms.ViewCell {
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private global::Xamarin.Forms.StackLayout SaveButtonLabel;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private global::Xamarin.Forms.StackLayout SavedButtonLabel;
+    public partial class InternalNewsCell : global::Xamarin.Forms.ViewCell {
         
         public InternalNewsCell() {
             this.InitializeComponent();
@@ -66,13 +59,6 @@ namespace POST.ViewCells {
             // The share link is the host prefix joined straight onto FileName, so FileName must
             // begin with "/".
             await global::Xamarin.Forms.DependencyService.Get<POST.Services.IShareDialog>().ShowAsync(item.Title, item.Notes, "http://chart.example:8080" + item.FileName);
-        }
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private void InitializeComponent() {
-            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(InternalNewsCell));
-            SaveButtonLabel = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.StackLayout>(this, "SaveButtonLabel");
-            SavedButtonLabel = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.StackLayout>(this, "SavedButtonLabel");
         }
     }
 }

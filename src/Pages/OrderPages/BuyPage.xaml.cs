@@ -1,7 +1,3 @@
-using POST.Features;
-using POST.ModuleNonLogin.Utility;
-using POST.Redux;
-using POST.Refit;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using POST.CommonSrc;
 using POST.Models;
 using Redux;
-using POST.Redux;
 using POST.Views.MenuViews;
 using POST.Views.StockInfoViews;
 using POST.Util;

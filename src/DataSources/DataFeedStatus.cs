@@ -1,0 +1,9 @@
+namespace POST.DataSources
+{
+    public enum DataFeedStatus
+    {
+        Unconnected,
+        Connecting,
+        Connected
+    }
+}
