@@ -5,7 +5,6 @@ using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using POST.Models;
 using POST.Constants;
-using POST.State;
 
 namespace POST.Controls
 {
@@ -17,7 +16,8 @@ namespace POST.Controls
             set { SetValue(StockProperty, value); }
         }
         public static BindableProperty StockProperty =
-            BindableProperty.Create("Stock", typeof(Stock), typeof(CandlestickChart), default(Stock), BindingMode.OneWay);
+            BindableProperty.Create("Stock", typeof(Stock), typeof(CandlestickChart), default(Stock), BindingMode.OneWay,
+                propertyChanged: (bindable, oldValue, newValue) => ((CandlestickChart)bindable).InvalidateSurface());
 
         public StockChart StockChart
         {
@@ -25,7 +25,17 @@ namespace POST.Controls
             set { SetValue(StockChartProperty, value); }
         }
         public static BindableProperty StockChartProperty =
-            BindableProperty.Create("StockChart", typeof(StockChart), typeof(CandlestickChart), default(StockChart), BindingMode.OneWay);
+            BindableProperty.Create("StockChart", typeof(StockChart), typeof(CandlestickChart), default(StockChart), BindingMode.OneWay,
+                propertyChanged: (bindable, oldValue, newValue) =>
+                {
+                    // The store changes the chart in place, so each change of its bars redraws.
+                    var chart = (CandlestickChart)bindable;
+                    if (oldValue is StockChart oldChart) oldChart.CollectionChanged -= chart.StockChart_CollectionChanged;
+                    if (newValue is StockChart newChart) newChart.CollectionChanged += chart.StockChart_CollectionChanged;
+                    chart.InvalidateSurface();
+                });
+
+        private void StockChart_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) => InvalidateSurface();
 
         public StockChartTimeUnit TimeUnit
         {

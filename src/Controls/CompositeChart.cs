@@ -1,5 +1,4 @@
 using POST.Models;
-using POST.Utilities;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using System;
@@ -95,9 +94,14 @@ namespace POST.Controls
         {
             if (bindable is CompositeChart c)
             {
+                // The store changes the chart in place, so each change of its points redraws too.
+                if (oldValue is IndexChart oldChart) oldChart.CollectionChanged -= c.IndexChart_CollectionChanged;
+                if (newValue is IndexChart newChart) newChart.CollectionChanged += c.IndexChart_CollectionChanged;
                 c.InvalidateSurface();
             }
         }
+
+        private void IndexChart_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) => InvalidateSurface();
 
         protected override void OnPaintSurface(SKPaintSurfaceEventArgs e)
         {
@@ -149,11 +153,12 @@ namespace POST.Controls
 
             (var minPrice, var priceInterval) = CalculatePriceInterval();
 
-            // Grid, Open line, times and volume label go first. The price chart follows, then the
-            // price and low/high labels last, so the labels stay on top of the chart.
+            // Grid, Open line, times, volume bars and label go first. The price chart follows, then
+            // the price and low/high labels last, so the labels stay on top of the chart.
             DrawPriceLines(canvas, minPrice, priceInterval);
             DrawPreviousLine(canvas);
             DrawTimes(canvas);
+            DrawVolumeBars(canvas);
             DrawMaxVolume(canvas);
 
             switch (Store.ChartMode.GetState())
@@ -530,7 +535,7 @@ namespace POST.Controls
             {
                 _path.Rewind();
                 ToX(0, out var x);
-                ToY(Index.OHLC.Open, out var y);
+                ToY(IndexChart[0].Close, out var y);
                 _path.MoveTo(new SKPoint(x, y));
                 for (int i = 1; i < IndexChart.Count; i++)
                 {

@@ -7,7 +7,6 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using POST.Reduxs;
 using POST.Models;
 using POST.Services;
 using Rg.Plugins.Popup.Services;
@@ -51,12 +50,12 @@ namespace POST.Dialogs
 
         #region -- Overrides --
 
-        protected virtual Task OnAppearingAnimationEnd()
+        protected override Task OnAppearingAnimationEnd()
         {
             return Content.FadeTo(0.5, 250);
         }
 
-        protected virtual Task OnDisappearingAnimationBegin()
+        protected override Task OnDisappearingAnimationBegin()
         {
             return Content.FadeTo(1, 250);
         }
@@ -178,13 +177,13 @@ namespace POST.Dialogs
 
         void PickerBase_SelectedIndexChanged(object sender, System.EventArgs e)
         {
-            this.strBaseCode = this.PickerBase.SelectedItem.ToString();
+            this.strBaseCode = this.PickerBase.SelectedItem?.ToString();
             this.CalculateRate();
         }
 
         void PickerTarget_SelectedIndexChanged(object sender, System.EventArgs e)
         {
-            this.strTargetCode = this.PickerTarget.SelectedItem.ToString();
+            this.strTargetCode = this.PickerTarget.SelectedItem?.ToString();
             this.CalculateRate();
         }
 
@@ -201,7 +200,7 @@ namespace POST.Dialogs
 
         private void BtnChange_Clicked(object sender, System.EventArgs e)
         {
-            if (string.IsNullOrEmpty(this.strBaseCode) || string.IsNullOrEmpty(this.strTargetCode))
+            if (this.PickerBase.SelectedItem == null || this.PickerTarget.SelectedItem == null)
                 return;
 
             // The temporary is needed because the next assignment overwrites the base; each

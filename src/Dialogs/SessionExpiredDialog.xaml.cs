@@ -54,8 +54,9 @@ namespace POST.Dialogs
 
         async void btnOk_Clicked(object sender, EventArgs e)
         {
-            // Closes every open popup, this dialog included.
+            // Closes every open popup, this dialog included, and returns to the login page.
             CloseAllPopup();
+            MainPage.ShowLogin();
         }
     }
 }

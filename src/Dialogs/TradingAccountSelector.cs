@@ -2,12 +2,9 @@ namespace POST.Dialogs
 {
     using Plugin.Settings;
     using POST.Constants;
-    using POST.DataSources.AthenaMessages.Requests;
     using POST.DataSources.AthenaMessages.Responses;
-    using POST.DataSources.FirebaseMessages;
     using POST.Models;
     using POST.Services;
-    using POST.Styling;
     using Redux;
 
     using Rg.Plugins.Popup.Animations;

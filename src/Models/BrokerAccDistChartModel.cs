@@ -4,6 +4,7 @@ using System.Linq;
 using OxyPlot;
 using OxyPlot.Series;
 using OxyPlot.Axes;
+using OxyPlot.Legends;
 
 namespace POST.Models
 {
@@ -753,6 +754,44 @@ namespace POST.Models
 
             return plotModel;
         }
+        #endregion
+
+        #region OxyPlot 2.2
+
+        // OxyPlot 2.2 has no ColumnSeries or ColumnItem and keeps the legend settings on a Legend;
+        // these give the old names the same look on the served API.
+        class ColumnSeries : BarSeries
+        {
+            // A BarSeries draws columns when its value (X) axis is the left one and its category
+            // (Y) axis the bottom one.
+            protected override void EnsureAxes()
+            {
+                foreach (var axis in PlotModel.Axes)
+                    axis.Key = axis is CategoryAxis ? "Category" : "Value";
+                XAxisKey = "Value";
+                YAxisKey = "Category";
+                base.EnsureAxes();
+            }
+        }
+
+        class ColumnItem : BarItem
+        {
+            public ColumnItem(double value) : base(value) { }
+        }
+
+        public class PlotModel : OxyPlot.PlotModel
+        {
+            private readonly Legend _legend = new Legend();
+
+            public PlotModel() => Legends.Add(_legend);
+
+            public LegendPlacement LegendPlacement { set => _legend.LegendPlacement = value; }
+            public LegendPosition LegendPosition { set => _legend.LegendPosition = value; }
+            public LegendOrientation LegendOrientation { set => _legend.LegendOrientation = value; }
+            public double LegendBorderThickness { set => _legend.LegendBorderThickness = value; }
+            public OxyColor LegendTextColor { set => _legend.LegendTextColor = value; }
+        }
+
         #endregion
     }
 }

@@ -1,12 +1,7 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using POST.Entities;
-using POST.Enums;
-using POST.Interfaces;
-using POST.Strings;
 using POST.ViewCells;
-using POST.PopUps;
 using Rg.Plugins.Popup.Services;
 using Redux;
 
@@ -46,6 +41,14 @@ namespace POST.Pages
         private Button BuyButton;
         private Button SellButton;
 
+        /// <summary>
+        /// Nested state holder for this page; it declares no members, so it currently carries no
+        /// per-client data.
+        /// </summary>
+        private class ClientState
+        {
+        }
+
         public RunningTradePage()
         {
             InitializeComponent();
@@ -58,10 +61,8 @@ namespace POST.Pages
             Column3.Width = new GridLength(0.6, GridUnitType.Star);
             Column4.Width = new GridLength(0.6, GridUnitType.Star);
             Column5.Width = new GridLength(0.5, GridUnitType.Star);
-            // Absolute units, so these two columns get 0.3 device units rather than the 30 set in
-            // InitializeComponent.
-            Column6.Width = new GridLength(0.3, GridUnitType.Absolute);
-            Column7.Width = new GridLength(0.3, GridUnitType.Absolute);
+            Column6.Width = new GridLength(0.3, GridUnitType.Star);
+            Column7.Width = new GridLength(0.3, GridUnitType.Star);
         }
         protected override void OnAppearing()
         {
@@ -92,7 +93,8 @@ namespace POST.Pages
                 return value;
             // Page resources win over application resources; the application indexer throws if the
             // key exists in neither.
-            return Application.Current.Resources[key];
+            value = Application.Current.Resources[key];
+            return value is OnPlatform<string> font ? (string)font : value;
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using POST.DataSources.DataFeedMessages;
 using POST.DataSources.DataFeedRequests;
 using POST.Models;
 using POST.Pages.StockPages;
-using POST.Properties;
 using POST.Views;
 using POST.Views.StockViews;
 using System;

@@ -5,7 +5,6 @@ using POST.Constants;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using POST.Redux.Commands;
 
 namespace POST.ViewCells
 {
@@ -108,6 +107,13 @@ namespace POST.ViewCells
             base.OnDisappearing();
         }
 
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+            // A recycled cell gets its new row here without appearing again.
+            OnAppearing();
+        }
+
         /// <summary>
         /// Fills one order-book row. A null price on either side hides that side. Volume bars are
         /// scaled against maxVolume.
@@ -116,11 +122,11 @@ namespace POST.ViewCells
         {
             // The level's own volumes can exceed the stored maximum, so the maximum is lifted to
             // cover them. This keeps the bar at or under 100% of the cell.
-            if (maxVolume < (decimal)orderBookLevel.BidVolume)
+            if (maxVolume < orderBookLevel.BidVolume)
             {
                 maxVolume = (decimal)orderBookLevel.BidVolume;
             }
-            if (maxVolume < (decimal)orderBookLevel.AskVolume)
+            if (maxVolume < orderBookLevel.AskVolume)
             {
                 maxVolume = (decimal)orderBookLevel.AskVolume;
             }
@@ -168,8 +174,9 @@ namespace POST.ViewCells
 
                 // Bar share of the row as a percentage of the largest volume; e.g. bid 250 against
                 // max 1,000 gives 25, so bar and spacer get stars 25:75. maxVolume was raised
-                // above to at least this level's own volumes, so bidf never exceeds 100.
-                var bidf = ((decimal)orderBookLevel.BidVolume / maxVolume) * 100m;
+                // above to at least this level's own volumes, so bidf never exceeds 100; a zero
+                // maximum gives no bar.
+                var bidf = maxVolume > 0 ? ((decimal)orderBookLevel.BidVolume / maxVolume) * 100m : 0;
 
                 var bidBarWidth = (double)bidf;
                 // The Max clamp keeps the spacer from going negative. When bidf is exactly 100 the
@@ -231,7 +238,7 @@ namespace POST.ViewCells
 
                 // Same share computation as the bid side; e.g. ask 600 against max 1,200 gives 50,
                 // so the bar and spacer each get 50 stars.
-                var askf = ((decimal)orderBookLevel.AskVolume / maxVolume) * 100m;
+                var askf = maxVolume > 0 ? ((decimal)orderBookLevel.AskVolume / maxVolume) * 100m : 0;
 
                 var askBarWidth = (double)askf;
                 var askSpacerWidth = Math.Max((double)(100m - askf), 0);

@@ -2,6 +2,8 @@ using POST.Models.Primitives;
 
 namespace POST.ViewCells
 {
+    public delegate void OrderButtonEventHandler(object sender, OrderButtonEventArgs e);
+
     /// <summary>
     /// Event payload for an order-button press; Price is fixed at construction.
     /// </summary>

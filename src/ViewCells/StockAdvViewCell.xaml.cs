@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using POST.Models;
 using POST.Models.Primitives;
-using POST.Screens;
 using POST.Constants;
 
 namespace POST.ViewCells
@@ -83,8 +82,8 @@ namespace POST.ViewCells
                 }
 
                 // Bar share in percent. With BidVolume 250 and maxVolume 1000, the bar gets 25 and
-                // the spacer gets 75.
-                decimal tempBidBarWidth = ((decimal)orderBookLevel.BidVolume / maxVolume) * 100;
+                // the spacer gets 75. A zero maximum gives no bar.
+                decimal tempBidBarWidth = maxVolume > 0 ? ((decimal)orderBookLevel.BidVolume / maxVolume) * 100 : 0;
                 double bidBarWidth = (double)tempBidBarWidth;
                 // Clamped at zero so the spacer never gets a negative width.
                 double bidSpacerWidth = (double)Math.Max((100 - tempBidBarWidth), 0);
@@ -93,10 +92,9 @@ namespace POST.ViewCells
                 // returns.
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    // Bid widths are absolute units, so 25 means 25 units and not a share of the
-                    // column. A zero width falls back to Auto.
-                    BidVolumeBar.Width = bidBarWidth > 0 ? new GridLength(bidBarWidth, GridUnitType.Absolute) : new GridLength(1, GridUnitType.Auto);
-                    BidVolumeSpacer.Width = bidSpacerWidth > 0 ? new GridLength(bidSpacerWidth, GridUnitType.Absolute) : new GridLength(1, GridUnitType.Auto);
+                    // Star weights as on the ask side; a zero weight falls back to 1 absolute unit.
+                    BidVolumeBar.Width = bidBarWidth > 0 ? new GridLength(bidBarWidth, GridUnitType.Star) : new GridLength(1, GridUnitType.Absolute);
+                    BidVolumeSpacer.Width = bidSpacerWidth > 0 ? new GridLength(bidSpacerWidth, GridUnitType.Star) : new GridLength(1, GridUnitType.Absolute);
                 });
             }
             else
@@ -131,7 +129,7 @@ namespace POST.ViewCells
                     AskPriceLabel.TextColor = Color.White;
                 }
 
-                decimal tempAskBarWidth = ((decimal)orderBookLevel.AskVolume / maxVolume) * 100;
+                decimal tempAskBarWidth = maxVolume > 0 ? ((decimal)orderBookLevel.AskVolume / maxVolume) * 100 : 0;
                 double askBarWidth = (double)tempAskBarWidth;
                 double askSpacerWidth = (double)Math.Max((100 - tempAskBarWidth), 0);
                 Device.BeginInvokeOnMainThread(() =>

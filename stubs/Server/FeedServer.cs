@@ -14,7 +14,7 @@ public sealed class FeedServer : IDisposable
     {
         StockInit = 1, StockInitEnd = 2, StockQuote = 3, IndexQuote = 4, Broker = 5, BrokerEnd = 6, BrokerQuote = 7, OrderBook = 8,
         RunningTrade = 10, StockChart = 11, StockChartEnd = 12, IndexChart = 13, RegionalIndex = 15, RegionalIndexEnd = 16,
-        Currency = 17, CurrencyEnd = 18, StockSummary = 19,
+        Currency = 17, CurrencyEnd = 18, StockSummary = 19, OrderTracking = 20, StockAdvertisement = 21,
     }
 
     enum Req : byte
@@ -23,6 +23,7 @@ public sealed class FeedServer : IDisposable
         SubscribeAllStockQuotes = 6, UnsubscribeAllStockQuotes = 7, BrokerInit = 8, IndexChartInit = 9,
         SubscribeIndexChartQuote = 10, UnsubscribeIndexChartQuote = 11, SubscribeOrderBook = 12,
         SubscribeRunningTrade = 13, CurrencyInit = 14, RegionalIndexInit = 15, SubscribeStockSummary = 16, StockChartInit = 17,
+        SubscribeStockAdvertisement = 18, SubscribeOrderTracking = 19,
     }
 
     /// <summary>What one connection asked for.</summary>
@@ -30,7 +31,9 @@ public sealed class FeedServer : IDisposable
     {
         public TcpClient Client;
         public bool AllIndices, AllStocks, Brokers, RunningTrade;
-        public readonly HashSet<string> Stocks = new(), Books = new(), Summaries = new(), IndexCharts = new();
+        public readonly HashSet<string> Stocks = new(), Books = new(), Summaries = new(), IndexCharts = new(), Adverts = new();
+        public readonly Dictionary<string, string> Charts = new();   // stock code: time unit of its live bars
+        public readonly HashSet<string> Trackings = new(), SentTracking = new();   // tracking codes; the rows sent of them
 
         public void Send(IEnumerable<byte[]> frames)
         {
@@ -173,8 +176,17 @@ public sealed class FeedServer : IDisposable
                 frames.AddRange(stock.BrokerFlows.Keys.Select(b => Summary(stock, b)));
                 break;
             case Req.StockChartInit when stock != null && f.Count == 3:
+                c.Charts[stock.Code] = f[2];
                 frames.AddRange((f[2] == "Day" ? stock.DayBars : stock.MinuteBars).Select(b => Chart(Msg.StockChart, stock.Code, b)));
                 frames.Add(new Frame(Msg.StockChartEnd).Str(stock.Code));
+                break;
+            case Req.SubscribeStockAdvertisement when stock != null:
+                c.Adverts.Add(stock.Code);
+                frames.AddRange(Adverts(stock));
+                break;
+            case Req.SubscribeOrderTracking when f.Count == 1:
+                c.Trackings.Add(f[0]);
+                frames.AddRange(Tracking(c, f[0]));
                 break;
             case Req.BrokerInit:
                 c.Brokers = true;
@@ -224,6 +236,7 @@ public sealed class FeedServer : IDisposable
             byte[] running = new Frame(Msg.RunningTrade).Str(trade.StockCode).Byte(0).Str(trade.Time.ToString("HH:mm:ss", CultureInfo.InvariantCulture)).Str(trade.Board).I32(trade.Previous).I32(trade.Price)
                 .I64(trade.Lots).Str(trade.BuyerCode).Str(trade.BuyerType).Str(trade.SellerCode).Str(trade.SellerType).Str("");
             var summaries = new[] { Summary(stock, trade.BuyerCode), Summary(stock, trade.SellerCode) };
+            var adverts = Adverts(stock);
             var brokerQuotes = new[] { trade.BuyerCode, trade.SellerCode }.Select(b => _market.Brokers[b])
                 .SelectMany(b => new[] { "RG", "ALL" }.Select(m => (byte[])new Frame(Msg.BrokerQuote).Str(b.Code).Str(m)
                     .I64(b.Flow.BuyFrequency).I64(b.Flow.BuyVolume).I64(b.Flow.BuyValue).I64(b.Flow.SellFrequency).I64(b.Flow.SellVolume).I64(b.Flow.SellValue))).ToList();
@@ -235,7 +248,10 @@ public sealed class FeedServer : IDisposable
                 if (c.Books.Contains(stock.Code)) frames.AddRange(book);
                 if (c.RunningTrade) frames.Add(running);
                 if (c.Summaries.Contains(stock.Code)) frames.AddRange(summaries);
+                if (c.Adverts.Contains(stock.Code)) frames.AddRange(adverts);
+                if (c.Charts.TryGetValue(stock.Code, out var unit)) frames.Add(Chart(Msg.StockChart, stock.Code, (unit == "Day" ? stock.DayBars : stock.MinuteBars)[^1]));
                 if (c.Brokers) frames.AddRange(brokerQuotes);
+                foreach (var code in c.Trackings) frames.AddRange(Tracking(c, code));
                 foreach (var code in c.IndexCharts)
                     if (_market.Indices.TryGetValue(code, out var index) && index.MinuteBars.Count > 0)
                         frames.Add(Chart(Msg.IndexChart, index.Code, index.MinuteBars[^1]));
@@ -277,6 +293,15 @@ public sealed class FeedServer : IDisposable
             frame.I64(flow.BuyValue).I64(flow.BuyVolume).I64(flow.BuyFrequency).I64(flow.SellValue).I64(flow.SellVolume).I64(flow.SellFrequency);
         return frame;
     }
+
+    /// <summary>Each broker's advertisement of the stock on the negotiated board; volume 0 once withdrawn.</summary>
+    static List<byte[]> Adverts(StockState s) =>
+        s.Adverts.Select(a => (byte[])new Frame(Msg.StockAdvertisement).Str(s.Code).Str("NG").Str(a.Value.Side).I32(a.Value.Price).I64(a.Value.Volume).Str(a.Key)).ToList();
+
+    /// <summary>The tracking code's rows (orders of the trading server) that the connection has not been sent as they are now.</summary>
+    List<byte[]> Tracking(Connection c, string code) =>
+        TradingApi.Tracking(_market, code).Select(r => (byte[])new Frame(Msg.OrderTracking).Str(code).I64(r.OrderNo).Time(r.Time).Str(r.Status).I64(r.Volume).I64(r.Remaining))
+            .Where(frame => c.SentTracking.Add(Convert.ToBase64String(frame))).ToList();
 
     static byte[] Chart(Msg type, string code, Bar b) => new Frame(type).Str(code).Time(b.Time).Dec(b.Open).Dec(b.High).Dec(b.Low).Dec(b.Close).I64(b.Volume);
 

@@ -24,6 +24,7 @@ public sealed class StockState
     public readonly Flow Foreign = new(), Domestic = new();
     public readonly Dictionary<string, (Flow D, Flow F)> BrokerFlows = new();   // per broker code: domestic and foreign
     public SortedDictionary<decimal, BookLevel> Bids = new(), Offers = new();
+    public readonly Dictionary<string, (string Side, decimal Price, long Volume)> Adverts = new();   // negotiated board, per broker code
     public long LastLots;
 }
 
@@ -225,6 +226,7 @@ public sealed partial class Market : IDisposable
         buyer.Flow.Add(true, shares, value);
         seller.Flow.Add(false, shares, value);
         Rebook(stock, price);
+        Advertise(stock, brokers: new[] { buyer.Code, seller.Code }, price);
         foreach (var index in Indices.Values.Where(i => i.SectorId == 0 || i.SectorId == stock.SectorId))
         {
             decimal last = Math.Round(index.Previous * Members(index).Sum(s => (s.Last == 0 ? s.Previous : s.Last) * s.TotalShares) / index.BaseCap, 4);
@@ -236,6 +238,19 @@ public sealed partial class Market : IDisposable
             AddToBars(index.MinuteBars, now.AddTicks(-(now.Ticks % TimeSpan.TicksPerMinute)), last, shares);
         }
         return trade;
+    }
+
+    /// <summary>Now and then one of the trade's brokers advertises the stock near the price, or withdraws its advertisement (volume 0).</summary>
+    void Advertise(StockState stock, string[] brokers, decimal price)
+    {
+        var broker = brokers[_random.Next(2)];
+        if (stock.Adverts.TryGetValue(broker, out var old) && old.Volume > 0)
+            stock.Adverts[broker] = _random.Next(3) == 0 ? (old.Side, old.Price, 0) : old;
+        else if (_random.Next(2) == 0)
+        {
+            var bid = _random.Next(2) == 0;
+            stock.Adverts[broker] = (bid ? "Bid" : "Offer", price + (bid ? -1 : 1) * Tick(price) * _random.Next(0, 5), stock.SharesPerLot * _random.Next(100, 5000));
+        }
     }
 
     static void AddToBars(List<Bar> bars, DateTime time, decimal price, decimal volume)

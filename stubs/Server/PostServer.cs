@@ -6,11 +6,13 @@ public sealed class PostServer : IDisposable
     public Market Market { get; }
     public FeedServer Feed { get; }
     public HttpServer Http { get; }
+    public TradingApi.State Trading { get; }
     public string HttpUrl => $"http://127.0.0.1:{Http.Port}";
     public string FeedEndpoint => $"127.0.0.1:{Feed.Port}";
 
-    PostServer(Market market, FeedServer feed, HttpServer http)
+    PostServer(Market market, FeedServer feed, HttpServer http, TradingApi.State trading)
     {
+        Trading = trading;
         Market = market;
         Feed = feed;
         Http = http;
@@ -25,10 +27,11 @@ public sealed class PostServer : IDisposable
         var feed = new FeedServer(market, feedPort);
         // Each area of the HTTP API registers its handlers here.
         DataApi.Register(http, market);
+        var trading = TradingApi.Register(http, market, dataDir);
         http.Start();
         feed.Start();
         market.Start();
-        return new PostServer(market, feed, http);
+        return new PostServer(market, feed, http, trading);
     }
 
     public void Dispose()

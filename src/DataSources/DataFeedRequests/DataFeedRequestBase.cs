@@ -35,5 +35,7 @@ namespace POST.DataSources.DataFeedRequests
         SubscribeAllStockQuotes = 6, UnsubscribeAllStockQuotes = 7, BrokerInit = 8, IndexChartInit = 9,
         SubscribeIndexChartQuote = 10, UnsubscribeIndexChartQuote = 11, SubscribeOrderBook = 12,
         SubscribeRunningTrade = 13, CurrencyInit = 14, RegionalIndexInit = 15, SubscribeStockSummary = 16, StockChartInit = 17,
+        SubscribeStockAdvertisement = 18,
+        SubscribeOrderTracking = 19,
     }
 }

@@ -1,9 +1,7 @@
 using System;
 using Plugin.Settings;
 using POST.Models;
-using POST.ViewModels;
-using POST.ViewModels.RunningTrade;
-using Store;
+using static POST.Stores.Store;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

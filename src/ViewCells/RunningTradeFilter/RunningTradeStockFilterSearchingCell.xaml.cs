@@ -1,7 +1,7 @@
 using POST.Constants;
 using POST.Models;
 using POST.Services;
-using POST.Store;
+using static POST.Stores.Store;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,154 +1,160 @@
-using POST.ModelViews;
-using Syncfusion.Licensing;
 using System;
-using System.Collections.ObjectModel;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
-using POST.CommonSrc;
+using POST.DataSources;
+using POST.Dialogs;
 using POST.Models;
+using POST.Pages;
+using POST.ViewCells;
 using Redux;
-using POST.Views.MenuViews;
-using POST.Views.StockInfoViews;
-using POST.Util;
 using Plugin.Settings;
+using Rg.Plugins.Popup.Services;
 
 using Xamarin.Forms;
-using SelravioSyariahTablet.CommonSrc;
 
 namespace POST.Views.MarketViews
 {
-    public partial class MarketMoversView : ContentView, IContentView
+    public partial class MarketMoversView : ContentView
 
     {
+        // The categories of grdPicker and the figure each ranks its movers by, highest first.
+        static readonly (string Name, Func<Stock, decimal?> Figure)[] Categories =
+        {
+            ("Top Gainers", stock => stock.ChangePercent),
+            ("Top Losers", stock => -stock.ChangePercent),
+            ("Most Active by Value", stock => stock.Magnitudes?.Value),
+            ("Most Active by Volume", stock => stock.Magnitudes?.Volume.Value),
+            ("Most Active by Frequency", stock => stock.Magnitudes?.Frequency),
+        };
+        const int MOVERS = 20;
 
-        RootPage rootPage;
-        MainPage mainPage;
+        readonly Picker pickerCategory = new Picker { Title = "Category", ItemsSource = Categories.Select(c => c.Name).ToList(), SelectedIndex = 0 };
+        readonly DataTemplate compactTemplate;
+        readonly ICollection<IDisposable> _observers = new List<IDisposable>();
+
         public MarketMoversView()
         {
             InitializeComponent();
-            // This assumes the app's main page is a TabbedPagePOST whose first child is a
-            // MainPage; any other layout fails with a cast error here.
-            rootPage = ((MainPage)((TabbedPagePOST)App.Current.MainPage).Children[0]).rootPage;
-            mainPage = (MainPage)((TabbedPagePOST)App.Current.MainPage).Children[0];
-
-            grdMarketMover.BackgroundColor = AppDelegate.BackgroundColor;
-            if (DataViewModel.marketMoversView != null)
-            {
-                imgNeverShowAgain.Source = DataViewModel.marketMoversView.CheckNeverShowAgain;
-            }
-            SfSimpleGridViewStyle = new StockGridView.SfSimpleGridViewStyle();
-            GenerateGridMarketmover(DataViewModel.marketMoversView);
+            compactTemplate = MarketMoversListView.ItemTemplate;
+            pickerCategory.SelectedIndexChanged += (sender, e) => ShowMovers();
+            grdPicker.Children.Add(pickerCategory);
+            layoutHelp.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(HideHelp) });
         }
 
-        public async void GetMarket()
+        public void OnAppearing()
         {
-            // A previous request that ended in StateFlow.Error blocks new fetches here; only the
-            // alert is shown and Status stays Error.
-            if (GlobalVar.Status == StateFlow.Error)
+            // Both stores push their state at once; StockById again on each batch of quotes.
+            _observers.Add(Store.MarketMoversViewMode.Subscribe(SetViewMode));
+            _observers.Add(Store.StockById.Subscribe(stockById => ShowMovers()));
+            LoadMarktMover();
+        }
+
+        public void OnDisappearing()
+        {
+            foreach (var observer in _observers)
+                observer.Dispose();
+            _observers.Clear();
+        }
+
+        /// <summary>
+        /// The movers of the chosen category: the stocks with a figure above zero, by that figure.
+        /// </summary>
+        void ShowMovers()
+        {
+            var figure = Categories[pickerCategory.SelectedIndex].Figure;
+            var chosen = MarketMoversListView.SelectedItem;
+            var movers = Store.StockById.GetState().Values.Where(stock => figure(stock) > 0).OrderByDescending(figure).Take(MOVERS).ToList();
+            // The cells fill their labels when they appear, so new rows show the new prices.
+            MarketMoversListView.ItemsSource = movers;
+            MarketMoversListView.SelectedItem = movers.Contains(chosen) ? chosen : null;
+        }
+
+        /// <summary>
+        /// Simple (List) rows are CompactStockCells under the column header; detailed (Grid) rows
+        /// are StockCells.
+        /// </summary>
+        void SetViewMode(ViewMode viewMode)
+        {
+            bool detailed = viewMode == ViewMode.Grid;
+            MarketMoversListView.ItemTemplate = detailed ? new DataTemplate(() => new StockCell(StockCell_SingleTap, StockCell_LongPress)) : compactTemplate;
+            MarketMoversListView.RowHeight = detailed ? 62 : 35;
+            RowHeader.Height = detailed ? 0 : 25;
+            GridRowHeader.IsVisible = !detailed;
+            ShowMovers();
+        }
+
+        async void StockCell_SingleTap(object sender, StockCellEventArgs e)
+        {
+            // The stock page shows the most recent stock.
+            Store.RecentStockIds.AddStock(e.Stock.Id);
+            await MainPage.NavigationPage.PushAsync(new StockPage());
+        }
+
+        // A long press chooses the stock for BUY and SELL.
+        void StockCell_LongPress(object sender, StockCellEventArgs e) => MarketMoversListView.SelectedItem = e.Stock;
+
+        void BuyButton_Clicked(object sender, EventArgs e) => OpenOrderDialog(OrderAction.Buy);
+
+        void SellButton_Clicked(object sender, EventArgs e) => OpenOrderDialog(OrderAction.Sell);
+
+        async void OpenOrderDialog(OrderAction action)
+        {
+            if (!(MarketMoversListView.SelectedItem is Stock stock))
             {
-                await rootPage.DisplayAlert("Notification", rootPage.informationMessage, "Ok");
+                DependencyService.Get<Services.IToastMessage>().Show("Hold a stock to choose it.");
+                return;
             }
+            if (Store.AthenaSession.GetState()?.BrokerAccountId == null)
+                await PopupNavigation.Instance.PushAsync(new TradingAccountSelector());
+            if (Store.AthenaSession.GetState()?.BrokerAccountId == null)
+                return;
+            if (stock.OpenOrPrevious.HasValue && stock.SharesPerLot.HasValue)
+                await PopupNavigation.Instance.PushAsync(new OrderDialog(action, stock.Id, stock.OpenOrPrevious.Value, stock.LastOrPrevious.Value, false, stock.SharesPerLot.Value));
             else
-            {
-                GlobalVar.StateViewMarket = StateMarket.MarketMovers;
-                GlobalVar.Status = StateFlow.Loading;
-                // FeedMarket fills GlobalVar.HistoryMarket, which every branch below reads, so the
-                // result is shared global state rather than a return value.
-                await GlobalVar.post.FeedMarket(GlobalVar.CurrPort.ClientID, GlobalVar.MarketMoverCategories);
-                if (GlobalVar.HistoryMarket.ResultCode == Models.CommonSrc.ErrorType.Success)
-                {
-                    // An empty or null data list leaves the previous rows and grid data untouched
-                    // instead of clearing them.
-                    if (GlobalVar.HistoryMarket.marketmovers.data?.Count > 0)
-                    {
-                        if (GlobalVar.listOfMarketMovers.Count > 0)
-                            GlobalVar.listOfMarketMovers?.Clear();
+                DependencyService.Get<Services.IToastMessage>().Show("Can't place order right now.");
+        }
 
-                        for (int n = 0; n < GlobalVar.HistoryMarket.marketmovers.data.Count; n++)
-                        {
+        void HideHelp()
+        {
+            layoutHelp.IsVisible = false;
+            if (switchNeverShowAgain.IsToggled)
+                CrossSettings.Current.AddOrUpdateValue("FirstShowMarketMoversView", true);
+        }
 
-                            MarketMovers mm = new MarketMovers();
-                            mm.Change = GlobalVar.HistoryMarket.marketmovers.data[n].Change;
-                            mm.High = GlobalVar.HistoryMarket.marketmovers.data[n].High;
-                            mm.Last = GlobalVar.HistoryMarket.marketmovers.data[n].Last;
-                            mm.Low = GlobalVar.HistoryMarket.marketmovers.data[n].Low;
-                            mm.Max_Bid = GlobalVar.HistoryMarket.marketmovers.data[n].Max_Bid;
-                            mm.Min_Ask = GlobalVar.HistoryMarket.marketmovers.data[n].Min_Ask;
-                            mm.Next_Queue_Finger_Info = GlobalVar.HistoryMarket.marketmovers.data[n].Next_Queue_Finger_Info;
-                            mm.Open = GlobalVar.HistoryMarket.marketmovers.data[n].Open;
-                            mm.PctChange = GlobalVar.HistoryMarket.marketmovers.data[n].PctChange;
-                            mm.Prev = GlobalVar.HistoryMarket.marketmovers.data[n].Prev;
-                            mm.Price = GlobalVar.HistoryMarket.marketmovers.data[n].Price;
-                            mm.Publication_Date = GlobalVar.HistoryMarket.marketmovers.data[n].Publication_Date;
-                            mm.Quote_Count = GlobalVar.HistoryMarket.marketmovers.data[n].Quote_Count;
-                            mm.StockID = GlobalVar.HistoryMarket.marketmovers.data[n].StockID;
-                            mm.Volume = GlobalVar.HistoryMarket.marketmovers.data[n].Volume;
-                            GlobalVar.listOfMarketMovers.Add(mm);
-                        }
-
-                        SfSimpleGridViewStyle.RefreshSfSimpleGridView();
-                        // The grid gets a fresh collection, so later changes to listOfMarketMovers
-                        // do not show until the next fetch.
-                        SfSimpleGridViewStyle.Data = new ObservableCollection<StockSimple>(GlobalVar.listOfMarketMovers.Select(items => new StockSimple(items)));
-
-                    }
-                }
-                else if (GlobalVar.HistoryMarket.ResultCode == Models.CommonSrc.ErrorType.WebMethodError || GlobalVar.HistoryMarket.ResultCode == Models.CommonSrc.ErrorType.UnknownError)
-                {
-                    await mainPage.DisplayAlert("Notification", GlobalVar.HistoryMarket.ResultDescription, "Ok");
-                }
-                else if (GlobalVar.HistoryMarket.ResultCode == Models.CommonSrc.ErrorType.GpbInvalidSession)
-                {
-                    await rootPage.DisplayAlert("Notification", GlobalVar.HistoryMarket.ResultDescription, "Ok");
-                    // SelectedItem is set to null first so that choosing the login item fires a
-                    // selection change even if it was already selected.
-                    rootPage.tvMenu.SelectedItem = null;
-                    rootPage.tvMenu.SelectedItem = ((MenuItem)((MenuList)rootPage.tvMenu.ItemsSource).Where
-                        (x => x.PageName == PageNamefromMenu.MenuLogin.ToString()).FirstOrDefault());
-                }
-                else
-                {
-                    await rootPage.DisplayAlert("Notification", GlobalVar.HistoryMarket.ResultDescription, "Ok");
-                }
-
-                // Status is set to Done on every non-error path, including failed results, so
-                // later refreshes are not blocked.
-                GlobalVar.Status = StateFlow.Done;
-
-            }
-
+        /// <summary>
+        /// Asks the feed for the stock list (when due) and for every stock's quotes, which keep
+        /// Store.StockById and so the movers live.
+        /// </summary>
+        public async Task GetMarket()
+        {
+            await DataFeedClient.StateManager.Current.RequestStockInitAsync();
+            await DataFeedClient.StateManager.Current.SubscribeToAllStocksAsync(true);
         }
 
         private async void MarketMoversListView_Refreshing(object sender, EventArgs e)
         {
-            await LoadMarktMover();
-            // The spinner is cleared once LoadMarktMover returns, which can be before GetMarket
-            // has finished, so it may stop before new rows appear.
+            await GetMarket();
             MarketMoversListView.IsRefreshing = false;
         }
 
         public async Task LoadMarktMover()
         {
-            // GetMarket is async void and is not awaited, so the help overlay below starts while
-            // the feed request is still running, and LoadMarktMover can return before the list is
-            // filled.
-            GetMarket();
+            await GetMarket();
 
+            // The help shows until it is dismissed with "never show again" on (HideHelp).
             if (!CrossSettings.Current.Contains("FirstShowMarketMoversView"))
             {
+                layoutHelp.IsVisible = true;
                 grdFrameStockSimple.IsVisible = true;
                 imgTapToSeeDetailsSimple.IsVisible = true;
-                // Only on first run, when the setting key is absent, this holds the overlay for
-                // 9222 ms, which also delays clearing the pull-to-refresh spinner by that long.
+                // The hint on the simple row shows for 9222 ms.
                 await Task.Delay(9222);
                 if (grdFrameStockSimple.IsVisible)
                     grdFrameStockSimple.IsVisible = false;
                 if (imgTapToSeeDetailsSimple.IsVisible)
                     imgTapToSeeDetailsSimple.IsVisible = false;
-
-                // Writing the key after the delay means that if this view is dropped during the
-                // wait, the hint shows again on the next load.
-                CrossSettings.Current.AddOrUpdateValue("FirstShowMarketMoversView", true);
             }
         }
 

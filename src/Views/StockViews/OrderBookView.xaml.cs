@@ -202,7 +202,15 @@ namespace POST.Views.StockViews
             return client;
         }
 
-        private async void OrderBookLevelCell_BuyClicked(object sender, OrderButtonEventArgs e)
+        private void OrderBookLevelCell_BuyClicked(object sender, OrderButtonEventArgs e) => OpenOrderDialog(Navigation, OrderAction.Buy, StockId, e.Price);
+
+        private void OrderBookLevelCell_SellClicked(object sender, OrderButtonEventArgs e) => OpenOrderDialog(Navigation, OrderAction.Sell, StockId, e.Price);
+
+        /// <summary>
+        /// BUY and SELL of the stock views. Without a price the order starts at the last price,
+        /// marked unsure so the first quote sets it.
+        /// </summary>
+        public static async void OpenOrderDialog(INavigation navigation, OrderAction action, StockId? stockId, Price price)
         {
             // Gives the user a chance to pick an account; checking again after the popup closes
             // stops the order if none was chosen.
@@ -214,39 +222,11 @@ namespace POST.Views.StockViews
             var stockById = Store.StockById.GetState();
             if (stockById is object)
             {
-                if (StockId != null && stockById.TryGetValue(StockId.Value, out var stock))
+                if (stockId != null && stockById.TryGetValue(stockId.Value, out var stock))
                 {
                     // Throws if the stock has no open or previous price or no lot size.
-                    var orderDialog = new OrderDialog(OrderAction.Buy, StockId.Value, stock.OpenOrPrevious.Value, (decimal)e.Price, false, stock.SharesPerLot.Value);
-                    await Navigation.PushPopupAsync(orderDialog);
-                }
-                else
-                {
-                    DependencyService.Get<Services.IToastMessage>().Show("Can't place order right now.");
-                }
-            }
-            else
-            {
-                DependencyService.Get<Services.IToastMessage>().Show("Can't place order right now.");
-            }
-        }
-
-        private async void OrderBookLevelCell_SellClicked(object sender, OrderButtonEventArgs e)
-        {
-            if (Store.AthenaSession.GetState()?.BrokerAccountId == null)
-                await PopupNavigation.Instance.PushAsync(new TradingAccountSelector());
-            if (Store.AthenaSession.GetState()?.BrokerAccountId == null)
-                return;
-
-            var stockById = Store.StockById.GetState();
-            if (stockById is object)
-            {
-                if (StockId != null && stockById.TryGetValue(StockId.Value, out var stock))
-                {
-                    // Same checks as Buy; throws if the open-or-previous price or lot size is
-                    // missing.
-                    var orderDialog = new OrderDialog(OrderAction.Sell, StockId.Value, stock.OpenOrPrevious.Value, (decimal)e.Price, false, stock.SharesPerLot.Value);
-                    await Navigation.PushPopupAsync(orderDialog);
+                    var orderDialog = new OrderDialog(action, stockId.Value, stock.OpenOrPrevious.Value, price != null ? (decimal)price : stock.LastOrPrevious.Value, price == null, stock.SharesPerLot.Value);
+                    await navigation.PushPopupAsync(orderDialog);
                 }
                 else
                 {

@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
-using POST.Commons;
-using POST.CustomControls.SegmentedControl;
+using Plugin.Settings;
+using POST.DataSources;
+using POST.DataSources.DataFeedMessages;
+using POST.DataSources.DataFeedRequests;
+using POST.Models;
 using POST.ViewCells;
-using Redux;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -13,11 +17,9 @@ namespace POST.Views.StockViews
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OrderBookViewType2 : ContentView, IContentView_Stock
     {
-        /// <summary>
-        /// This holds the only finder view placed in grdMarketMover, and it is null before the
-        /// first tap.
-        /// </summary>
-        FinderPointView findingPointView = null;
+        const string keyIsOrderBookTappedByUser = "IsOrderBookTappedByUser";
+        private readonly DataFeedClientStateManager<ClientState> _clientStateManager;
+        private readonly ICollection<IDisposable> _observers = new List<IDisposable>();
 
         Grid grdMarketMover;
         ListView OrderBookListViewType2;
@@ -27,6 +29,8 @@ namespace POST.Views.StockViews
         Label lblAskVolSum;
         RelativeLayout layoutHelp;
         Frame FrameBidPriceHelp;
+        Label lblHelpBidOfferPrice;
+        Label lblHelpBidOfferMap;
         Image imgPointFinger;
         Image imgTapToBuySell;
         Image imgTapAnywhereToDismiss;
@@ -39,14 +43,59 @@ namespace POST.Views.StockViews
             InitializeComponent();
             // With RecycleElement, cells created by this template are reused across rows. Per-row
             // state must come from the binding context.
-            OrderBookListViewType2.ItemTemplate = new DataTemplate(() =>
-            {
-                return new OrderBookCellType2();
-            });
+            OrderBookListViewType2.ItemTemplate = CreateOrderBookLevelTemplate();
 
             OrderBookListViewType2.IsPullToRefreshEnabled = false;
 
             switchNeverShowAgain.Toggled += SwithNeverShowAgain_Toggled;
+            layoutHelp.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => SwithNeverShowAgain_Toggled(null, null)) });
+
+            _clientStateManager = new DataFeedClientStateManager<ClientState>(
+                new ClientState
+                {
+                    ThrottledDispatcher = new POST.Stores.ThrottledDispatcher<OrderBook, OrderBookMessage>(
+                        Store.OrderBook, Store.OrderBook.BatchUpdate, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2))
+                },
+                state => StockViewClient.Create(
+                    () => StockId == null ? new DataFeedRequestBase[0] : new[] { new SubscribeOrderBookRequest(StockId.Value) },
+                    message =>
+                    {
+                        if (message is OrderBookMessage m) state.ThrottledDispatcher.Dispatch(m);
+                    }));
+        }
+
+        public void SetStock(StockId? stockId)
+        {
+            StockId = stockId;
+        }
+
+        /// <summary>
+        /// Starts the stock's book afresh (levels gone while away would stay otherwise), keeps its
+        /// previous and last prices from the quotes, and shows every change of it.
+        /// </summary>
+        public void OnAppearing()
+        {
+            if (StockId == null) return;
+            Store.OrderBook.Clear(StockId.Value);
+            _observers.Add(Store.StockById
+                .Select(stockById => stockById.TryGetValue(StockId.Value, out var stock) ? stock : null)
+                .Where(stock => stock?.Previous != null)
+                .DistinctUntilChanged(stock => (stock.Previous, stock.LastOrPrevious))
+                .Subscribe(stock =>
+                {
+                    Store.OrderBook.SetPrevious(stock.Previous.Value);
+                    Store.OrderBook.SetLastPrice(stock.LastOrPrevious.Value);
+                }));
+            _observers.Add(Store.OrderBook.Subscribe(orderBook => UpdateOrderBookInfo(orderBook)));
+            _clientStateManager.StartClient();
+        }
+
+        public void OnDisappearing()
+        {
+            _clientStateManager.StopClient();
+            foreach (var observer in _observers)
+                observer.Dispose();
+            _observers.Clear();
         }
 
         private void InitializeComponent()
@@ -161,6 +210,13 @@ namespace POST.Views.StockViews
             helpPriceGrid.Children.Add(askPriceHelpFrame);
 
             helpGrid.Children.Add(helpPriceGrid);
+            Resources.Add("HelpBudgetColor", new Style(typeof(Label)) { Setters = { new Setter { Property = Label.TextColorProperty, Value = AppResource("DangerColor") } } });
+            Resources.Add("HelpOfferColor", new Style(typeof(Label)) { Setters = { new Setter { Property = Label.TextColorProperty, Value = AppResource("SuccessColor") } } });
+            lblHelpBidOfferPrice = new Label { FontSize = 12 };
+            lblHelpBidOfferMap = new Label { FontSize = 12 };
+            var helpText = new StackLayout { Orientation = StackOrientation.Horizontal, Children = { lblHelpBidOfferPrice, lblHelpBidOfferMap } };
+            Grid.SetRow(helpText, 2);
+            helpGrid.Children.Add(helpText);
             layoutHelp.Children.Add(helpGrid,
                 widthConstraint: Constraint.RelativeToParent(parent => parent.Width));
 
@@ -171,7 +227,7 @@ namespace POST.Views.StockViews
                 WidthRequest = 40,
                 HeightRequest = 40
             };
-            layoutHelp.Children.Add(imgPointFinger);
+            layoutHelp.Children.Add(imgPointFinger, Constraint.Constant(0));
 
             imgTapToBuySell = new Image
             {
@@ -180,7 +236,7 @@ namespace POST.Views.StockViews
                 WidthRequest = 150,
                 HeightRequest = 50
             };
-            layoutHelp.Children.Add(imgTapToBuySell);
+            layoutHelp.Children.Add(imgTapToBuySell, Constraint.Constant(0));
 
             imgTapAnywhereToDismiss = new Image
             {
@@ -263,11 +319,8 @@ namespace POST.Views.StockViews
 
         async void SwithNeverShowAgain_Toggled(object sender, ToggledEventArgs e)
         {
-            // Toggling the switch in either direction closes the overlay and removes the finder
-            // view. The handler does not read the switch state.
-            if (findingPointView != null)
-                grdMarketMover.Children.Remove(findingPointView);
-
+            // Toggling the switch in either direction, or a tap on the overlay, closes it. The
+            // handler does not read the switch state.
             layoutHelp.IsVisible = false;
             imgPointFinger.IsVisible = false;
             imgTapToBuySell.IsVisible = false;
@@ -277,100 +330,19 @@ namespace POST.Views.StockViews
             imgTopOverlay.IsVisible = false;
         }
 
-        public event EventHandler<StockItem> OrderBookItemTapAction;
-
-        public event EventHandler<PercentageSlider> PercentageSliderTapAction;
-
-        public event EventHandler<StockItem> OrderBookVolumeUpSummaryTapAction;
-
-        public event EventHandler<StockItem> OrderBookFrequencyUpSummaryTapAction;
-
-        public event EventHandler<StockItem> OrderBookVolumeDownSummaryTapAction;
-
-        public event EventHandler<StockItem> OrderBookFrequencyDownSummaryTapAction;
-
-        public event EventHandler<string> OrderBookBidVolumeTapAction;
-
-        public event EventHandler<string> OrderBookBidFrequencyTapAction;
-
-        public event EventHandler<string> OrderBookOfferVolumeTapAction;
-
-        public event EventHandler<string> OrderBookOfferFrequencyTapAction;
-
-        public StockItemSummary StockSummary;
-
-        public async void UpdateOrderBookInfo(StockItemSummary StockSummary)
+        /// <summary>
+        /// Shows the book's rows and the sums of each side.
+        /// </summary>
+        public void UpdateOrderBookInfo(OrderBook orderBook)
         {
-            if (this.StockSummary != null && StockSummary != null)
-            {
-                // Only the four sum strings are compared. Frequency sums are trimmed first, so a
-                // change in surrounding whitespace alone does not trigger a redraw.
-                if (this.StockSummary.StockBidSummary == StockSummary.StockBidSummary && this.StockSummary.StockOfferSummary == StockSummary.StockOfferSummary
-                    && this.StockSummary.StockBidFreqSum?.Trim() == StockSummary.StockBidFreqSum?.Trim() && this.StockSummary.StockOfferFreqSum?.Trim() == StockSummary.StockOfferFreqSum?.Trim())
-                    return;
-            }
-            this.StockSummary = StockSummary;
-            // The early return and the field assignment run on the caller's thread. Only the UI
-            // writes are marshalled to the main thread.
-            await Device.InvokeOnMainThreadAsync(() =>
-            {
-                // The list is unfrozen before the source swap and frozen again only after it. Keep
-                // the new source between these two calls.
-                OrderBookListViewType2.UnFreeze();
-                // Clearing ItemsSource first makes the ListView rebind even when the new
-                // StockViewModel is the same collection instance as before.
-                OrderBookListViewType2.ItemsSource = null;
-                OrderBookListViewType2.ItemsSource = StockSummary.StockViewModel;
-                OrderBookListViewType2.Freeze();
-                lblBidVolSum.Text = StockSummary.StockBidSummary;
-                lblAskVolSum.Text = StockSummary.StockOfferSummary;
-                lblBidFreqSum.Text = StockSummary.StockBidFreqSum;
-                lblAskFreqSum.Text = StockSummary.StockOfferFreqSum;
-            });
-        }
-
-        private BidOffer getFreezedCell(View sender)
-        {
-            // This walks a fixed template shape: the tapped view sits in a StackLayout, inside a
-            // Grid, inside a StackLayout, whose parent is the BidOffer cell. Each cast throws
-            // InvalidCastException if the cell layout changes.
-            StackLayout stackL = (StackLayout)sender.Parent;
-            stackL.Freeze();
-            stackL.BatchCommit();
-            Grid gridL = (Grid)stackL.Parent;
-            gridL.Freeze();
-            gridL.BatchCommit();
-            StackLayout stackLL = (StackLayout)gridL.Parent;
-            stackLL.Freeze();
-            stackLL.BatchCommit();
-            BidOffer cellFreezed = (BidOffer)stackLL.Parent;
-
-            return cellFreezed;
-        }
-
-        private async void ShowFindingPoint(BidOffer cellFreezed, string bidOfferIndicator)
-        {
-            // The help overlay is awaited first, so the finder view is added only after the Buy
-            // animation (about 4 s) has finished.
-            await OverlayFunction(bidOfferIndicator);
-            // Only one finder view is kept: any earlier one is removed before a new one is added.
-            if (findingPointView != null)
-                grdMarketMover.Children.Remove(findingPointView);
-
-            // The handlers receive the slider through the event and set its value before it is
-            // read below.
-            PercentageSlider percentageSlider = new PercentageSlider(1000);
-            PercentageSliderTapAction?.Invoke(cellFreezed, percentageSlider);
-
-            // RowSpan and ColumnSpan are set larger than the grid's definitions, so the view spans
-            // the whole area. It is added after layoutHelp and therefore drawn above it.
-            findingPointView = new FinderPointView((percentageSlider.GetPercentageSlider / 100), 3)
-            {
-                RowSpan = 20,
-                ColumnSpan = 10,
-                Margin = new Thickness(0, (Device.RuntimePlatform == Device.Android) ? 0 : 30, 0, 0)
-            };
-            grdMarketMover.Children.Add(findingPointView);
+            var levels = orderBook.GetLevelsType2();
+            // Clearing ItemsSource first makes the ListView rebind even when the rows compare equal.
+            OrderBookListViewType2.ItemsSource = null;
+            OrderBookListViewType2.ItemsSource = levels;
+            lblBidVolSum.Text = levels.Sum(level => level.BidVolume ?? 0).ToString("N0");
+            lblAskVolSum.Text = levels.Sum(level => level.AskVolume ?? 0).ToString("N0");
+            lblBidFreqSum.Text = levels.Sum(level => level.BidFrequency ?? 0).ToString("N0");
+            lblAskFreqSum.Text = levels.Sum(level => level.AskFrequency ?? 0).ToString("N0");
         }
 
         private async Task<bool> OverlayFunction(string bidOfferIndicator)
@@ -409,7 +381,7 @@ namespace POST.Views.StockViews
                         lblHelpBidOfferMap.FontFamily = "DINRoundProMedium";
 
                         // A missing or empty preference counts as false.
-                        var iWantHelpOrderBook = App.GetPreference(App.keyIsOrderBookTappedByUser);
+                        var iWantHelpOrderBook = CrossSettings.Current.GetValueOrDefault(keyIsOrderBookTappedByUser, null);
                         if (string.IsNullOrEmpty(iWantHelpOrderBook))
                             iWantHelpOrderBook = false.ToString();
 
@@ -417,7 +389,7 @@ namespace POST.Views.StockViews
                         // stays hidden. The switch can only appear on later showings.
                         if (!Convert.ToBoolean(iWantHelpOrderBook))
                         {
-                            await App.savePreference(App.keyIsOrderBookTappedByUser, true);
+                            CrossSettings.Current.AddOrUpdateValue(keyIsOrderBookTappedByUser, true.ToString());
                             switchNeverShowAgain.IsVisible = false;
                             imgNeverShowAgain.IsVisible = false;
                         }
@@ -438,13 +410,13 @@ namespace POST.Views.StockViews
                         lblHelpBidOfferPrice.FontFamily = "DINRoundProMedium";
                         lblHelpBidOfferMap.FontFamily = "DINRoundProMedium";
 
-                        var iWantHelpOrderBook2 = App.GetPreference(App.keyIsOrderBookTappedByUser);
+                        var iWantHelpOrderBook2 = CrossSettings.Current.GetValueOrDefault(keyIsOrderBookTappedByUser, null);
                         if (string.IsNullOrEmpty(iWantHelpOrderBook2))
                             iWantHelpOrderBook2 = false.ToString();
 
                         if (!Convert.ToBoolean(iWantHelpOrderBook2))
                         {
-                            await App.savePreference(App.keyIsOrderBookTappedByUser, true);
+                            CrossSettings.Current.AddOrUpdateValue(keyIsOrderBookTappedByUser, true.ToString());
                             switchNeverShowAgain.IsVisible = false;
                             imgNeverShowAgain.IsVisible = false;
                         }
@@ -464,7 +436,7 @@ namespace POST.Views.StockViews
                 switch (bidOfferIndicator)
                 {
                     case "Buy":
-                        var iWantHelpOrderBook = App.GetPreference(App.keyIsOrderBookTappedByUser);
+                        var iWantHelpOrderBook = CrossSettings.Current.GetValueOrDefault(keyIsOrderBookTappedByUser, null);
                         if (string.IsNullOrEmpty(iWantHelpOrderBook))
                             iWantHelpOrderBook = false.ToString();
 
@@ -473,14 +445,14 @@ namespace POST.Views.StockViews
 
                         if (!Convert.ToBoolean(iWantHelpOrderBook))
                         {
-                            await App.savePreference(App.keyIsOrderBookTappedByUser, true);
+                            CrossSettings.Current.AddOrUpdateValue(keyIsOrderBookTappedByUser, true.ToString());
                             switchNeverShowAgain.IsVisible = false;
                             imgNeverShowAgain.IsVisible = false;
                         }
                         break;
 
                     case "Sell":
-                        var iWantHelpOrderBook2 = App.GetPreference(App.keyIsOrderBookTappedByUser);
+                        var iWantHelpOrderBook2 = CrossSettings.Current.GetValueOrDefault(keyIsOrderBookTappedByUser, null);
                         if (string.IsNullOrEmpty(iWantHelpOrderBook2))
                             iWantHelpOrderBook2 = false.ToString();
 
@@ -489,7 +461,7 @@ namespace POST.Views.StockViews
 
                         if (!Convert.ToBoolean(iWantHelpOrderBook2))
                         {
-                            await App.savePreference(App.keyIsOrderBookTappedByUser, true);
+                            CrossSettings.Current.AddOrUpdateValue(keyIsOrderBookTappedByUser, true.ToString());
                             switchNeverShowAgain.IsVisible = false;
                             imgNeverShowAgain.IsVisible = false;
                         }
@@ -501,78 +473,51 @@ namespace POST.Views.StockViews
             return true;
         }
 
-        private void TapGestureRecognizer_Tapped(object sender, EventArgs e)
+        /// <summary>
+        /// A tapped bid price buys and an ask price sells at that price; the help overlay shows
+        /// what the tap does.
+        /// </summary>
+        private void OrderBookLevelCellType2_BidPriceClicked(object sender, OrderButtonEventArgs e)
         {
-            var cellFreezed = getFreezedCell((View)sender);
-            // The item event fires before the help and finder sequence starts. ShowFindingPoint is
-            // not awaited, so the handler returns immediately.
-            OrderBookItemTapAction?.Invoke(cellFreezed, cellFreezed.StockItem);
+            lblHelpBidOfferPrice.Text = e.Price?.ToString();
+            OverlayFunction("Buy");
+            OrderBookView.OpenOrderDialog(Navigation, OrderAction.Buy, StockId, e.Price);
+        }
 
-            ShowFindingPoint(cellFreezed, cellFreezed.StockItem.LocalBidOfferIndicator);
+        private void OrderBookLevelCellType2_AskPriceClicked(object sender, OrderButtonEventArgs e)
+        {
+            lblHelpBidOfferPrice.Text = e.Price?.ToString();
+            OverlayFunction("Sell");
+            OrderBookView.OpenOrderDialog(Navigation, OrderAction.Sell, StockId, e.Price);
+        }
+
+        public StockId? StockId { get; set; }
+
+        /// <summary>
+        /// StockIdProperty declares StockOverviewView as its owner while the property lives on
+        /// OrderBookViewType2, and the StockId CLR property uses a backing field instead of
+        /// GetValue/SetValue, so bindings on it never reach the getter or setter.
+        /// </summary>
+        public static readonly BindableProperty StockIdProperty = BindableProperty.Create(propertyName: "StockId", returnType: typeof(StockId?), declaringType: typeof(StockOverviewView), defaultValue: default(StockId?), defaultBindingMode: BindingMode.TwoWay);
+
+        class ClientState
+        {
+            public POST.Stores.ThrottledDispatcher<OrderBook, OrderBookMessage> ThrottledDispatcher { get; set; }
         }
 
         /// <summary>
-        /// StockSummary is null until UpdateOrderBookInfo has run. A tap before then throws
-        /// NullReferenceException.
+        /// Every cell built by this template subscribes its price taps to this view's handlers, so
+        /// tapping a bid price starts a buy and tapping an ask price starts a sell.
         /// </summary>
-        private void TapGestureRecognizer2_Tapped(object sender, EventArgs e)
+        private DataTemplate CreateOrderBookLevelTemplate()
         {
-            // The "Up" summary events carry the offer summary item and the "Down" events carry the
-            // bid summary item.
-            OrderBookVolumeUpSummaryTapAction?.Invoke(sender, StockSummary.StockOfferSummaryItem);
-        }
-
-        private void TapGestureRecognizer3_Tapped(object sender, EventArgs e)
-        {
-            OrderBookFrequencyUpSummaryTapAction?.Invoke(sender, StockSummary.StockOfferSummaryItem);
-        }
-
-        private void TapGestureRecognizer4_Tapped(object sender, EventArgs e)
-        {
-            OrderBookVolumeDownSummaryTapAction?.Invoke(sender, StockSummary.StockBidSummaryItem);
-        }
-
-        private void TapGestureRecognizer5_Tapped(object sender, EventArgs e)
-        {
-            OrderBookFrequencyDownSummaryTapAction?.Invoke(sender, StockSummary.StockBidSummaryItem);
-        }
-
-        /// <summary>
-        /// The bid volume and bid frequency taps both pass StockBidFreqSum. Both offer taps pass
-        /// StockOfferFreqSum.
-        /// </summary>
-        private void TapGestureRecognizer6_Tapped(object sender, EventArgs e)
-        {
-            OrderBookBidVolumeTapAction?.Invoke(sender, StockSummary.StockBidFreqSum);
-        }
-
-        private void TapGestureRecognizer8_Tapped(object sender, EventArgs e)
-        {
-            OrderBookBidFrequencyTapAction?.Invoke(sender, StockSummary.StockBidFreqSum);
-        }
-
-        private void TapGestureRecognizer9_Tapped(object sender, EventArgs e)
-        {
-            OrderBookOfferVolumeTapAction?.Invoke(sender, StockSummary.StockOfferFreqSum);
-        }
-
-        private void TapGestureRecognizer7_Tapped(object sender, EventArgs e)
-        {
-            OrderBookOfferFrequencyTapAction?.Invoke(sender, StockSummary.StockOfferFreqSum);
-        }
-
-        private void lbl_SizeChanged(object sender, EventArgs e)
-        {
-            // The dummy labels copy the rendered size of the bid sum labels, so they follow those
-            // labels whenever the size changes.
-            lblDummy.WidthRequest = lblBidVolSum.Bounds.Width;
-            lblDummy.HeightRequest = lblBidVolSum.Bounds.Height;
-            lblDummy.BatchCommit();
-
-
-            lblDummy2.WidthRequest = lblBidFreqSum.Bounds.Width;
-            lblDummy2.HeightRequest = lblBidFreqSum.Bounds.Height;
-            lblDummy2.BatchCommit();
+            return new DataTemplate(() =>
+            {
+                var cell = new CompleteBookViewCell();
+                cell.BidPriceClicked += OrderBookLevelCellType2_BidPriceClicked;
+                cell.AskPriceClicked += OrderBookLevelCellType2_AskPriceClicked;
+                return cell;
+            });
         }
     }
 

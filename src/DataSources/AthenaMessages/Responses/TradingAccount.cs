@@ -8,5 +8,6 @@ namespace POST.DataSources.AthenaMessages.Responses
         public string BrokerAccountId { get; set; }
         public string CustomerType { get; set; }
         public string CustomerName { get; set; }
+        public string Email { get; set; }
     }
 }

@@ -9,13 +9,13 @@ using POST.Models;
 
 namespace POST.Pages.StockPages
 {
-    public partial class StockFinancialsPage : ContentPage
+    public partial class StockFinancialsView : ContentView, POST.Views.IContentView_Stock
     {
         #region Stock ID
         public static BindableProperty StockIdProperty = BindableProperty.Create(
             propertyName: "StockId",
             returnType: typeof(StockId?),
-            declaringType: typeof(StockFinancialsPage),
+            declaringType: typeof(StockFinancialsView),
             defaultValue: default(StockId?),
             defaultBindingMode: BindingMode.OneWay);
 
@@ -33,20 +33,31 @@ namespace POST.Pages.StockPages
         /// The first view is built with no data, so it holds only the hidden picker and empty grids
         /// until OnAppearing loads the figures.
         /// </summary>
-        public StockFinancialsPage()
+        public StockFinancialsView()
         {
             QuarterPicker = CreateQuarterPicker();
             Content = CreateView(QuarterPicker, null);
+        }
 
-            ToolbarItem toolbarItem = new ToolbarItem()
+        /// <summary>
+        /// StockPage's quarter toolbar item opens the hidden picker.
+        /// </summary>
+        public void QuarterSelectorItem_Clicked(object sender, EventArgs e)
+        {
+            QuarterPicker.Focus();
+        }
+
+        /// <summary>
+        /// Another stock drops the loaded figures, so the next load fetches its own.
+        /// </summary>
+        public void SetStock(StockId? stockId)
+        {
+            if (StockId != stockId)
             {
-                Text = "\uF073"
-            };
-            toolbarItem.Clicked += (sender, args) =>
-            {
-                QuarterPicker.Focus();
-            };
-            ToolbarItems.Add(toolbarItem);
+                CurrentFinancials = null;
+                Content = CreateView(QuarterPicker, null);
+            }
+            StockId = stockId;
         }
 
         #region View
@@ -703,17 +714,15 @@ namespace POST.Pages.StockPages
         #endregion
 
         #region Lifecycle
-        protected override async void OnAppearing()
+        public async void OnAppearing()
         {
-            base.OnAppearing();
             // Every time the page appears it asks for the every-quarter view. This call is skipped
             // when that data is already loaded.
             await LoadDataAsync(FinancialsComparison.Quarterly);
         }
 
-        protected override void OnDisappearing()
+        public void OnDisappearing()
         {
-            base.OnDisappearing();
         }
         #endregion
     }

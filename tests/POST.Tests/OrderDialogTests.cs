@@ -1,0 +1,161 @@
+using System.Text.RegularExpressions;
+using POST.Dialogs;
+using POST.Host;
+using POST.Models;
+using POST.Server;
+using POST.Stores;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+
+namespace POST.Tests;
+
+/// <summary>The order dialog used through the host's screen, signed in to account 0101001 on the server.</summary>
+public sealed class OrderDialogTests : IDisposable
+{
+    readonly PostServer _server = PostServer.Start(0, 0);
+    OrderDialog _dialog;
+
+    public OrderDialogTests()
+    {
+        Environment.SetEnvironmentVariable("POST_SERVER", _server.HttpUrl);
+        Environment.SetEnvironmentVariable("POST_DATAFEED", _server.FeedEndpoint);
+        Headless.Init();
+        Headless.Run(() => new App().SendStart());
+        Until(() => DataSources.DataFeedClient.StateManager.Current.IsConnected);
+        Do("type User ID demo", "type Password Demo1234", "tap LOGIN");
+        Until(() => Application.Current.MainPage is MainPage && Store.StockById.GetState().Keys.Any(id => id.Code == "BBCA"));
+        Do("menu", "tap No Account Selected");
+        Screen.WaitFor("0101001 - Budi Santoso");
+        Do("tap 0101001", "type PIN 123456", "tap OK");
+        Until(() => Store.AthenaSession.GetState().BrokerAccountId == "0101001");
+    }
+
+    public void Dispose()
+    {
+        Headless.Run(() =>
+        {
+            PopupNavigation.Instance.PopAllAsync();
+            Application.Current.SendSleep();
+            Store.AthenaSession.Logout();
+        });
+        Environment.SetEnvironmentVariable("POST_SERVER", null);
+        Environment.SetEnvironmentVariable("POST_DATAFEED", null);
+        _server.Dispose();
+    }
+
+    static void Until(Func<bool> condition, int seconds = 20)
+    {
+        for (var end = DateTime.Now.AddSeconds(seconds); !Headless.Run(condition); Thread.Sleep(50))
+            if (DateTime.Now > end) throw new TimeoutException(Screen.Render());
+    }
+
+    static string Do(params string[] commands) => commands.Aggregate("", (_, command) => Screen.Do(command));
+
+    Stock Open(OrderAction action, string code = "BBCA")
+    {
+        var stock = Headless.Run(() => Store.StockById.GetState()[new StockId(code, MarketType.RG)]);
+        Headless.Run(() => PopupNavigation.Instance.PushAsync(_dialog = new OrderDialog(action, stock.Id, stock.OpenOrPrevious.Value,
+            stock.LastOrPrevious.Value, false, stock.SharesPerLot.Value)));
+        Screen.WaitFor("Order Confirmation");
+        return stock;
+    }
+
+    string Send(string lots)
+    {
+        Do("tap lblVolume", "type entryVolume " + lots, "tap OK", "tap CONFIRM");
+        Screen.WaitFor("Confirm Order");
+        return Do("tap CONFIRM");
+    }
+
+    TradingApi.Account Account() => _server.Trading.Users["demo"].Accounts[0];
+
+    T OnServer<T>(Func<TradingApi.Account, T> read)
+    {
+        lock (_server.Market.Sync)
+            return read(Account());
+    }
+
+    [Fact]
+    public void BuyOfTwoLotsAtAValidPriceIsSentAndKeptOpenOnTheServer()
+    {
+        Open(OrderAction.Buy);
+        var price = Headless.Run(() => _dialog.Price);
+        Send("2");
+        Screen.WaitFor("ORDER SENT");
+        var order = OnServer(account => account.Orders.Single());
+        Assert.Equal(("BBCA", "Buy", "Open", price, 2L), (order.StockCode, order.Action, order.Status, order.Price, order.Lots));
+    }
+
+    [Fact]
+    public void AllLimitAndAllCashSizeTheLotsFromTheLimitAndFee()
+    {
+        var lot = Open(OrderAction.Buy).SharesPerLot.Value * Headless.Run(() => _dialog.Price) * 1.0015M;
+        Do("tap lblVolume", "tap All Limit");
+        Until(() => _dialog.Lot.Value == Math.Floor(OnServer(account => account.TradingLimit) / lot));
+        Do("tap lblVolume", "tap All Cash");
+        Until(() => _dialog.Lot.Value == Math.Floor(OnServer(account => account.Cash) / lot));
+    }
+
+    [Fact]
+    public void BuyBeyondTheLimitShowsNotEnoughTradingLimit()
+    {
+        Open(OrderAction.Buy);
+        Send("5000");
+        Screen.WaitFor("Not enough trading limit.");
+        Assert.Empty(OnServer(account => account.Orders));
+    }
+
+    [Fact]
+    public void SellOpensTheSellEditorForAHeldStockAndIsRefusedBeyondTheHolding()
+    {
+        Open(OrderAction.Sell, "ADRO");
+        Screen.Do("tap lblVolume");
+        Assert.DoesNotContain("All Volume", Screen.WaitFor("Set Volume (Lot)"));
+        Headless.Run(() => PopupNavigation.Instance.PopAllAsync());
+
+        Open(OrderAction.Sell);
+        Screen.Do("tap lblVolume");
+        Screen.WaitFor("All Volume (50 Lot)");
+        Do("type entryVolume 60", "tap OK", "tap CONFIRM", "tap CONFIRM");
+        Screen.WaitFor("Not enough volume.");
+        Assert.Empty(OnServer(account => account.Orders));
+    }
+
+    [Fact]
+    public void ConfirmWithNoVolumeShowsAToast()
+    {
+        Open(OrderAction.Buy);
+        Do("tap CONFIRM");
+        Assert.Equal("Volume can not null.", ToastMessage.Last);
+        Assert.DoesNotContain("Confirm Order", Screen.Render());
+    }
+
+    [Fact]
+    public void PriceLadderOffersOnlyValidTicksAndATappedBookLevelSetsThePrice()
+    {
+        Open(OrderAction.Buy);
+        var prices = Regex.Matches(Do("tap lblPrice"), @"^\s*(?:✓\s+)?([\d,]+)\s+IDR$", RegexOptions.Multiline)
+            .Select(m => decimal.Parse(m.Groups[1].Value.Replace(",", ""))).ToList();
+        Assert.True(prices.Count > 20);
+        Assert.All(prices, price => Assert.Equal(0, price % Market.Tick(price)));
+        Do("tap " + prices[0].ToString("N0"));
+        Assert.Equal(prices[0], Headless.Run(() => _dialog.Price));
+
+        Until(() => Store.OrderBookTwoColumn.GetState().BestAsk != null);
+        var ask = Headless.Run(() => Store.OrderBookTwoColumn.GetState().BestAsk.Value);
+        Screen.WaitFor(ask.ToString("N0"));
+        Do("tap " + ask.ToString("N0"));
+        Assert.Equal(ask, Headless.Run(() => _dialog.Price));
+    }
+
+    [Fact]
+    public void TheBoardAndExpiryChoicesReachTheOrder()
+    {
+        Open(OrderAction.Buy);
+        Do("tap lblTN", "tap lblSession");
+        Send("1");
+        Screen.WaitFor("ORDER SENT");
+        var order = OnServer(account => account.Orders.Single());
+        Assert.Equal(("TN", 1), (order.MarketType, order.Expiry));
+    }
+}

@@ -1,0 +1,220 @@
+using Newtonsoft.Json.Linq;
+using POST.Controls;
+using POST.Dialogs;
+using POST.Host;
+using POST.Models;
+using POST.Pages;
+using POST.Pages.StockPages;
+using POST.Server;
+using POST.Stores;
+using POST.Views.StockViews;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+
+namespace POST.Tests;
+
+/// <summary>The stock page, its tabs and the stock search through the host's screen against the server.</summary>
+public sealed class StockPageTests : IDisposable
+{
+    readonly PostServer _server = PostServer.Start(0, 0);
+    readonly StockPage _page;
+
+    public StockPageTests()
+    {
+        Environment.SetEnvironmentVariable("POST_SERVER", _server.HttpUrl);
+        Environment.SetEnvironmentVariable("POST_DATAFEED", _server.FeedEndpoint);
+        Headless.Init();
+        Headless.Run(() => new App().SendStart());
+        Headless.Settle();
+        Do("type User ID demo", "type Password Demo1234", "tap LOGIN");
+        Until(() => Application.Current.MainPage is MainPage && Store.StockById.GetState().Count > 0, ok => ok);
+        Do("menu", "tap Stock");
+        _page = Until(() => MainPage.NavigationPage.RootPage as StockPage, page => page != null);
+    }
+
+    public void Dispose()
+    {
+        Headless.RunAsync(() => PopupNavigation.Instance.PopAllAsync()).Wait();
+        Headless.Run(() =>
+        {
+            Application.Current.SendSleep();
+            Store.AthenaSession.Logout();
+            Store.TradingAccounts.Clear();
+        });
+        Environment.SetEnvironmentVariable("POST_SERVER", null);
+        Environment.SetEnvironmentVariable("POST_DATAFEED", null);
+        _server.Dispose();
+    }
+
+    static string Do(params string[] commands) => commands.Aggregate("", (_, command) => Screen.Do(command));
+
+    /// <summary>Polls get on the UI thread until ok holds; throws with the screen after the time.</summary>
+    static T Until<T>(Func<T> get, Func<T, bool> ok, int seconds = 20)
+    {
+        for (var end = DateTime.Now.AddSeconds(seconds); ; Thread.Sleep(100))
+        {
+            var value = Headless.Run(get);
+            if (ok(value)) return value;
+            if (DateTime.Now > end) throw new TimeoutException(Screen.Render());
+        }
+    }
+
+    static T Find<T>(Element root) where T : Element =>
+        root as T ?? ((IElementController)root).LogicalChildren.Select(Find<T>).FirstOrDefault(e => e != null);
+
+    static IEnumerable<T> FindAll<T>(Element root) where T : Element =>
+        (root is T t ? new[] { t } : new T[0]).Concat(((IElementController)root).LogicalChildren.SelectMany(FindAll<T>));
+
+    /// <summary>Chooses the stock through the search, as a user does.</summary>
+    void Search(string text, string code)
+    {
+        Do("tap StockSearchButton", "type Stock code or name " + text, "tap " + code);
+        Until(() => _page.StockId?.Code, c => c == code);
+    }
+
+    /// <summary>Shows the tab for AALI, checks it, and again after the search switched to the other stock.</summary>
+    void ForTwoStocks(string tab, string other, Action<string> check)
+    {
+        Search("astra agro", "AALI");
+        Do("tap " + tab);
+        check("AALI");
+        Search(other == "TLKM" ? "telkom" : "central asia", other);
+        check(other);
+    }
+
+    /// <summary>Lets the market trade the stocks, then holds it still.</summary>
+    void TradeThenHold(params string[] codes)
+    {
+        Until(() => { lock (_server.Market.Sync) return codes.All(c => _server.Market.Stocks[c].Trades.Count > 0); }, ok => ok, 60);
+        _server.Market.Dispose();
+        Thread.Sleep(600);
+    }
+
+    StockState Server(string code) => _server.Market.Stocks[code];
+
+    JToken Data(string file, string code) => JObject.Parse(File.ReadAllText(Path.Combine(_server.Market.DataDir, file)))[code];
+
+    string Title() => Headless.Run(() => string.Join(" ", FindAll<Label>(NavigationPage.GetTitleView(_page)).Select(l => l.Text).Where(t => !string.IsNullOrEmpty(t))));
+
+    [Fact]
+    public void SearchOpensTheStockAndTheTitleShowsTheServersPriceAsTheMarketMoves()
+    {
+        Search("telkom", "TLKM");
+        string Expected() { lock (_server.Market.Sync) return "TLKM " + (Server("TLKM").Last == 0 ? Server("TLKM").Previous : Server("TLKM").Last).ToString("N0") + " "; }
+        var first = Until(Title, title => title.StartsWith(Expected()));
+        Until(Title, title => title.StartsWith(Expected()) && title != first, 60);
+    }
+
+    [Fact]
+    public void OverviewShowsTheQuoteAndTheChartBarsAndRedrawsAsTheyChange()
+    {
+        var chart = Headless.Run(() => Find<CandlestickChart>(_page.CurrentPage));
+        Headless.Run(() => chart.SetCanvasSize(360, 240));
+        byte[] Picture() => Headless.Run(() => chart.Snapshot.Encode().ToArray());
+        var first = Until(Picture, _ => chart.StockChart?.Count > 0);
+        Until(Picture, picture => !picture.SequenceEqual(first), 60);
+
+        TradeThenHold("AALI", "TLKM");
+        ForTwoStocks("Overview", "TLKM", code =>
+        {
+            var chart = Headless.Run(() => Find<CandlestickChart>(_page.CurrentPage));
+            Until(() => chart.StockChart, c => c?.StockCode == code && c.Count == Server(code).MinuteBars.Count);
+            Assert.Equal(Server(code).MinuteBars.Last().Close, Headless.Run(() => chart.StockChart.Last().Close));
+            Screen.WaitFor("Prev  " + Server(code).Previous.ToString("N0") + "  Vol");
+        });
+    }
+
+    [Fact]
+    public void OrderBookTabShowsTheServersBookSideBySide()
+    {
+        TradeThenHold("AALI", "TLKM");
+        ForTwoStocks("Order Book", "TLKM", code =>
+        {
+            var list = Headless.Run(() => Find<ListView>(_page.CurrentPage));
+            Until(() => ((IEnumerable<OrderBookLevelType2>)list.ItemsSource)?.ToList(), rows => rows != null &&
+                rows.Select(r => r.BidPrice).SequenceEqual(Server(code).Bids.Keys.OrderByDescending(p => p).Cast<decimal?>()) &&
+                rows.Select(r => r.AskPrice).SequenceEqual(Server(code).Offers.Keys.OrderBy(p => p).Cast<decimal?>()));
+            Screen.WaitFor(Server(code).Bids.Values.Sum(l => l.Volume).ToString("N0"));
+        });
+    }
+
+    [Fact]
+    public void CompleteBookShowsTheBookAndTheBrokersTotals()
+    {
+        TradeThenHold("AALI", "TLKM");
+        ForTwoStocks("Complete Book", "TLKM", code =>
+        {
+            var book = Headless.Run(() => Find<ListView>(_page.CurrentPage));
+            Until(() => ((IEnumerable<OrderBookLevelType2>)book.ItemsSource)?.Select(r => r.AskPrice).ToList(),
+                asks => asks != null && asks.SequenceEqual(Server(code).Offers.Keys.OrderBy(p => p).Cast<decimal?>()));
+            var adverts = Server(code).Adverts.Values.Where(a => a.Volume > 0).ToList();
+            var brokerBook = Headless.Run(() => FindAll<ListView>(_page.CurrentPage).ElementAt(1));
+            Until(() => ((IEnumerable<OrderBookLevelType2>)brokerBook.ItemsSource)?.ToList(), rows => adverts.Count == 0 || rows != null &&
+                adverts.All(a => rows.Any(r => (a.Side == "Bid" ? r.BidPrice : r.AskPrice) == a.Price)));
+            var summary = Headless.Run(() => FindAll<ListView>(_page.CurrentPage).Last());
+            Until(() => ((IEnumerable<StockSummaryLevel>)summary.ItemsSource)?.Select(l => l.BrokerCode).OrderBy(b => b).ToList(),
+                brokers => brokers != null && brokers.SequenceEqual(Server(code).BrokerFlows.Keys.OrderBy(b => b)));
+            Screen.WaitFor(Server(code).Bids.Keys.Max().ToString("N0"));
+        });
+    }
+
+    [Fact]
+    public void FinancialsShowEveryQuarterAndThePickedQuarter()
+    {
+        ForTwoStocks("Financial", "BBCA", code =>
+        {
+            var quarters = Data("financials.json", code)["Reports"].Select(r => ((string)r["Period"]).Split('|'))
+                .Select(p => (Month: int.Parse(p[1]), Text: $"Q{int.Parse(p[1]) / 3} {p[0]}")).ToList();
+            var screen = Screen.WaitFor(quarters[0].Text);
+            Assert.All(quarters, q => Assert.Contains(q.Text, screen));
+            var picker = Headless.Run(() => Find<Picker>(_page.CurrentPage));
+            Headless.Run(() => picker.SelectedIndex = 0);
+            Until(() => Screen.Render(), s => quarters.All(q => s.Contains(q.Text) == (q.Month == 3)));
+            Headless.Run(() => picker.SelectedIndex = 4);
+            Until(() => Screen.Render(), s => quarters.All(q => s.Contains(q.Text)));
+        });
+    }
+
+    [Fact]
+    public void ProfileShowsTheCompanysFiguresAndPeople()
+    {
+        ForTwoStocks("Profile", "BBCA", code =>
+        {
+            var profile = Data("profiles.json", code);
+            var screen = Screen.WaitFor((string)profile["MainBusiness"]);
+            foreach (var text in new[] { (string)profile["Address"], (string)profile["SubSector"], (string)profile["Shareholders"][0]["Deskripsi"],
+                (string)profile["Commissioners"][0]["Nama"], (string)profile["Directors"].Last()["Nama"] })
+                Assert.Contains(text, screen);
+        });
+    }
+
+    [Fact]
+    public void CorporateActionsShowTheStocksMeetingsAndReverseSplits()
+    {
+        ForTwoStocks("Corporate Action", "TLKM", code =>
+        {
+            foreach (var action in Data("corporate-actions.json", code))
+                Screen.WaitFor((string)(action["msg"]["Perihal"] ?? action["msg"]["Ratio"]));
+        });
+        Assert.DoesNotContain("Annual general meeting", Screen.Render());
+    }
+
+    [Fact]
+    public void BuyOnALevelOpensTheAccountSelectorWithoutAnAccountAndTheOrderDialogAtThatPriceWithOne()
+    {
+        TradeThenHold("AALI");
+        Search("astra agro", "AALI");
+        Do("tap Order Book");
+        var bid = Server("AALI").Bids.Keys.Max().ToString("N0");
+        Screen.WaitFor(bid);
+        Do("tap " + bid);
+        Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault(), popup => popup is TradingAccountSelector);
+        Screen.WaitFor("0101001");
+        Do("tap 0101001", "type PIN 123456", "tap OK");
+        Until(() => Store.AthenaSession.GetState().BrokerAccountId, id => id == "0101001");
+        Do("tap layoutHelp", "tap " + bid);
+        var dialog = Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() as OrderDialog, d => d != null);
+        Assert.Equal(Server("AALI").Bids.Keys.Max(), dialog.Price);
+        Assert.Equal(OrderAction.Buy, dialog.Action);
+    }
+}
