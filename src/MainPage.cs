@@ -65,13 +65,14 @@ namespace POST
 		{
 			var alertsPage = new AlertsPage();
 			Show(alertsPage);
+			alertsPage.GotoAlertNotificationPage();
 		}
 
 		public void GotoTradeDonePage()
 		{
 			var ordersPage = new OrdersPage();
 			Show(ordersPage);
-
+			ordersPage.GotoTradeDonePage();
 		}
 	}
 }

@@ -407,7 +407,7 @@ namespace POST.Dialogs
 
                 // The reply message is read as lines: the first is "true" on success, and on
                 // failure the second line is taken as the reason.
-                var result = response.Message.Split("\n", StringSplitOptions.None);
+                var result = response.Message.Split(new[] { "\n" }, StringSplitOptions.None);
                 // Split always returns at least one element, so this branch is always entered.
                 if (result.Count() > 0)
                 {

@@ -83,6 +83,7 @@ namespace POST.Pages
                 }
 
                 Store.AthenaSession.Login(new AthenaSession(userId, null, false, client));
+                AlertClient.Default.RegisterDeviceAsync(userId, AppSettings.FirebaseId, typeof(App).Assembly.GetName().Name, CancellationToken.None);
                 var remember = switchRememberPassword.IsToggled;
                 Store.LoginForm.Set(new LoginForm(userId, remember ? password : null, remember));
                 Application.Current.MainPage = new MainPage();

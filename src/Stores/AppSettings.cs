@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
@@ -51,6 +52,13 @@ namespace POST.Stores
         {
             get => Get(nameof(CustomRunningTradeFilterStockIds), new RunningTradeFilterStockIds());
             set => Set(nameof(CustomRunningTradeFilterStockIds), value);
+        }
+
+        /// <summary>This install's id for push messages, made at its first use.</summary>
+        public static string FirebaseId
+        {
+            get => Get<string>(nameof(FirebaseId), null) ?? (FirebaseId = Guid.NewGuid().ToString("N"));
+            set => Set(nameof(FirebaseId), value);
         }
 
         public static LoginForm LoginForm

@@ -2,6 +2,8 @@ using POST.DataSources.AlertMessages.Responses;
 
 namespace POST.ViewCells
 {
+    public delegate void AlertCellEventHandler(object sender, AlertCellEventArgs e);
+
     /// <summary>
     /// Carries the chosen notice from a list entry to its handler.
     /// </summary>

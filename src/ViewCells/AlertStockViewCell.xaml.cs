@@ -1,6 +1,4 @@
-using POST.Infrastructures;
 using POST.Models;
-using POST.Redux.States;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -58,7 +58,7 @@ namespace POST.ViewCells {
 
             // The share link is the host prefix joined straight onto FileName, so FileName must
             // begin with "/".
-            await global::Xamarin.Forms.DependencyService.Get<POST.Services.IShareDialog>().ShowAsync(item.Title, item.Notes, "http://chart.example:8080" + item.FileName);
+            await global::Xamarin.Forms.DependencyService.Get<POST.Services.IShareDialog>().ShowAsync(item.Title, item.Notes, DataSources.ServerAddress.Rewrite("http://chart.example:8080" + item.FileName));
         }
     }
 }

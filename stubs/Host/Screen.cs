@@ -66,6 +66,7 @@ namespace POST.Host
 						Page(n.CurrentPage, d);
 						break;
 					case TabbedPage t:
+						View(NavigationPage.GetTitleView(t), d);
 						Line(d, "tabs: " + string.Join(" | ", t.Children.Select(c => c == t.CurrentPage ? "[" + c.Title + "]" : c.Title)));
 						foreach (var c in t.Children) Add(c, c.Title, () => t.CurrentPage = c);
 						Page(t.CurrentPage, d);
@@ -155,6 +156,8 @@ namespace POST.Host
 				void Row(Cell cell, Action tap)
 				{
 					Shown.Add(cell);
+					// A recycling list makes a new cell on each read: it fills its labels on appearing.
+					if (!shown.Contains(cell)) cell.SendAppearing();
 					Learn(cell);
 					RowTaps[cell] = tap;
 					string text = cell is ViewCell vc ? Inline(vc.View) : cell is TextCell tc ? Clean(tc.Text + " " + tc.Detail)
@@ -211,8 +214,7 @@ namespace POST.Host
 			shown = w.Shown;
 			foreach (var o in gone)
 				if (o is Page p) ((IPageController)p).SendDisappearing(); else ((Cell)o).SendDisappearing();
-			foreach (var o in come)
-				if (o is Page p) { p.IsPlatformEnabled = true; ((IPageController)p).SendAppearing(); } else ((Cell)o).SendAppearing();
+			foreach (var p in come.OfType<Page>()) { p.IsPlatformEnabled = true; ((IPageController)p).SendAppearing(); }
 			return w;
 		}
 
@@ -339,6 +341,9 @@ namespace POST.Host
 			{
 				if (e is GesturesContentView g && g.RaiseGesture(hold ? GestureType.LongPress : GestureType.SingleTap)) return;
 				if (hold) continue;
+				// A Button laid later over the same grid cell covers what is under it.
+				if (e is View under && under.Parent is Grid grid && grid.Children.SkipWhile(c => c != under).Skip(1).OfType<Button>()
+					.FirstOrDefault(b => Grid.GetRow(b) == Grid.GetRow(under) && Grid.GetColumn(b) == Grid.GetColumn(under)) is Button cover) { cover.SendClicked(); return; }
 				switch (e)
 				{
 					case Button b: b.SendClicked(); return;

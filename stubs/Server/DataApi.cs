@@ -24,7 +24,12 @@ public static class DataApi
         // News: each internal category, the external list (without the article text) and each article.
         var news = Load("news.json");
         foreach (var category in ((JObject)news["internal"]).Properties())
+        {
             http.Map("GET", "/api/v1/news/" + category.Name, _ => HttpAnswer.Json(new { Result = category.Value }));
+            // Each item's document, at its FileName on every host the app names.
+            foreach (var item in category.Value)
+                http.Map("GET", (string)item["FileName"], _ => new HttpAnswer(200, $"<html><body><h1>{item["Title"]}</h1>{item["Notes"]}</body></html>", "text/html"));
+        }
         var external = (JArray)news["external"];
         http.Map("GET", "/api/v1/news/newslist", _ => HttpAnswer.Json(new { Result = external.Select(n => new JObject(((JObject)n).Properties().Where(p => p.Name != "Content"))) }));
         foreach (var article in external)
@@ -119,7 +124,7 @@ public static class DataApi
             lock (feedback)
             {
                 feedback.Add((form["userID"], form["feedbackText"], $"{form["deviceType"]} {form["os"]} {form["osVersion"]} {form["deviceID"]} app {form["appVersion"]}"));
-                return Text($"Feedback {feedback.Count} received");
+                return Text($"Feedback {feedback.Count} received: {form["feedbackText"]}");
             }
         });
 
@@ -157,6 +162,14 @@ public static class DataApi
                 return Text((string)notice["noticeid"]);
             }
         });
+        // An alert is triggered by the first trade at or beyond its price; the list then marks it.
+        market.Traded += trade =>
+        {
+            lock (alerts)
+                foreach (var notice in alerts.Values.SelectMany(list => list).Where(n => (string)n["stockid"] == trade.StockCode && n["triggered"] == null))
+                    if ((string)notice["noticetype"] == "1" ? trade.Price >= (decimal)notice["price"] : trade.Price <= (decimal)notice["price"])
+                        notice["triggered"] = true;
+        };
         http.Map("POST", "/p4/deletenotice/", req =>
         {
             var body = Body(req);

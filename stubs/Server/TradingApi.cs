@@ -21,6 +21,7 @@ public static partial class TradingApi
         public List<Order> Orders = new();
         public List<TradeDone> TradesDone = new();
         public BankAccount BankAccount;
+        public List<TaxReportRequest> TaxReportRequests = new();
     }
 
     public sealed class Holding

@@ -163,8 +163,8 @@ public sealed class HttpClientTests : IDisposable
         Assert.NotNull(await RemarksClient.Default.GetRemarksAsync("AALI", None));
 
         var send = () => FeedbackClient.Default.SendFeedbackAsync("Chart is slow", "1.0", "Android", "11", "phone", "dev-1", "alice", "secret", None);
-        Assert.Equal("Feedback 1 received", await send());
-        Assert.Equal("Feedback 2 received", await send());
+        Assert.Equal("Feedback 1 received: Chart is slow", await send());
+        Assert.Equal("Feedback 2 received: Chart is slow", await send());
     }
 
     // Error paths, one per way the clients handle a bad answer.

@@ -1,38 +1,24 @@
 using OxyPlot.Axes;
 using OxyPlot.Series;
 using OxyPlot.Xamarin.Forms;
-using POST.DataSources;
 using POST.Host;
 using POST.Models;
 using POST.Pages;
 using POST.Pages.StockPages;
 using POST.Server;
 using POST.Stores;
-using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 
 namespace POST.Tests;
 
 /// <summary>The market screens (movers, indices and currencies, technical chart, acc/dist) through the host's screen against the server.</summary>
-public sealed class MarketTests : IDisposable
+public sealed class MarketTests : AppTests
 {
-    readonly PostServer _server = PostServer.Start(0, 0);
-
-    public MarketTests()
+    public override void Dispose()
     {
-        Headless.Init();
-        Environment.SetEnvironmentVariable("POST_SERVER", _server.HttpUrl);
-        Environment.SetEnvironmentVariable("POST_DATAFEED", _server.FeedEndpoint);
-        Headless.Run(() => Application.Current = new App());
-        Headless.Settle();
-    }
-
-    public void Dispose()
-    {
-        Headless.RunAsync(() => PopupNavigation.Instance.PopAllAsync()).Wait();
         Headless.Run(() => Application.Current.MainPage = new ContentPage());
         Screen.Render();
-        _server.Dispose();
+        base.Dispose();
     }
 
     void Show(Page page)
@@ -42,20 +28,6 @@ public sealed class MarketTests : IDisposable
         Headless.Settle();
         Screen.Render();
     }
-
-    /// <summary>Polls get on the UI thread until ok holds; throws with the screen after 20 s.</summary>
-    static T Until<T>(Func<T> get, Func<T, bool> ok)
-    {
-        for (var end = DateTime.Now.AddSeconds(20); ; Thread.Sleep(100))
-        {
-            var value = Headless.Run(get);
-            if (ok(value)) return value;
-            if (DateTime.Now > end) throw new TimeoutException(Screen.Render());
-        }
-    }
-
-    static T Find<T>(Element root) where T : Element =>
-        root as T ?? ((IElementController)root).LogicalChildren.Select(Find<T>).FirstOrDefault(e => e != null);
 
     /// <summary>Lets the market trade the given stock a few times, then holds it still; returns that stock.</summary>
     StockState TradedStock()

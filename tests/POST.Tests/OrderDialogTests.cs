@@ -5,58 +5,25 @@ using POST.Models;
 using POST.Server;
 using POST.Stores;
 using Rg.Plugins.Popup.Services;
-using Xamarin.Forms;
 
 namespace POST.Tests;
 
 /// <summary>The order dialog used through the host's screen, signed in to account 0101001 on the server.</summary>
-public sealed class OrderDialogTests : IDisposable
+public sealed class OrderDialogTests : AppTests
 {
-    readonly PostServer _server = PostServer.Start(0, 0);
     OrderDialog _dialog;
 
     public OrderDialogTests()
     {
-        Environment.SetEnvironmentVariable("POST_SERVER", _server.HttpUrl);
-        Environment.SetEnvironmentVariable("POST_DATAFEED", _server.FeedEndpoint);
-        Headless.Init();
-        Headless.Run(() => new App().SendStart());
-        Until(() => DataSources.DataFeedClient.StateManager.Current.IsConnected);
-        Do("type User ID demo", "type Password Demo1234", "tap LOGIN");
-        Until(() => Application.Current.MainPage is MainPage && Store.StockById.GetState().Keys.Any(id => id.Code == "BBCA"));
+        LogIn();
+        Until(() => Store.StockById.GetState().Keys.Any(id => id.Code == "BBCA"));
         Do("menu", "tap No Account Selected");
-        Screen.WaitFor("0101001 - Budi Santoso");
-        Do("tap 0101001", "type PIN 123456", "tap OK");
-        Until(() => Store.AthenaSession.GetState().BrokerAccountId == "0101001");
+        ChooseAccount();
     }
-
-    public void Dispose()
-    {
-        Headless.Run(() =>
-        {
-            PopupNavigation.Instance.PopAllAsync();
-            Application.Current.SendSleep();
-            Store.AthenaSession.Logout();
-        });
-        Environment.SetEnvironmentVariable("POST_SERVER", null);
-        Environment.SetEnvironmentVariable("POST_DATAFEED", null);
-        _server.Dispose();
-    }
-
-    static void Until(Func<bool> condition, int seconds = 20)
-    {
-        for (var end = DateTime.Now.AddSeconds(seconds); !Headless.Run(condition); Thread.Sleep(50))
-            if (DateTime.Now > end) throw new TimeoutException(Screen.Render());
-    }
-
-    static string Do(params string[] commands) => commands.Aggregate("", (_, command) => Screen.Do(command));
 
     Stock Open(OrderAction action, string code = "BBCA")
     {
-        var stock = Headless.Run(() => Store.StockById.GetState()[new StockId(code, MarketType.RG)]);
-        Headless.Run(() => PopupNavigation.Instance.PushAsync(_dialog = new OrderDialog(action, stock.Id, stock.OpenOrPrevious.Value,
-            stock.LastOrPrevious.Value, false, stock.SharesPerLot.Value)));
-        Screen.WaitFor("Order Confirmation");
+        (var stock, _dialog) = OpenOrderDialog(action, code);
         return stock;
     }
 
@@ -67,17 +34,10 @@ public sealed class OrderDialogTests : IDisposable
         return Do("tap CONFIRM");
     }
 
-    TradingApi.Account Account() => _server.Trading.Users["demo"].Accounts[0];
-
-    T OnServer<T>(Func<TradingApi.Account, T> read)
-    {
-        lock (_server.Market.Sync)
-            return read(Account());
-    }
-
     [Fact]
     public void BuyOfTwoLotsAtAValidPriceIsSentAndKeptOpenOnTheServer()
     {
+        _server.Market.Dispose(); // a moving market could fill the order
         Open(OrderAction.Buy);
         var price = Headless.Run(() => _dialog.Price);
         Send("2");
@@ -142,6 +102,8 @@ public sealed class OrderDialogTests : IDisposable
         Assert.Equal(prices[0], Headless.Run(() => _dialog.Price));
 
         Until(() => Store.OrderBookTwoColumn.GetState().BestAsk != null);
+        _server.Market.Dispose(); // holds the book still, so the ask stays where it is read
+        Thread.Sleep(600);
         var ask = Headless.Run(() => Store.OrderBookTwoColumn.GetState().BestAsk.Value);
         Screen.WaitFor(ask.ToString("N0"));
         Do("tap " + ask.ToString("N0"));

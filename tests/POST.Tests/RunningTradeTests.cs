@@ -11,16 +11,12 @@ using Xamarin.Forms;
 namespace POST.Tests;
 
 /// <summary>The running trade page and its filter groups, used through the host's screen against the server.</summary>
-public sealed class RunningTradeTests : IDisposable
+public sealed class RunningTradeTests : AppTests
 {
-    readonly PostServer _server = PostServer.Start(0, 0);
     readonly ConcurrentQueue<TradeRecord> _traded = new();
 
     public RunningTradeTests()
     {
-        Environment.SetEnvironmentVariable("POST_SERVER", _server.HttpUrl);
-        Environment.SetEnvironmentVariable("POST_DATAFEED", _server.FeedEndpoint);
-        Headless.Init();
         _server.Market.Traded += _traded.Enqueue;
         Headless.Run(() =>
         {
@@ -28,30 +24,9 @@ public sealed class RunningTradeTests : IDisposable
                 Store.CustomRunningTradeFilterStockIdsStore.RemoveGroup(group);
             Store.RunningTradeFilterGroupSelectedStore.Set(null);
             Store.RunningTrade.Clear();
-            var app = new App();
-            GC.SuppressFinalize(app);
-            app.SendStart();
         });
-        Headless.Settle();
-        foreach (var command in new[] { "type User ID demo", "type Password Demo1234", "tap LOGIN" })
-            Screen.Do(command);
-        for (var end = DateTime.Now.AddSeconds(20); !Headless.Run(() => MainPage.NavigationPage?.CurrentPage is RunningTradePage && Store.StockById.GetState().Count > 0); Thread.Sleep(100))
-            if (DateTime.Now > end) throw new TimeoutException(Screen.Render());
-    }
-
-    public void Dispose()
-    {
-        Headless.Alert = null;
-        Headless.RunAsync(() => PopupNavigation.Instance.PopAllAsync()).Wait();
-        Headless.Run(() =>
-        {
-            Application.Current.SendSleep();
-            Store.AthenaSession.Logout();
-            Store.TradingAccounts.Clear();
-        });
-        Environment.SetEnvironmentVariable("POST_SERVER", null);
-        Environment.SetEnvironmentVariable("POST_DATAFEED", null);
-        _server.Dispose();
+        LogIn();
+        Until(() => MainPage.NavigationPage?.CurrentPage is RunningTradePage);
     }
 
     /// <summary>The trades the list shows, oldest first (the rows after the newest hold the page before), once count match.</summary>

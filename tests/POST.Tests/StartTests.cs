@@ -1,69 +1,20 @@
 using POST.DataSources;
 using POST.Host;
 using POST.Pages;
-using POST.Server;
 using POST.Stores;
-using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using static POST.DataSources.DataFeedClient;
 
 namespace POST.Tests;
 
 /// <summary>The start (login, main page, sidebar, account choice) through the real pages on the headless host, against the server.</summary>
-public sealed class StartTests : IDisposable
+public sealed class StartTests : AppTests
 {
-    readonly PostServer _server = PostServer.Start(0, 0);
-
-    public StartTests()
-    {
-        Environment.SetEnvironmentVariable("POST_SERVER", _server.HttpUrl);
-        Environment.SetEnvironmentVariable("POST_DATAFEED", _server.FeedEndpoint);
-        Headless.Init();
-        StartApp();
-        Until(() => StateManager.Current.IsConnected);
-    }
-
-    public void Dispose()
-    {
-        Headless.Run(() =>
-        {
-            PopupNavigation.Instance.PopAllAsync();
-            Application.Current.SendSleep();
-            Store.AthenaSession.Logout();
-            Store.TradingAccounts.Clear();
-        });
-        Environment.SetEnvironmentVariable("POST_SERVER", null);
-        Environment.SetEnvironmentVariable("POST_DATAFEED", null);
-        _server.Dispose();
-    }
-
-    static void StartApp()
-    {
-        // An App's finalizer stops the shared feed client; the tests' earlier Apps must not.
-        Headless.Run(() => { var app = new App(); GC.SuppressFinalize(app); app.SendStart(); });
-        Headless.Settle();
-    }
-
-    static void Until(Func<bool> condition, int seconds = 20)
-    {
-        for (var end = DateTime.Now.AddSeconds(seconds); !Headless.Run(condition); Thread.Sleep(50))
-            if (DateTime.Now > end) throw new TimeoutException(Screen.Render());
-    }
-
     static bool Showing<T>() => Headless.Run(() => Application.Current.MainPage is T);
-
-    static string Do(params string[] commands) => commands.Aggregate("", (_, command) => Screen.Do(command));
-
-    static void LogIn(string password = "Demo1234")
-    {
-        Do("type User ID demo", "type Password " + password, "tap LOGIN");
-        Until(() => Application.Current.MainPage is MainPage);
-    }
 
     [Fact]
     public void GoodLoginReachesMainPageWithTheStockListLoaded()
     {
-        Headless.Run(() => StateManager.Current.State.StockInitState = StockInitState.NotRequested);
         LogIn();
         Until(() => StateManager.Current.State.StockInitState == StockInitState.Received);
         Headless.Run(() =>

@@ -14,56 +14,16 @@ using Xamarin.Forms;
 namespace POST.Tests;
 
 /// <summary>The stock page, its tabs and the stock search through the host's screen against the server.</summary>
-public sealed class StockPageTests : IDisposable
+public sealed class StockPageTests : AppTests
 {
-    readonly PostServer _server = PostServer.Start(0, 0);
     readonly StockPage _page;
 
     public StockPageTests()
     {
-        Environment.SetEnvironmentVariable("POST_SERVER", _server.HttpUrl);
-        Environment.SetEnvironmentVariable("POST_DATAFEED", _server.FeedEndpoint);
-        Headless.Init();
-        Headless.Run(() => new App().SendStart());
-        Headless.Settle();
-        Do("type User ID demo", "type Password Demo1234", "tap LOGIN");
-        Until(() => Application.Current.MainPage is MainPage && Store.StockById.GetState().Count > 0, ok => ok);
+        LogIn();
         Do("menu", "tap Stock");
         _page = Until(() => MainPage.NavigationPage.RootPage as StockPage, page => page != null);
     }
-
-    public void Dispose()
-    {
-        Headless.RunAsync(() => PopupNavigation.Instance.PopAllAsync()).Wait();
-        Headless.Run(() =>
-        {
-            Application.Current.SendSleep();
-            Store.AthenaSession.Logout();
-            Store.TradingAccounts.Clear();
-        });
-        Environment.SetEnvironmentVariable("POST_SERVER", null);
-        Environment.SetEnvironmentVariable("POST_DATAFEED", null);
-        _server.Dispose();
-    }
-
-    static string Do(params string[] commands) => commands.Aggregate("", (_, command) => Screen.Do(command));
-
-    /// <summary>Polls get on the UI thread until ok holds; throws with the screen after the time.</summary>
-    static T Until<T>(Func<T> get, Func<T, bool> ok, int seconds = 20)
-    {
-        for (var end = DateTime.Now.AddSeconds(seconds); ; Thread.Sleep(100))
-        {
-            var value = Headless.Run(get);
-            if (ok(value)) return value;
-            if (DateTime.Now > end) throw new TimeoutException(Screen.Render());
-        }
-    }
-
-    static T Find<T>(Element root) where T : Element =>
-        root as T ?? ((IElementController)root).LogicalChildren.Select(Find<T>).FirstOrDefault(e => e != null);
-
-    static IEnumerable<T> FindAll<T>(Element root) where T : Element =>
-        (root is T t ? new[] { t } : new T[0]).Concat(((IElementController)root).LogicalChildren.SelectMany(FindAll<T>));
 
     /// <summary>Chooses the stock through the search, as a user does.</summary>
     void Search(string text, string code)
@@ -205,6 +165,7 @@ public sealed class StockPageTests : IDisposable
         TradeThenHold("AALI");
         Search("astra agro", "AALI");
         Do("tap Order Book");
+        Headless.Run(() => NavigationPage.GetTitleView(_page).IsVisible = false); // its last price may read as the bid; the taps are for the book
         var bid = Server("AALI").Bids.Keys.Max().ToString("N0");
         Screen.WaitFor(bid);
         Do("tap " + bid);

@@ -15,5 +15,6 @@ namespace POST.DataSources.AlertMessages.Responses
         public string noticetype { get; set; }
         public decimal price { get; set; }
         public string ConditionLabel { get; set; }
+        public bool triggered { get; set; }
     }
 }

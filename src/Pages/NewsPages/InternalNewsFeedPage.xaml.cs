@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 
 using POST.Dialogs;
 using POST.Models.Collections;
-using POST.Pages.Layout;
 using POST.DataSources;
 using POST.DataSources.ApiResponses;
 

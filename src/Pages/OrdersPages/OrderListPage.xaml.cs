@@ -2,6 +2,7 @@ namespace POST.Pages.OrdersPages
 {
     using DataSources.AthenaMessages.Responses;
 
+    using POST.Controls;
     using POST.Dialogs;
 
     using Rg.Plugins.Popup.Services;
@@ -9,10 +10,14 @@ namespace POST.Pages.OrdersPages
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using System.Reactive.Linq;
     using System.Threading;
+    using System.Threading.Tasks;
 
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
+
+    using static POST.Pages.PortfolioPages.PortfolioOverviewPage;
 
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OrderListPage : ContentPage
@@ -27,6 +32,11 @@ namespace POST.Pages.OrdersPages
         private ColumnSort columnSort;
         private List<GridSortSign> lstGridSortSign = new List<GridSortSign>();
         private DateTime lastRefresh = DateTime.Now;
+
+        private Grid GridMain, fixedGrid, tableGrid, columnsGrid, RowHeaders, headerGrid;
+        private ScrollView verticalScrollView, horizontalScrollView, headerScrollView;
+        private KernedLabel lblBuy, lblSell, lblNet;
+        private Button BuyButton, SellButton;
 
         public OrderListPage()
         {
@@ -346,6 +356,304 @@ namespace POST.Pages.OrdersPages
                 grid.RowDefinitions.RemoveAt(lastIndex);
             }
 
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            // The list is loaded for the chosen account and then every three seconds while shown, so fills,
+            // amendments and withdrawals show.
+            _observers.Add(Store.AthenaSession.Subscribe(session => Device.BeginInvokeOnMainThread(async () => await LoadOrdersAsync())));
+            _observers.Add(Observable.Interval(TimeSpan.FromSeconds(3)).Subscribe(_ => Device.BeginInvokeOnMainThread(async () => await LoadOrdersAsync())));
+        }
+
+        protected override void OnDisappearing()
+        {
+            foreach (var observer in _observers) observer.Dispose();
+            _observers.Clear();
+            base.OnDisappearing();
+        }
+
+        /// <summary>
+        /// Orders already shown keep their row (so a sort holds); new ones go below them.
+        /// </summary>
+        private async Task LoadOrdersAsync()
+        {
+            var account = Store.AthenaSession.GetState()?.BrokerAccountId;
+            if (account == null)
+                return;
+            this.ViewProgressDisplay.IsVisible = this.BindingContext == null;
+            _cancellationTokenSource = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+            try
+            {
+                var orders = await DataSources.AthenaClient.Current.GetOrdersAsync(account, _cancellationTokenSource.Token);
+                var shown = (this.BindingContext as List<Order>)?.Select(o => o.OrderId).ToList() ?? new List<long>();
+                this.UpdateDataGrid(orders.OrderBy(o => shown.Contains(o.OrderId) ? shown.IndexOf(o.OrderId) : int.MaxValue).ToList());
+                lastRefresh = DateTime.Now;
+            }
+            catch (Exception)
+            {
+                // The next refresh tries again.
+            }
+            this.ViewProgressDisplay.IsVisible = false;
+        }
+
+        private Xamarin.Forms.View CreateProgressDisplay()
+        {
+            return new Grid
+            {
+                BackgroundColor = (Color)Application.Current.Resources["PageBackgroundColor"],
+                Children =
+                {
+                    new ActivityIndicator { IsRunning = true, Color = (Color)Application.Current.Resources["AccentColor"], HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center }
+                }
+            };
+        }
+
+        private static readonly string[] Headers = { "Code", "Action", "Price", "Lot", "Rem", "Traded", "Status", "Order ID", "Time" };
+
+        /// <summary>
+        /// Column 0 (the stock code) is the frozen RowHeaders; columns 1 to 8 are grids of 80 wide in
+        /// columnsGrid, under their headers in headerGrid.
+        /// </summary>
+        private void CreateDataGrid()
+        {
+            this.fixedGrid.Children.Add(ToHeader(Headers[0], 0, LayoutOptions.Start));
+            for (int i = 1; i < Headers.Length; i++)
+            {
+                this.headerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = 80 });
+                this.columnsGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = 80 });
+                this.headerGrid.Children.Add(ToHeader(Headers[i], i, i == 1 || i == 6 ? LayoutOptions.Start : LayoutOptions.End), i - 1, 0);
+                this.columnsGrid.Children.Add(new Grid(), i - 1, 0);
+            }
+        }
+
+        /// <summary>
+        /// Shows the orders in this order and keeps them as BindingContext, so a row's tap opens the order it
+        /// shows. BUY and SELL total the value of what each side has open or traded; NET is BUY less SELL.
+        /// </summary>
+        private void UpdateDataGrid(List<Order> orders)
+        {
+            this.BindingContext = orders;
+            UpdateColumn(this.RowHeaders, orders.Select(o => o.StockCode).ToArray(), LayoutOptions.Start);
+            var columns = new Func<Order, string>[]
+            {
+                o => o.Action.ToString().ToUpper(), o => o.Price.ToString("N0"), o => o.Volume.ToString("N0"), o => o.RemainingVolume.ToString("N0"),
+                o => o.TradedVolume.ToString("N0"), o => o.OrderStatus.ToString(), o => o.OrderId.ToString(), o => o.Placed.ToString("HH:mm:ss")
+            };
+            for (int i = 0; i < columns.Length; i++)
+                UpdateColumn((Grid)this.columnsGrid.Children[i], orders.Select(columns[i]).ToArray(), i == 0 || i == 5 ? LayoutOptions.Start : LayoutOptions.End);
+
+            decimal Total(Models.OrderAction action) => orders.Where(o => o.Action == action).Sum(o => o.Price * (o.RemainingVolume + o.TradedVolume) *
+                (Store.StockById.GetState().TryGetValue(new Models.StockId(o.StockCode, o.MarketType), out var stock) ? stock.SharesPerLot ?? 0 : 0));
+            this.lblBuy.Text = Total(Models.OrderAction.Buy).ToString("N0");
+            this.lblSell.Text = Total(Models.OrderAction.Sell).ToString("N0");
+            this.lblNet.Text = (Total(Models.OrderAction.Buy) - Total(Models.OrderAction.Sell)).ToString("N0");
+        }
+
+        private void ResetColumnHeader()
+        {
+            foreach (var gridSortSign in lstGridSortSign)
+                gridSortSign.SetNetral();
+        }
+
+        private async void BuyButton_Clicked(object sender, EventArgs e) => await OpenStockSearchAsync("BuyButton");
+
+        private async void SellButton_Clicked(object sender, EventArgs e) => await OpenStockSearchAsync("SellButton");
+
+        /// <summary>
+        /// Without an account the account selector opens instead; the search then opens the order dialog.
+        /// </summary>
+        private async Task OpenStockSearchAsync(string caller)
+        {
+            if (Store.AthenaSession.GetState()?.BrokerAccountId == null)
+                await PopupNavigation.Instance.PushAsync(new TradingAccountSelector());
+            else
+                await MainPage.NavigationPage.PushAsync(new StockSearchPage(caller));
+        }
+
+        /// <summary>
+        /// Builds the page in code; each 95 offset matches the row-header column width.
+        /// </summary>
+        private void InitializeComponent() {
+            ResourceDictionary appResources = Application.Current.Resources;
+
+            BackgroundColor = (Color)appResources["PageBackgroundColor"];
+
+            Style HeaderLabelStyle = new Style(typeof(Label));
+            HeaderLabelStyle.Setters.Add(new Setter { Property = View.VerticalOptionsProperty, Value = LayoutOptions.Center });
+            HeaderLabelStyle.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = 12d });
+            HeaderLabelStyle.Setters.Add(new Setter { Property = Label.TextColorProperty, Value = appResources["AccentColor"] });
+            HeaderLabelStyle.Setters.Add(new Setter { Property = View.MarginProperty, Value = new Thickness(0, 0, 0, -2) });
+            HeaderLabelStyle.Setters.Add(new Setter { Property = Label.FontFamilyProperty, Value = appResources["DINProMedium"] });
+            Resources.Add("HeaderLabelStyle", HeaderLabelStyle);
+
+            Style FieldName = new Style(typeof(KernedLabel));
+            FieldName.Setters.Add(new Setter { Property = View.HorizontalOptionsProperty, Value = LayoutOptions.End });
+            FieldName.Setters.Add(new Setter { Property = KernedLabel.LetterSpacingProperty, Value = 0.04f });
+            FieldName.Setters.Add(new Setter { Property = View.MarginProperty, Value = new Thickness(0, -5, 0, 10) });
+            FieldName.Setters.Add(new Setter { Property = Label.TextColorProperty, Value = Color.FromHex("#707070") });
+            FieldName.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = 10d });
+            FieldName.Setters.Add(new Setter { Property = Label.FontFamilyProperty, Value = appResources["DINProMedium"] });
+            Resources.Add("FieldName", FieldName);
+
+            Style FieldValue = new Style(typeof(KernedLabel));
+            FieldValue.Setters.Add(new Setter { Property = View.HorizontalOptionsProperty, Value = LayoutOptions.End });
+            FieldValue.Setters.Add(new Setter { Property = KernedLabel.LetterSpacingProperty, Value = 0.04f });
+            FieldValue.Setters.Add(new Setter { Property = Label.TextColorProperty, Value = appResources["FieldValueDefaultColor"] });
+            FieldValue.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = 13d });
+            FieldValue.Setters.Add(new Setter { Property = Label.FontFamilyProperty, Value = appResources["DINProBold"] });
+            Resources.Add("FieldValue", FieldValue);
+
+            GridMain = new Grid();
+
+            Grid contentGrid = new Grid { RowSpacing = 0 };
+            contentGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+            contentGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(50) });
+            contentGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(40) });
+
+            Grid tableContainer = new Grid {
+                RowSpacing = 0,
+                Margin = new Thickness(0, 5, 5, 0),
+                HorizontalOptions = LayoutOptions.Fill,
+                VerticalOptions = LayoutOptions.Fill
+            };
+            Grid.SetRow(tableContainer, 0);
+            tableContainer.RowDefinitions.Add(new RowDefinition { Height = new GridLength(30) });
+            tableContainer.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+
+            fixedGrid = new Grid { BackgroundColor = (Color)appResources["PageBackgroundColor"] };
+            Grid.SetRow(fixedGrid, 0);
+            Grid.SetColumn(fixedGrid, 0);
+            tableContainer.Children.Add(fixedGrid);
+
+            verticalScrollView = new ScrollView {
+                HorizontalOptions = LayoutOptions.Fill,
+                HorizontalScrollBarVisibility = ScrollBarVisibility.Never,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                VerticalScrollBarVisibility = ScrollBarVisibility.Default,
+                Orientation = ScrollOrientation.Vertical
+            };
+            Grid.SetRow(verticalScrollView, 1);
+            Grid.SetColumn(verticalScrollView, 0);
+            Grid.SetRowSpan(verticalScrollView, 2);
+
+            tableGrid = new Grid();
+            tableGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(95) });
+            tableGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+
+            horizontalScrollView = new ScrollView {
+                HorizontalOptions = LayoutOptions.Fill,
+                HorizontalScrollBarVisibility = ScrollBarVisibility.Never,
+                VerticalOptions = LayoutOptions.Fill,
+                VerticalScrollBarVisibility = ScrollBarVisibility.Never,
+                Orientation = ScrollOrientation.Horizontal
+            };
+            Grid.SetRow(horizontalScrollView, 0);
+            Grid.SetColumn(horizontalScrollView, 0);
+            Grid.SetColumnSpan(horizontalScrollView, 2);
+
+            columnsGrid = new Grid { Margin = new Thickness(95, 0, 0, 0) };
+            horizontalScrollView.Content = columnsGrid;
+            tableGrid.Children.Add(horizontalScrollView);
+
+            RowHeaders = new Grid { BackgroundColor = (Color)appResources["PageBackgroundColor"] };
+            Grid.SetRow(RowHeaders, 0);
+            Grid.SetColumn(RowHeaders, 0);
+            tableGrid.Children.Add(RowHeaders);
+
+            verticalScrollView.Content = tableGrid;
+            tableContainer.Children.Add(verticalScrollView);
+
+            headerScrollView = new ScrollView {
+                HorizontalOptions = LayoutOptions.Fill,
+                HorizontalScrollBarVisibility = ScrollBarVisibility.Never,
+                VerticalOptions = LayoutOptions.Fill,
+                VerticalScrollBarVisibility = ScrollBarVisibility.Never,
+                Orientation = ScrollOrientation.Horizontal,
+                Margin = new Thickness(95, 0, 0, 0),
+                InputTransparent = false
+            };
+            Grid.SetRow(headerScrollView, 0);
+            Grid.SetColumn(headerScrollView, 0);
+            headerGrid = new Grid();
+            headerScrollView.Content = headerGrid;
+            tableContainer.Children.Add(headerScrollView);
+
+            contentGrid.Children.Add(tableContainer);
+
+            Grid bottomLabelGrid = new Grid {
+                Padding = new Thickness(0, 8, 8, 0),
+                BackgroundColor = (Color)appResources["PrimaryColor"]
+            };
+            Grid.SetRow(bottomLabelGrid, 1);
+            bottomLabelGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+            bottomLabelGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+            bottomLabelGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+            bottomLabelGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            bottomLabelGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+
+            lblBuy = new KernedLabel { Style = FieldValue };
+            Grid.SetRow(lblBuy, 0);
+            Grid.SetColumn(lblBuy, 0);
+            bottomLabelGrid.Children.Add(lblBuy);
+
+            KernedLabel buyCaption = new KernedLabel { Text = "BUY", Style = FieldName };
+            Grid.SetRow(buyCaption, 1);
+            Grid.SetColumn(buyCaption, 0);
+            bottomLabelGrid.Children.Add(buyCaption);
+
+            lblSell = new KernedLabel { Style = FieldValue };
+            Grid.SetRow(lblSell, 0);
+            Grid.SetColumn(lblSell, 1);
+            bottomLabelGrid.Children.Add(lblSell);
+
+            KernedLabel sellCaption = new KernedLabel { Text = "SELL", Style = FieldName };
+            Grid.SetRow(sellCaption, 1);
+            Grid.SetColumn(sellCaption, 1);
+            bottomLabelGrid.Children.Add(sellCaption);
+
+            lblNet = new KernedLabel { Style = FieldValue };
+            Grid.SetRow(lblNet, 0);
+            Grid.SetColumn(lblNet, 2);
+            bottomLabelGrid.Children.Add(lblNet);
+
+            KernedLabel netCaption = new KernedLabel { Text = "NET", Style = FieldName };
+            Grid.SetRow(netCaption, 1);
+            Grid.SetColumn(netCaption, 2);
+            bottomLabelGrid.Children.Add(netCaption);
+
+            contentGrid.Children.Add(bottomLabelGrid);
+
+            Grid bottomButtonGrid = new Grid { Padding = new Thickness(4, 0, 4, 4) };
+            Grid.SetRow(bottomButtonGrid, 2);
+            bottomButtonGrid.ColumnDefinitions.Add(new ColumnDefinition());
+            bottomButtonGrid.ColumnDefinitions.Add(new ColumnDefinition());
+
+            BuyButton = new Button {
+                Text = "BUY",
+                FontFamily = (string)(OnPlatform<string>)appResources["DINProBold"],
+                BackgroundColor = (Color)appResources["DangerColor"],
+                TextColor = (Color)appResources["FieldValueDefaultColor"]
+            };
+            Grid.SetColumn(BuyButton, 0);
+            BuyButton.Clicked += new System.EventHandler(this.BuyButton_Clicked);
+            bottomButtonGrid.Children.Add(BuyButton);
+
+            SellButton = new Button {
+                Text = "SELL",
+                FontFamily = (string)(OnPlatform<string>)appResources["DINProBold"],
+                BackgroundColor = (Color)appResources["SuccessColor"],
+                TextColor = (Color)appResources["FieldValueDefaultColor"]
+            };
+            Grid.SetColumn(SellButton, 1);
+            SellButton.Clicked += new System.EventHandler(this.SellButton_Clicked);
+            bottomButtonGrid.Children.Add(SellButton);
+
+            contentGrid.Children.Add(bottomButtonGrid);
+
+            GridMain.Children.Add(contentGrid);
+            this.Content = GridMain;
         }
     }
 }

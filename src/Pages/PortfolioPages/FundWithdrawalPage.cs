@@ -1,9 +1,128 @@
+using POST.DataSources.AthenaMessages.Responses;
+using POST.Dialogs;
+using POST.Models;
+using Rg.Plugins.Popup.Services;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
 using Xamarin.Forms;
 
 namespace POST.Pages.PortfolioPages
 {
     public partial class FundWithdrawalPage : ContentPage
     {
+        private ToolbarItem BtnRefresh;
+        private Grid grdFundWithdrawal;
+        private Entry entryPin;
+        private Picker pickerRequestDate;
+        private Editor txtAmount, txtInWords;
+        private Label lblAccountId, lblBankAccountHolderName, lblBankAccountNumber, lblBankName, lblAccountHolder, lblBankAccount, lblNotice;
+        private Button btnExecute;
+        private List<DateTime> lstRequestDate = new List<DateTime>();
+        private BankAccount bankAccount;
+        private IDisposable sessionObserver;
+
+        public FundWithdrawalPage()
+        {
+            InitializeComponent();
+
+            lblAccountId = CreateFieldValueLabel();
+            AddToGrid(lblAccountId, 0, 1);
+
+            // The next five working days, today first.
+            for (var date = DateTime.Today; lstRequestDate.Count < 5; date = date.AddDays(1))
+            {
+                if (date.DayOfWeek != DayOfWeek.Saturday && date.DayOfWeek != DayOfWeek.Sunday)
+                    lstRequestDate.Add(date);
+            }
+            pickerRequestDate.ItemsSource = lstRequestDate.Select(date => date.ToString("ddd, dd MMM yyyy")).ToList();
+
+            lblNotice.Text = "The amount is paid to the bank account above and may not exceed the account's withdrawable cash.";
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+
+            // Loads again whenever another account is chosen.
+            sessionObserver = Store.AthenaSession.Subscribe(athenaSession => RefreshPageAsync(false));
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+
+            sessionObserver?.Dispose();
+        }
+
+        public async void RefreshPageAsync(bool showMessage = true)
+        {
+            var athenaSession = Store.AthenaSession.GetState();
+            lblAccountId.Text = athenaSession?.BrokerAccountId;
+            lblBankAccountHolderName.Text = Store.TradingAccounts.GetState()?.FirstOrDefault(account => account.BrokerAccountId == athenaSession?.BrokerAccountId)?.CustomerName;
+            if (athenaSession?.BrokerAccountId == null)
+                return;
+
+            try
+            {
+                bankAccount = await athenaSession.Client.GetBankAccountAsync(athenaSession.BrokerAccountId, new CancellationTokenSource(TimeSpan.FromSeconds(10)).Token);
+                lblBankAccountNumber.Text = bankAccount.RdnAccountNumber;
+                lblBankName.Text = bankAccount.BankName;
+                lblAccountHolder.Text = bankAccount.BankAccountHolderName;
+                lblBankAccount.Text = bankAccount.BankAccountNumber;
+
+                if (showMessage)
+                    DependencyService.Get<Services.IToastMessage>().Show("Bank Account Loaded.");
+            }
+            catch
+            {
+                DependencyService.Get<Services.IToastMessage>().Show("Request failed.");
+            }
+        }
+
+        void BtnRefresh_Clicked(object sender, EventArgs e)
+        {
+            RefreshPageAsync();
+        }
+
+        async void btnExecute_Clicked(object sender, EventArgs e)
+        {
+            if (!PIN.IsValid(entryPin.Text ?? ""))
+            {
+                DependencyService.Get<Services.IToastMessage>().Show("Input 6 Digit PIN!");
+                return;
+            }
+            if (!decimal.TryParse(txtAmount.Text, out decimal amount) || amount <= 0)
+            {
+                DependencyService.Get<Services.IToastMessage>().Show("Input Amount!");
+                return;
+            }
+            if (pickerRequestDate.SelectedIndex == -1)
+            {
+                DependencyService.Get<Services.IToastMessage>().Show("Select Request Date!");
+                return;
+            }
+            if (bankAccount == null)
+            {
+                DependencyService.Get<Services.IToastMessage>().Show("Bank Account not loaded!");
+                return;
+            }
+
+            await PopupNavigation.Instance.PushAsync(new FundWithdrawalConfirmation(bankAccount, lblAccountId.Text, entryPin.Text, lstRequestDate[pickerRequestDate.SelectedIndex], amount, txtInWords.Text, this));
+        }
+
+        /// <summary>
+        /// Clears what the user typed or picked; the account and bank details stay.
+        /// </summary>
+        public void ClearInput()
+        {
+            entryPin.Text = "";
+            pickerRequestDate.SelectedIndex = -1;
+            txtAmount.Text = "";
+            txtInWords.Text = "";
+        }
+
         /// <summary>
         /// The grid has exactly ten fixed 36-unit rows, so each field must use a row index from 0
         /// to 9; adding a field means adding a row.
@@ -42,7 +161,7 @@ namespace POST.Pages.PortfolioPages
             {
                 IsPassword = true,
                 VerticalTextAlignment = TextAlignment.Center,
-                FontFamily = (string)FindResource("DINProBold"),
+                FontFamily = (string)(OnPlatform<string>)FindResource("DINProBold"),
                 FontSize = 15d,
                 TextColor = (Color)FindResource("FieldValueDefaultColor")
             };
@@ -60,7 +179,7 @@ namespace POST.Pages.PortfolioPages
             pickerRequestDate = new Picker
             {
                 Title = "Choose Date",
-                FontFamily = (string)FindResource("DINProBold"),
+                FontFamily = (string)(OnPlatform<string>)FindResource("DINProBold"),
                 FontSize = 15d,
                 TextColor = (Color)FindResource("FieldValueDefaultColor")
             };
@@ -69,7 +188,7 @@ namespace POST.Pages.PortfolioPages
             AddFieldName("Amount", 5);
             txtAmount = new Editor
             {
-                FontFamily = (string)FindResource("DINProBold"),
+                FontFamily = (string)(OnPlatform<string>)FindResource("DINProBold"),
                 FontSize = 15d,
                 Keyboard = Keyboard.Numeric,
                 TextColor = (Color)FindResource("FieldValueDefaultColor")
@@ -80,7 +199,7 @@ namespace POST.Pages.PortfolioPages
             txtInWords = new Editor
             {
                 Placeholder = "Input Amound in Words",
-                FontFamily = (string)FindResource("DINProBold"),
+                FontFamily = (string)(OnPlatform<string>)FindResource("DINProBold"),
                 FontSize = 15d,
                 TextColor = (Color)FindResource("FieldValueDefaultColor")
             };
@@ -108,7 +227,7 @@ namespace POST.Pages.PortfolioPages
                 FontSize = 15d,
                 TextColor = (Color)FindResource("FieldValueDefaultColor"),
                 BackgroundColor = (Color)FindResource("AccentColor"),
-                FontFamily = (string)FindResource("DINProRegular"),
+                FontFamily = (string)(OnPlatform<string>)FindResource("DINProRegular"),
                 IsTabStop = false
             };
             btnExecute.Clicked += btnExecute_Clicked;
@@ -119,7 +238,7 @@ namespace POST.Pages.PortfolioPages
                 Margin = new Thickness(5d),
                 HorizontalOptions = LayoutOptions.StartAndExpand,
                 VerticalOptions = LayoutOptions.StartAndExpand,
-                FontFamily = (string)FindResource("DINProMedium"),
+                FontFamily = (string)(OnPlatform<string>)FindResource("DINProMedium"),
                 FontSize = 11d,
                 TextColor = (Color)FindResource("FieldNameColor")
             };
@@ -144,7 +263,7 @@ namespace POST.Pages.PortfolioPages
                 Text = text,
                 HorizontalTextAlignment = TextAlignment.End,
                 VerticalTextAlignment = TextAlignment.Center,
-                FontFamily = (string)FindResource("DINProMedium"),
+                FontFamily = (string)(OnPlatform<string>)FindResource("DINProMedium"),
                 FontSize = 13d,
                 TextColor = (Color)FindResource("FieldNameColor")
             };
@@ -157,7 +276,7 @@ namespace POST.Pages.PortfolioPages
             return new Label
             {
                 VerticalTextAlignment = TextAlignment.Center,
-                FontFamily = (string)FindResource("DINProBold"),
+                FontFamily = (string)(OnPlatform<string>)FindResource("DINProBold"),
                 FontSize = 15d,
                 TextColor = (Color)FindResource("FieldValueDefaultColor")
             };

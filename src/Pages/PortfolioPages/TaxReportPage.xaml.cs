@@ -7,7 +7,6 @@ using POST.Constants;
 using POST.DataSources.AthenaMessages;
 using POST.DataSources.AthenaMessages.Responses;
 using POST.DataSources.TaxReportMessages;
-using POST.TradingClients;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

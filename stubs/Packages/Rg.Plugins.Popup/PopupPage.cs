@@ -82,7 +82,7 @@ namespace Rg.Plugins.Popup.Services
                     _stack.Add(page);
                 }
                 if (page.Parent == null && Application.Current != null)
-                    page.Parent = Application.Current;
+                    page.Parent = (Element)Application.Current.MainPage ?? Application.Current;
                 return page.ShowAsync();
             }
 
