@@ -10,7 +10,7 @@ namespace POST.DataSources
     {
         /// <summary>
         /// A refused order's Message is "8" (not enough volume), "9" (not enough trading limit) or "10" (no
-        /// share); a sent one's is its order id.
+        /// share); a sent one's names its order.
         /// </summary>
         public Task<OperationResponse> PlaceBuyOrderAsync(string brokerAccountId, string stockCode, string marketType, decimal price, decimal lot, int expiry, CancellationToken cancellationToken) =>
             PlaceOrderAsync("order/buy", brokerAccountId, stockCode, marketType, price, lot, expiry, cancellationToken);

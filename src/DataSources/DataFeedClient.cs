@@ -208,6 +208,9 @@ namespace POST.DataSources
                             Current.State.CompositeChartMessages.Clear();
                         }
                         break;
+                    case IndexChartMessage indexChart when indexChart.IndexCode == "COMPOSITE":
+                        Store.CompositeChart.UpdateWithChartTuple(new IndexChartTuple(indexChart.Time, indexChart.Open, indexChart.High, indexChart.Low, indexChart.Close, indexChart.Volume));
+                        break;
                     #endregion
 
                     #region Broker Info

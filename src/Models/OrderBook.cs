@@ -62,10 +62,14 @@ namespace POST.Models
         /// <summary>
         /// Rows pairing the n-th best bid with the n-th best offer, as far as the longer side goes.
         /// </summary>
-        public IList<OrderBookLevelType2> GetLevelsType2()
+        public IList<OrderBookLevelType2> GetLevelsType2() =>
+            Pair(this.Where(level => level.BidVolume.Value > 0).ToList(), this.Where(level => level.AskVolume.Value > 0).Reverse().ToList());
+
+        /// <summary>
+        /// Rows pairing the n-th of bids (best first) with the n-th of asks (best first).
+        /// </summary>
+        public static IList<OrderBookLevelType2> Pair(IList<OrderBookLevel> bids, IList<OrderBookLevel> asks)
         {
-            var bids = this.Where(level => level.BidVolume.Value > 0).ToList();
-            var asks = this.Where(level => level.AskVolume.Value > 0).Reverse().ToList();
             return Enumerable.Range(0, System.Math.Max(bids.Count, asks.Count))
                 .Select(i => new OrderBookLevelType2(i < bids.Count ? bids[i] : null, i < asks.Count ? asks[i] : null))
                 .ToList();

@@ -19,6 +19,7 @@ namespace POST.Pages
     public class OrdersPage : TabbedPage
     {
         private readonly ListView TradeDoneListView = new ListView { ItemTemplate = new DataTemplate(typeof(TradeDoneViewCell)), RowHeight = 30 };
+        private IDisposable sessionObserver;
 
         public OrdersPage()
         {
@@ -34,7 +35,9 @@ namespace POST.Pages
             TradeDoneListView.Header = header;
             TradeDoneListView.ItemTapped += TradeDoneListView_ItemTapped;
             var tradeDonePage = new ContentPage { Title = "Trade Done", BackgroundColor = (Color)Application.Current.Resources["PageBackgroundColor"], Content = TradeDoneListView };
-            tradeDonePage.Appearing += TradeDonePage_Appearing;
+            // While the tab shows, the trades follow the chosen account.
+            tradeDonePage.Appearing += (sender, e) => sessionObserver = Store.AthenaSession.Subscribe(session => LoadTradesDone());
+            tradeDonePage.Disappearing += (sender, e) => sessionObserver?.Dispose();
             Children.Add(new OrderListPage { Title = "Order List" });
             Children.Add(tradeDonePage);
         }
@@ -44,7 +47,7 @@ namespace POST.Pages
         /// </summary>
         public void GotoTradeDonePage() => CurrentPage = Children[1];
 
-        private async void TradeDonePage_Appearing(object sender, EventArgs e)
+        private async void LoadTradesDone()
         {
             var account = Store.AthenaSession.GetState()?.BrokerAccountId;
             try

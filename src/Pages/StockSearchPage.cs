@@ -36,6 +36,7 @@ namespace POST.Pages
         {
             text = text?.Trim() ?? "";
             StockListView.ItemsSource = Store.StockById.GetState().Values
+                .Where(stock => stock.Id.MarketType == MarketType.RG)
                 .Where(stock => stock.Id.Code.StartsWith(text, StringComparison.OrdinalIgnoreCase) ||
                                 (stock.Name ?? "").IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)
                 .OrderBy(stock => !stock.Id.Code.StartsWith(text, StringComparison.OrdinalIgnoreCase))
@@ -51,9 +52,18 @@ namespace POST.Pages
                 Store.CurrentDisplayStockStore.SetStock(stockId);
                 Store.RecentStockIds.AddStock(stockId);
             }
-            await Navigation.PopAsync();
             if (_caller == "BuyButton" || _caller == "SellButton")
-                OrderBookView.OpenOrderDialog(Navigation, _caller == "BuyButton" ? OrderAction.Buy : OrderAction.Sell, stockId, null);
+            {
+                // The dialog opens once the page below has appeared again, as its OnAppearing may close popups.
+                var below = Navigation.NavigationStack[Navigation.NavigationStack.Count - 2];
+                void OpenOrderDialog(object s, EventArgs a)
+                {
+                    below.Appearing -= OpenOrderDialog;
+                    OrderBookView.OpenOrderDialog(below.Navigation, _caller == "BuyButton" ? OrderAction.Buy : OrderAction.Sell, stockId, null);
+                }
+                below.Appearing += OpenOrderDialog;
+            }
+            await Navigation.PopAsync();
         }
     }
 }

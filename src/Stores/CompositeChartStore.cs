@@ -33,6 +33,16 @@ namespace POST.Stores
                     state.UpdateWithIntradayIndexChartData(a.Data);
                     return state;
 
+                case Actions.UpdateWithChartTuple a:
+                    // A live bar from the feed takes its slot in the chart, in place like the intraday data.
+                    if (state == null)
+                    {
+                        state = new IndexChart("COMPOSITE", IndexChartTimeUnit.Minute);
+                    }
+
+                    state.UpdateWithChartTuple(a.ChartTuple);
+                    return state;
+
                 case Actions.Clear _:
                     return null;
 
@@ -44,6 +54,8 @@ namespace POST.Stores
         public IAction Set(IndexChart indexChart) => Dispatch(new Actions.Set(indexChart));
 
         public IAction UpdateWithIntradayIndexChartData(IntradayIndexChartData[] data) => Dispatch(new Actions.UpdateWithIntradayIndexChartData(data));
+
+        public IAction UpdateWithChartTuple(IndexChartTuple chartTuple) => Dispatch(new Actions.UpdateWithChartTuple(chartTuple));
 
         public IAction Clear() => Dispatch(new Actions.Clear());
 
@@ -64,6 +76,13 @@ namespace POST.Stores
                 public IntradayIndexChartData[] Data { get; }
 
                 public UpdateWithIntradayIndexChartData(IntradayIndexChartData[] data) => Data = data ?? throw new ArgumentNullException(nameof(data));
+            }
+
+            public class UpdateWithChartTuple : IAction
+            {
+                public IndexChartTuple ChartTuple { get; }
+
+                public UpdateWithChartTuple(IndexChartTuple chartTuple) => ChartTuple = chartTuple ?? throw new ArgumentNullException(nameof(chartTuple));
             }
 
             public class Clear : IAction { }

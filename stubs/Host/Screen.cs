@@ -1,10 +1,11 @@
 // The host's text screen: prints what the current page, its popups and alerts show, and runs the typed
-// commands (tap, hold, type, enter, pick, back, menu, save, sleep, resume, screen) on the UI thread.
+// commands (tap, hold, type, enter, pick, back, menu, save, notify, sleep, resume, screen) on the UI thread.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using Rg.Plugins.Popup.Services;
 using SkiaSharp;
@@ -16,12 +17,16 @@ namespace POST.Host
 {
 	public static class Screen
 	{
-		public const string Help = "tap|hold <text or name>, type <name or placeholder> <text>, enter [name], pick <name> <item>, back, menu, save <name> <file.png>, sleep, resume, screen, quit";
+		public const string Help = "tap|hold <text or name>, type <name or placeholder> <text>, enter [name], pick <name> <item>, back, menu, save <name> <file.png>, notify alert|trade, sleep, resume, screen, quit";
 		public static int MaxRows = 40;
 		static readonly List<string> notes = new List<string>();
 		static readonly Dictionary<Type, FieldInfo[]> fieldsOf = new Dictionary<Type, FieldInfo[]>();
 		static HashSet<object> shown = new HashSet<object>();
 		static InputView lastTyped;
+		static Picker opened;
+		static readonly ConditionalWeakTable<Picker, Picker> focusable = new ConditionalWeakTable<Picker, Picker>();
+		static readonly ConditionalWeakTable<ListView, List<(Cell Cell, DataTemplate Template, object Source, object Item)>> recycled =
+			new ConditionalWeakTable<ListView, List<(Cell, DataTemplate, object, object)>>();
 
 		class Hit { public object El; public string Text, Name; public Action Act; }
 
@@ -46,7 +51,7 @@ namespace POST.Host
 						fieldsOf[t] = fs = t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
 							.Where(f => typeof(Element).IsAssignableFrom(f.FieldType)).ToArray();
 					foreach (var f in fs)
-						if (f.GetValue(owner) is Element e && !Names.ContainsKey(e)) Names[e] = f.Name;
+						if (f.GetValue(owner) is Element e && !Names.ContainsKey(e)) { Names[e] = f.Name; Hook(e as Picker); }
 				}
 			}
 
@@ -85,6 +90,7 @@ namespace POST.Host
 
 			public void View(View v, int d)
 			{
+				Hook(v as Picker);
 				if (v == null || !v.IsVisible) return;
 				var leaf = Enter(v);
 				if (leaf != null) { Line(d, leaf); return; }
@@ -156,7 +162,6 @@ namespace POST.Host
 				void Row(Cell cell, Action tap)
 				{
 					Shown.Add(cell);
-					// A recycling list makes a new cell on each read: it fills its labels on appearing.
 					if (!shown.Contains(cell)) cell.SendAppearing();
 					Learn(cell);
 					RowTaps[cell] = tap;
@@ -165,9 +170,34 @@ namespace POST.Host
 					Add(cell, text);
 					Line(d + 1, (cell.BindingContext != null && cell.BindingContext == lv.SelectedItem ? "> " : "- ") + text);
 				}
-				for (int i = 0; i < Math.Min(items.Count, MaxRows); i++) { int ii = i; var c = items[i]; Row(c, () => lv.NotifyRowTapped(ii, c)); }
+				for (int i = 0; i < Math.Min(items.Count, MaxRows); i++) { int ii = i; var c = RowCell(lv, i); Row(c, () => lv.NotifyRowTapped(ii, c)); }
 				if (items.Count > MaxRows) Line(d + 1, "... " + (items.Count - MaxRows) + " more");
 				View(lv.Footer as View, d);
+			}
+
+			// A recycling list makes a new cell on each read. Like a phone, the host keeps one cell a row and, when the
+			// row's item or the list changes, binds it again between a disappearing and an appearing (cells fill their labels then).
+			static Cell RowCell(ListView lv, int i)
+			{
+				if (lv.CachingStrategy == ListViewCachingStrategy.RetainElement) return lv.TemplatedItems[i];
+				var items = (ITemplatedItemsList<Cell>)lv.TemplatedItems;
+				var kept = recycled.GetOrCreateValue(lv);
+				object item = items.ListProxy[i], source = lv.ItemsSource;
+				var template = lv.TemplatedItems.SelectDataTemplate(item);
+				if (i < kept.Count && kept[i].Template == template)
+				{
+					var (cell, _, oldSource, oldItem) = kept[i];
+					if (oldSource == source && oldItem == item) return cell;
+					bool on = shown.Contains(cell);
+					if (on) cell.SendDisappearing();
+					items.UpdateContent(cell, i);
+					if (on) cell.SendAppearing();
+					kept[i] = (cell, template, source, item);
+					return cell;
+				}
+				if (i < kept.Count) kept.RemoveRange(i, kept.Count - i);
+				kept.Add((lv.TemplatedItems[i], template, source, item));
+				return kept[i].Cell;
 			}
 
 			public void Popups()
@@ -182,6 +212,12 @@ namespace POST.Host
 
 			public void Alerts()
 			{
+				if (opened != null)
+				{
+					Line(0, "== pick: " + (opened.Title ?? Names.GetValueOrDefault(opened)) + " ==");
+					Line(1, string.Join("  ", opened.Items));
+					Add(opened, null);
+				}
 				if (Headless.Alert is var a && a != null)
 				{
 					Line(0, "== alert: " + a.Title + " ==");
@@ -277,6 +313,7 @@ namespace POST.Host
 					var (picker, item) = Split<Picker>(w, arg);
 					int index = picker.Items.IndexOf(picker.Items.FirstOrDefault(i => Same(i, item)) ?? picker.Items.FirstOrDefault(i => Has(i, item)));
 					picker.SelectedIndex = index >= 0 ? index : throw new ArgumentException("no item " + item);
+					if (picker == opened) Open(null);
 					break;
 				case "back": Back(app); break;
 				case "menu":
@@ -293,6 +330,12 @@ namespace POST.Host
 					}
 					else throw new ArgumentException(arg + " is no chart");
 					Note("saved " + file);
+					break;
+				// The user taps a notification: an alert triggered, or a trade done.
+				case "notify":
+					if (Same(arg, "alert")) ((App)app).GotoAlertPage();
+					else if (Same(arg, "trade")) ((App)app).GotoTradeDonePage();
+					else throw new ArgumentException("notify alert|trade");
 					break;
 				case "sleep": app.SendSleep(); break;
 				case "resume": app.SendResume(); break;
@@ -357,10 +400,27 @@ namespace POST.Host
 			throw new InvalidOperationException("\"" + hit.Text + "\" does not respond to " + (hold ? "hold" : "tap"));
 		}
 
+		// A picker focused by code opens its list, as on a phone (hidden ones are found by their fields).
+		static void Hook(Picker p)
+		{
+			if (p == null || focusable.TryGetValue(p, out _)) return;
+			focusable.Add(p, p);
+			p.FocusChangeRequested += (s, e) => { if (e.Focus) Open(p); e.Result = true; };
+		}
+
+		// Opens a picker's list (or closes the open one with null); the picker is focused while its list shows.
+		static void Open(Picker picker)
+		{
+			((IElementController)opened)?.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+			opened = picker;
+			((IElementController)picker)?.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+		}
+
 		static void Back(Application app)
 		{
 			var top = PopupNavigation.Instance.PopupStack.LastOrDefault();
-			if (top != null) { if (!top.SendBackButtonPressed()) PopupNavigation.Instance.RemovePageAsync(top); }
+			if (opened != null) Open(null);
+			else if (top != null) { if (!top.SendBackButtonPressed()) PopupNavigation.Instance.RemovePageAsync(top); }
 			else if (app.MainPage is FlyoutPage f && f.IsPresented) f.IsPresented = false;
 			else if (!app.MainPage.SendBackButtonPressed()) Note("back would leave the app");
 		}

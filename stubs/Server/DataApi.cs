@@ -70,7 +70,7 @@ public static class DataApi
         http.Map("GET", "/chart/sparkline", r => Spark(r, 1));
         http.Map("GET", "/mobilex/v1/chart/spark10min", r => Spark(r, 10));
 
-        // Each broker's bought and sold lots and value of one stock between two dates ("yyyy-MM-dd" or "yyyyMMdd"),
+        // Each broker's bought and sold shares and value of one stock between two dates ("yyyy-MM-dd" or "yyyyMMdd"),
         // optionally of one investor type (fd: D or F) and board; records end with '#'.
         http.Map("GET", "/bdrD", req =>
         {
@@ -84,13 +84,13 @@ public static class DataApi
                 var trades = stock.Trades.Where(t => t.Time.Date >= days[0] && t.Time.Date <= days[1] && (q["board"] == null || t.Board == q["board"])).ToList();
                 var buys = trades.Where(t => q["fd"] == null || t.BuyerType == q["fd"]).ToLookup(t => t.BuyerCode);
                 var sells = trades.Where(t => q["fd"] == null || t.SellerType == q["fd"]).ToLookup(t => t.SellerCode);
-                string Lots(IEnumerable<TradeRecord> ts) => ts.Sum(t => t.Lots).ToString(Inv);
+                string Shares(IEnumerable<TradeRecord> ts) => ts.Sum(t => t.Lots * stock.SharesPerLot).ToString(Inv);
                 string Value(IEnumerable<TradeRecord> ts) => ts.Sum(t => t.Price * t.Lots * stock.SharesPerLot).ToString(Inv);
                 foreach (var code in buys.Select(g => g.Key).Union(sells.Select(g => g.Key)).OrderBy(c => c))
                 {
                     var (b, s) = (buys[code], sells[code]);
-                    var net = (b.Sum(t => t.Lots) - s.Sum(t => t.Lots)).ToString(Inv);
-                    text.Append(JsonConvert.SerializeObject(new { code, selltvol = Lots(s), selltval = Value(s), buytvol = Lots(b), buytval = Value(b), netvol = net })).Append('#');
+                    var net = ((b.Sum(t => t.Lots) - s.Sum(t => t.Lots)) * stock.SharesPerLot).ToString(Inv);
+                    text.Append(JsonConvert.SerializeObject(new { code, selltvol = Shares(s), selltval = Value(s), buytvol = Shares(b), buytval = Value(b), netvol = net })).Append('#');
                 }
             }
             return Text(text.ToString());

@@ -148,9 +148,11 @@ public sealed class FeedServer : IDisposable
                 c.AllIndices = true;
                 frames.AddRange(_market.Indices.Values.Select(IndexQuote));
                 break;
+            // Like an exchange's list, each stock on every board; quotes and trades are on its own board.
             case Req.StockInit:
-                foreach (var st in _market.Stocks.Values)
-                    frames.Add(new Frame(Msg.StockInit).Str(st.Code).Str(st.Board).Str(st.Name).I64(st.SharesPerLot).I64(st.TotalShares).Str(st.Remarks).I32(st.Previous));
+                foreach (var board in new[] { "RG", "TN", "NG" })
+                    foreach (var st in _market.Stocks.Values)
+                        frames.Add(new Frame(Msg.StockInit).Str(st.Code).Str(board).Str(st.Name).I64(st.SharesPerLot).I64(st.TotalShares).Str(st.Remarks).I32(st.Previous));
                 frames.Add(new Frame(Msg.StockInitEnd));
                 break;
             case Req.SubscribeAllStockQuotes:

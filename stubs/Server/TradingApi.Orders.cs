@@ -67,7 +67,8 @@ public static partial class TradingApi
             Price = price, Lots = lots, RemainingLots = lots, Expiry = int.Parse(form["expiry"]), Placed = DateTime.Now,
         };
         account.Orders.Add(order);
-        return Done(order.OrderId);
+        // Not the bare id: the app reads "8", "9" and "10" as refusals.
+        return Done($"Order {order.OrderId} sent.");
     }
 
     /// <summary>What the account's open buy orders will cost, fee included.</summary>

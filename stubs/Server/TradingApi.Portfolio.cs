@@ -29,6 +29,7 @@ public static partial class TradingApi
             {
                 AccountName = account.CustomerName, RDN = account.BankAccount?.RdnAccountNumber, StockValue = stockValue,
                 TradingLimit = account.TradingLimit - Reserved(state, account), PreviousBalance = previous, NetToday = netToday, EndBalance = account.Cash,
+                account.IssuedPoin,
                 CallRatio = account.Cash < 0 && stockValue > 0 ? Math.Round(-account.Cash / stockValue * 100, 2) : 0,
                 CashOnT0 = previous, CashOnT1 = previous, CashOnT2 = account.Cash, AssetValue = stockValue + account.Cash,
                 GainLossTotal = account.Holdings.Sum(h => (Last(h.StockCode) - h.AveragePrice) * h.Lots * stocks[h.StockCode].SharesPerLot),

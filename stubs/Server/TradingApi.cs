@@ -16,7 +16,7 @@ public static partial class TradingApi
     public sealed class Account
     {
         public string BrokerAccountId, Pin, CustomerName, CustomerType, Email;
-        public decimal Cash, TradingLimit;
+        public decimal Cash, TradingLimit, IssuedPoin;
         public List<Holding> Holdings = new();
         public List<Order> Orders = new();
         public List<TradeDone> TradesDone = new();

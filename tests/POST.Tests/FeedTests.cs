@@ -89,14 +89,14 @@ public sealed class FeedTests : IDisposable
         }
 
         await RequestInit();
-        await Until(() => Store.StockById.GetState().Count == 17);
+        await Until(() => Store.StockById.GetState().Count == 3 * 17); // on the RG, TN and NG boards
         Assert.Equal("Bank Central Asia Tbk", Store.StockById.GetState()[new StockId("BBCA", MarketType.RG)].Name);
 
         lock (_server.Market.Sync)
             _server.Market.Stocks["BBTN"] = new StockState { Code = "BBTN", Name = "Bank Tabungan Negara (Persero) Tbk", SharesPerLot = 100, TotalShares = 14034000000, Remarks = new string('-', 23), Previous = 1250 };
         await RequestInit();
         await Until(() => Store.StockById.GetState().ContainsKey(new StockId("BBTN", MarketType.RG)));
-        Assert.Equal(18, Store.StockById.GetState().Count);
+        Assert.Equal(3 * 18, Store.StockById.GetState().Count);
     }
 
     [Fact]

@@ -122,8 +122,8 @@ public sealed class HttpClientTests : IDisposable
         Assert.Equal(stock.Trades.SelectMany(t => new[] { t.BuyerCode, t.SellerCode }).Distinct().Count(), list.Count);
         foreach (var broker in list)
         {
-            Assert.Equal(stock.Trades.Where(t => t.BuyerCode == broker.BrokerCode).Sum(t => t.Lots), broker.BuyTVol);
-            Assert.Equal(stock.Trades.Where(t => t.SellerCode == broker.BrokerCode).Sum(t => t.Lots), broker.SellTVol);
+            Assert.Equal(stock.Trades.Where(t => t.BuyerCode == broker.BrokerCode).Sum(t => t.Lots * stock.SharesPerLot), broker.BuyTVol);
+            Assert.Equal(stock.Trades.Where(t => t.SellerCode == broker.BrokerCode).Sum(t => t.Lots * stock.SharesPerLot), broker.SellTVol);
             Assert.Equal(broker.BuyTVol - broker.SellTVol, broker.NetTVol);
         }
         Assert.Empty(await BrokerAccDistClient.Default.GetBrokerAccDistAsync(stock.Code, today.AddDays(-7).ToString("yyyy-MM-dd"), today.AddDays(-1).ToString("yyyy-MM-dd"), None));

@@ -7,6 +7,8 @@ using POST.Pages;
 using POST.Pages.StockPages;
 using POST.Server;
 using POST.Stores;
+using SkiaSharp;
+using System.Text.RegularExpressions;
 using Xamarin.Forms;
 
 namespace POST.Tests;
@@ -65,6 +67,20 @@ public sealed class MarketTests : AppTests
     }
 
     [Fact]
+    public void TheCompositeChartFollowsTheFeedsLiveBar()
+    {
+        Show(new MarketPage());
+        var composite = _server.Market.Indices["COMPOSITE"];
+        Bar Last() { lock (_server.Market.Sync) return composite.MinuteBars[^1]; }
+        var shown = Until(() => Store.CompositeChart.GetState()?.LastOrDefault(), bar => bar != null);
+        Until(() => Last().Close != shown.Close, 60);
+        _server.Market.Dispose();
+        Thread.Sleep(600);
+        var last = Last();
+        Until(() => Store.CompositeChart.GetState().Last() is var bar && bar.Time == last.Time && bar.Close == last.Close);
+    }
+
+    [Fact]
     public void TheViewModeSwitchShowsTheOtherRow()
     {
         Headless.Run(() => Store.MarketMoversViewMode.SetViewMode(ViewMode.List));
@@ -73,6 +89,11 @@ public sealed class MarketTests : AppTests
         Screen.Do("tap View");
         Assert.DoesNotContain("STOCK  VOL", Screen.WaitFor("Open: "));
         Assert.Equal(ViewMode.Grid, AppSettings.MarketMoversViewMode);
+        // A row's spark line shows its change and draws today's closes.
+        Until(() => Screen.Render(), s => Regex.IsMatch(s, @"- [A-Z]{4}  [+-]?\d+\.\d\d%  Open: "));
+        var file = Path.Combine(Path.GetTempPath(), $"spark-{Guid.NewGuid():N}.png");
+        Screen.Do("save ChartIntradaySparkLine " + file);
+        using (var png = SKBitmap.Decode(file)) Assert.Contains(png.Pixels, p => p.Alpha > 0);
         Screen.Do("tap View");
         Assert.DoesNotContain("Open: ", Screen.WaitFor("STOCK  VOL  FRQ  PREV"));
     }
@@ -143,7 +164,7 @@ public sealed class MarketTests : AppTests
         Screen.Do("enter");
 
         var brokers = stock.Trades.Select(t => t.BuyerCode).Union(stock.Trades.Select(t => t.SellerCode)).OrderBy(c => c)
-            .Select(c => (Code: c, Buy: (double)stock.Trades.Where(t => t.BuyerCode == c).Sum(t => t.Lots), Sell: (double)stock.Trades.Where(t => t.SellerCode == c).Sum(t => t.Lots)))
+            .Select(c => (Code: c, Buy: (double)stock.Trades.Where(t => t.BuyerCode == c).Sum(t => t.Lots * stock.SharesPerLot), Sell: (double)stock.Trades.Where(t => t.SellerCode == c).Sum(t => t.Lots * stock.SharesPerLot)))
             .ToList();
         var expected = new[]
         {

@@ -105,7 +105,7 @@ public sealed class NewsAlertTests : AppTests
         _server.Market.Traded += trade => { if (trade.StockCode == "AALI") traded.Set(); };
         Assert.True(traded.Wait(TimeSpan.FromSeconds(60)));
 
-        Headless.Run(() => ((App)Application.Current).GotoAlertPage());
+        Screen.Do("notify alert");
         Assert.Contains("[Triggered]", Screen.WaitFor("- AALI  Price >=  50"));
         Assert.DoesNotContain("AALI", Do("tap Active"));
     }

@@ -21,11 +21,13 @@ public sealed class OrdersPageTests : AppTests
     }
 
     /// <summary>Buys at about the fraction of the stock's last price, on its ticks; returns the price.</summary>
-    static decimal Buy(string code, decimal fraction, long lots)
+    static decimal Buy(string code, decimal fraction, long lots, string board = "RG")
     {
         var target = StockOf(code).LastOrPrevious.Value * fraction;
         var price = Math.Floor(target / Market.Tick(target)) * Market.Tick(target);
-        Assert.True(AthenaClient.Current.PlaceBuyOrderAsync("0101001", code, "RG", price, lots, 0, CancellationToken.None).Result.IsSuccessStatusMessage);
+        var answer = AthenaClient.Current.PlaceBuyOrderAsync("0101001", code, board, price, lots, 0, CancellationToken.None).Result;
+        // A sent order's answer never reads as a refusal code ("8", "9", "10").
+        Assert.True(answer.IsSuccessStatusMessage && !int.TryParse(answer.Message, out _));
         return price;
     }
 
@@ -51,6 +53,28 @@ public sealed class OrdersPageTests : AppTests
         var screen = Screen.WaitFor($"{bbca * 200 + tlkm * 300:N0}  0  {bbca * 200 + tlkm * 300:N0}");
         Assert.Contains($"{bbca:N0}", screen);
         Assert.Contains("Open", screen);
+    }
+
+    [Fact]
+    public void AnOrderOnTheTNBoardCountsInTheTotalsAndOpens()
+    {
+        var price = Buy("BBCA", 0.85M, 2, "TN");
+        OpenOrders(1);
+        Screen.WaitFor($"{price * 200:N0}  0  {price * 200:N0}");
+        Do($"tap {price:N0}");
+        Screen.WaitFor("AMEND / WITHDRAW");
+    }
+
+    [Fact]
+    public void TradeDoneListsTheTradesOfTheAccountChosenWhileItShows()
+    {
+        lock (_server.Market.Sync)
+            _server.Trading.Users["demo"].Accounts[1].TradesDone.Add(new TradingApi.TradeDone
+                { TradeId = "T1", OrderId = "1", StockCode = "UNVR", Action = "Buy", Price = 2900, Lots = 3, TradeTime = DateTime.Now });
+        Screen.Do("notify trade");
+        Assert.DoesNotContain("UNVR", Screen.WaitFor("Trade ID"));
+        Do("menu", "tap 0101001", "tap 0101002", "type PIN 654321", "tap OK");
+        Screen.WaitFor("UNVR  BUY  2,900  3");
     }
 
     [Fact]
@@ -94,7 +118,7 @@ public sealed class OrdersPageTests : AppTests
     {
         var price = Buy("BBCA", 1.1M, 2);
         Assert.True(SpinWait.SpinUntil(() => { Thread.Sleep(200); return OnServer()[0].OrderStatus == OrderStatus.Matched; }, 60000));
-        Headless.Run(() => ((App)Application.Current).GotoTradeDonePage());
+        Screen.Do("notify trade");
         Screen.WaitFor($"BBCA  BUY  {price:N0}  2");
         Do("tap BBCA");
         var screen = Screen.WaitFor("ORDER INFORMATION");

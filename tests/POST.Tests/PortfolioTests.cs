@@ -30,7 +30,7 @@ public sealed class PortfolioTests : AppTests
     [Fact]
     public async Task OverviewShowsTheCashAndHoldingsAndAfterAFilledBuyTheNewHolding()
     {
-        Screen.WaitFor("Cash T0  150,000,000");
+        Assert.Contains("Issued Poin  1,250", Screen.WaitFor("Cash T0  150,000,000"));
         Assert.Contains("BBCA  50  50  9,500", Screen.WaitFor("TLKM  120  120  3,300"));
 
         var previous = OnServer(_ => _server.Market.Stocks["BBRI"].Previous);

@@ -119,9 +119,13 @@ public sealed class RunningTradeTests : AppTests
     }
 
     [Fact]
-    public void BuyWithoutAnAccountOpensTheAccountSelector()
+    public void BuyOpensTheAccountSelectorWithoutAnAccountAndTheOrderDialogForTheSearchedStockWithOne()
     {
         Screen.Do("tap BuyButton");
         Assert.IsType<TradingAccountSelector>(PopupNavigation.Instance.PopupStack.Last());
+        ChooseAccount();
+        Do("tap BuyButton", "type Stock code or name TLKM", "tap Telkom");
+        Assert.Contains("Code  TLKM", Screen.WaitFor("CONFIRM"));
+        Assert.IsType<OrderDialog>(PopupNavigation.Instance.PopupStack.Single());
     }
 }

@@ -99,18 +99,36 @@ public sealed class StockPageTests : AppTests
     }
 
     [Fact]
+    public void TheOverviewsBookDropsTheLevelsThatWentAwayWhileItWasAway()
+    {
+        TradeThenHold("AALI");
+        Search("astra agro", "AALI");
+        decimal[] OnServer() { lock (_server.Market.Sync) return Server("AALI").Bids.Keys.OrderByDescending(p => p).ToArray(); }
+        Func<decimal[]> shown = () => Store.OrderBook.GetState().Where(l => l.BidVolume.Value > 0).Select(l => l.Price.Value).ToArray();
+        Until(shown, bids => bids.SequenceEqual(OnServer()));
+        Do("tap Order Book");
+        lock (_server.Market.Sync) Server("AALI").Bids.Remove(OnServer()[0]);
+        Do("tap Overview");
+        Until(shown, bids => bids.SequenceEqual(OnServer()));
+    }
+
+    [Fact]
     public void CompleteBookShowsTheBookAndTheBrokersTotals()
     {
         TradeThenHold("AALI", "TLKM");
+        // Two brokers advertise at the same price.
+        foreach (var stock in new[] { Server("AALI"), Server("TLKM") })
+            (stock.Adverts["BK"], stock.Adverts["KK"]) = (("Bid", stock.Previous, 500), ("Bid", stock.Previous, 700));
         ForTwoStocks("Complete Book", "TLKM", code =>
         {
             var book = Headless.Run(() => Find<ListView>(_page.CurrentPage));
             Until(() => ((IEnumerable<OrderBookLevelType2>)book.ItemsSource)?.Select(r => r.AskPrice).ToList(),
                 asks => asks != null && asks.SequenceEqual(Server(code).Offers.Keys.OrderBy(p => p).Cast<decimal?>()));
-            var adverts = Server(code).Adverts.Values.Where(a => a.Volume > 0).ToList();
+            var adverts = Server(code).Adverts.Where(a => a.Value.Volume > 0).Select(a => (a.Value.Side, a.Key, a.Value.Price)).OrderBy(a => a).ToList();
             var brokerBook = Headless.Run(() => FindAll<ListView>(_page.CurrentPage).ElementAt(1));
-            Until(() => ((IEnumerable<OrderBookLevelType2>)brokerBook.ItemsSource)?.ToList(), rows => adverts.Count == 0 || rows != null &&
-                adverts.All(a => rows.Any(r => (a.Side == "Bid" ? r.BidPrice : r.AskPrice) == a.Price)));
+            Until(() => ((IEnumerable<OrderBookLevelType2>)brokerBook.ItemsSource)?.ToList(), rows => rows != null && adverts.SequenceEqual(
+                rows.Where(r => r.BidPrice != null).Select(r => ("Bid", r.BidBroker, r.BidPrice.Value))
+                    .Concat(rows.Where(r => r.AskPrice != null).Select(r => ("Offer", r.AskBroker, r.AskPrice.Value))).OrderBy(a => a)));
             var summary = Headless.Run(() => FindAll<ListView>(_page.CurrentPage).Last());
             Until(() => ((IEnumerable<StockSummaryLevel>)summary.ItemsSource)?.Select(l => l.BrokerCode).OrderBy(b => b).ToList(),
                 brokers => brokers != null && brokers.SequenceEqual(Server(code).BrokerFlows.Keys.OrderBy(b => b)));
@@ -127,10 +145,9 @@ public sealed class StockPageTests : AppTests
                 .Select(p => (Month: int.Parse(p[1]), Text: $"Q{int.Parse(p[1]) / 3} {p[0]}")).ToList();
             var screen = Screen.WaitFor(quarters[0].Text);
             Assert.All(quarters, q => Assert.Contains(q.Text, screen));
-            var picker = Headless.Run(() => Find<Picker>(_page.CurrentPage));
-            Headless.Run(() => picker.SelectedIndex = 0);
+            Do("tap QuarterSelectorItem", "pick Compare Q1");
             Until(() => Screen.Render(), s => quarters.All(q => s.Contains(q.Text) == (q.Month == 3)));
-            Headless.Run(() => picker.SelectedIndex = 4);
+            Do("tap QuarterSelectorItem", "pick Compare Every Quarter");
             Until(() => Screen.Render(), s => quarters.All(q => s.Contains(q.Text)));
         });
     }

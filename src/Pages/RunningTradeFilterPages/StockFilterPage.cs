@@ -35,7 +35,7 @@ namespace POST.Pages.RunningTradeFilterPages
             base.OnAppearing();
             _observer = Store.CustomRunningTradeFilterStockIdsStore.Subscribe(groups =>
                 lstStock.ItemsSource = groups.TryGetValue(_groupName, out var stockCodes)
-                    ? stockCodes.Select(code => Store.StockById.GetState().Values.FirstOrDefault(stock => stock.Id.Code == code)).Where(stock => stock != null).ToList()
+                    ? stockCodes.Select(code => Store.StockById.GetState().TryGetValue(new StockId(code, MarketType.RG), out var stock) ? stock : null).Where(stock => stock != null).ToList()
                     : null);
         }
 
@@ -51,7 +51,7 @@ namespace POST.Pages.RunningTradeFilterPages
             lstSearch.IsVisible = text.Length > 0;
             lstStock.IsVisible = !lstSearch.IsVisible;
             lstSearch.ItemsSource = Store.StockById.GetState().Values
-                .Where(stock => text.Length > 0 && (stock.Id.Code.StartsWith(text, StringComparison.OrdinalIgnoreCase) || (stock.Name ?? "").IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0))
+                .Where(stock => text.Length > 0 && stock.Id.MarketType == MarketType.RG && (stock.Id.Code.StartsWith(text, StringComparison.OrdinalIgnoreCase) || (stock.Name ?? "").IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0))
                 .OrderBy(stock => stock.Id.Code).ToList();
         }
     }

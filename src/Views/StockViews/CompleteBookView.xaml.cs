@@ -6,6 +6,7 @@ using POST.DataSources;
 using POST.DataSources.DataFeedMessages;
 using POST.DataSources.DataFeedRequests;
 using POST.Models;
+using POST.Models.Primitives;
 using POST.ViewCells;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -13,7 +14,7 @@ using Xamarin.Forms.Xaml;
 namespace POST.Views.StockViews
 {
     /// <summary>
-    /// The stock's full book, its broker book (the advertisements, one level per price) and the
+    /// The stock's full book, its broker book (the advertisements, one row per broker and price) and the
     /// brokers' buy and sell totals, all from the feed.
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
@@ -21,7 +22,7 @@ namespace POST.Views.StockViews
     {
         private readonly DataFeedClientStateManager<ThrottledDispatcher<OrderBook, OrderBookMessage>> _clientStateManager;
         private readonly ICollection<IDisposable> _observers = new List<IDisposable>();
-        private OrderBook _advertisements;
+        private readonly List<OrderBookLevel> _bidAdvertisements = new List<OrderBookLevel>(), _askAdvertisements = new List<OrderBookLevel>();
 
         public StockId? StockId { get; private set; }
 
@@ -48,11 +49,18 @@ namespace POST.Views.StockViews
                                 Store.StockSummary.Dispatch(m);
                                 break;
                             case StockAdvertisementMessage m when m.StockCode == StockId?.Code:
-                                if (m.OrderType == OrderType.Bid)
-                                    _advertisements.UpdateBidLevel(m.Price, m.Volume, 0, m.BrokerCode);
-                                else
-                                    _advertisements.UpdateAskLevel(m.Price, m.Volume, 0, m.BrokerCode);
-                                StockAdvListView.ItemsSource = _advertisements.GetLevelsType2();
+                                // One row per broker and price; a volume of 0 withdraws that broker's.
+                                bool bid = m.OrderType == OrderType.Bid;
+                                var side = bid ? _bidAdvertisements : _askAdvertisements;
+                                side.RemoveAll(level => level.Price.Value == m.Price && (bid ? level.BidBroker : level.AskBroker) == m.BrokerCode);
+                                if (m.Volume > 0)
+                                {
+                                    var level = new OrderBookLevel(new Price(m.Price));
+                                    if (bid) level.SetBid((Volume)m.Volume, 0, m.BrokerCode); else level.SetAsk((Volume)m.Volume, 0, m.BrokerCode);
+                                    side.Add(level);
+                                }
+                                StockAdvListView.ItemsSource = OrderBook.Pair(_bidAdvertisements.OrderByDescending(level => level.Price.Value).ToList(),
+                                    _askAdvertisements.OrderBy(level => level.Price.Value).ToList());
                                 break;
                         }
                     }));
@@ -68,7 +76,8 @@ namespace POST.Views.StockViews
             if (StockId == null) return;
             Store.OrderBook.Clear(StockId.Value);
             Store.StockSummary.Clear(StockId.Value);
-            _advertisements = new OrderBook(StockId.Value);
+            _bidAdvertisements.Clear();
+            _askAdvertisements.Clear();
             StockAdvListView.ItemsSource = null;
             _observers.Add(Store.StockById
                 .Select(stockById => stockById.TryGetValue(StockId.Value, out var stock) ? stock : null)

@@ -37,6 +37,8 @@ namespace POST.Views.StockViews
         private readonly ICollection<IDisposable> _observers
             = new List<IDisposable>();
 
+        private bool _subscriptionRenewed;
+
         public OrderBookView()
         {
             InitializeComponent();
@@ -86,6 +88,17 @@ namespace POST.Views.StockViews
                            // Clears the spinner set when the subscription was sent, once the first
                            // data arrives.
                            OrderBookListView.IsRefreshing = false;
+
+                           // A renewed subscription answers with the levels there are now, so the
+                           // levels kept while it reconnected go.
+                           if (_subscriptionRenewed)
+                           {
+                               _subscriptionRenewed = false;
+                               var kept = Store.OrderBook.GetState();
+                               Store.OrderBook.Clear(kept.StockId);
+                               if (kept.Previous is decimal previous) Store.OrderBook.SetPrevious(previous);
+                               if (kept.LastPrice is decimal lastPrice) Store.OrderBook.SetLastPrice(lastPrice);
+                           }
                            return Store.OrderBook.BatchUpdate(messages);
                        },
                        TimeSpan.FromSeconds(1),
@@ -183,6 +196,7 @@ namespace POST.Views.StockViews
                 if (StockId != null)
                 {
                     OrderBookListView.IsRefreshing = true;
+                    _subscriptionRenewed = true;
                     await sender.SendAsync(new SubscribeOrderBookRequest(StockId.Value));
                 }
             };

@@ -43,7 +43,9 @@ namespace SkiaSharp.Views.Forms
                     surface.Canvas.Clear(SKColors.Transparent);
                     OnPaintSurface(new SKPaintSurfaceEventArgs(surface, info));
                     surface.Canvas.Flush();
+                    var old = Snapshot;
                     Snapshot = surface.Snapshot();
+                    old?.Dispose();
                 }
         }
 
