@@ -84,13 +84,13 @@ public static class DataApi
                 var trades = stock.Trades.Where(t => t.Time.Date >= days[0] && t.Time.Date <= days[1] && (q["board"] == null || t.Board == q["board"])).ToList();
                 var buys = trades.Where(t => q["fd"] == null || t.BuyerType == q["fd"]).ToLookup(t => t.BuyerCode);
                 var sells = trades.Where(t => q["fd"] == null || t.SellerType == q["fd"]).ToLookup(t => t.SellerCode);
-                string Shares(IEnumerable<TradeRecord> ts) => ts.Sum(t => t.Lots * stock.SharesPerLot).ToString(Inv);
+                long Shares(IEnumerable<TradeRecord> ts) => ts.Sum(t => t.Lots * stock.SharesPerLot);
                 string Value(IEnumerable<TradeRecord> ts) => ts.Sum(t => t.Price * t.Lots * stock.SharesPerLot).ToString(Inv);
                 foreach (var code in buys.Select(g => g.Key).Union(sells.Select(g => g.Key)).OrderBy(c => c))
                 {
                     var (b, s) = (buys[code], sells[code]);
-                    var net = ((b.Sum(t => t.Lots) - s.Sum(t => t.Lots)) * stock.SharesPerLot).ToString(Inv);
-                    text.Append(JsonConvert.SerializeObject(new { code, selltvol = Shares(s), selltval = Value(s), buytvol = Shares(b), buytval = Value(b), netvol = net })).Append('#');
+                    text.Append(JsonConvert.SerializeObject(new { code, selltvol = Shares(s).ToString(Inv), selltval = Value(s), buytvol = Shares(b).ToString(Inv), buytval = Value(b),
+                        netvol = (Shares(b) - Shares(s)).ToString(Inv) })).Append('#');
                 }
             }
             return Text(text.ToString());
