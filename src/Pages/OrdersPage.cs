@@ -52,8 +52,7 @@ namespace POST.Pages
             var account = Store.AthenaSession.GetState()?.BrokerAccountId;
             try
             {
-                if (account != null)
-                    TradeDoneListView.ItemsSource = await AthenaClient.Current.GetTradesDoneAsync(account, new CancellationTokenSource(TimeSpan.FromSeconds(10)).Token);
+                TradeDoneListView.ItemsSource = account == null ? null : await AthenaClient.Current.GetTradesDoneAsync(account, new CancellationTokenSource(TimeSpan.FromSeconds(10)).Token);
             }
             catch (Exception)
             {

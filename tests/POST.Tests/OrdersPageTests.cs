@@ -66,14 +66,22 @@ public sealed class OrdersPageTests : AppTests
     }
 
     [Fact]
-    public void TradeDoneListsTheTradesOfTheAccountChosenWhileItShows()
+    public void TradesAndOrdersFollowTheAccountChosenWhileTheyShowAndWithoutOneShowNone()
     {
         lock (_server.Market.Sync)
-            _server.Trading.Users["demo"].Accounts[1].TradesDone.Add(new TradingApi.TradeDone
-                { TradeId = "T1", OrderId = "1", StockCode = "UNVR", Action = "Buy", Price = 2900, Lots = 3, TradeTime = DateTime.Now });
+            foreach (var (account, code) in new[] { (0, "ASII"), (1, "UNVR") })
+                _server.Trading.Users["demo"].Accounts[account].TradesDone.Add(new TradingApi.TradeDone
+                    { TradeId = "T1", OrderId = "1", StockCode = code, Action = "Buy", Price = 2900, Lots = 3, TradeTime = DateTime.Now });
+        Buy("BBCA", 0.85M, 2);
         Screen.Do("notify trade");
-        Assert.DoesNotContain("UNVR", Screen.WaitFor("Trade ID"));
-        Do("menu", "tap 0101001", "tap 0101002", "type PIN 654321", "tap OK");
+        Screen.WaitFor("ASII  BUY  2,900  3");
+        Do("tap Order List");
+        Until(() => Shown().Count == 1);
+        Do("menu", "tap 0101001 (R) - Budi Santoso", "tap Continue without an account");
+        Until(() => Shown().Count == 0);
+        Do("tap Trade Done");
+        Until(() => !Screen.Render().Contains("ASII"));
+        Do("tap No Account Selected", "tap 0101002", "type PIN 654321", "tap OK");
         Screen.WaitFor("UNVR  BUY  2,900  3");
     }
 

@@ -42,6 +42,22 @@ public sealed class PortfolioTests : AppTests
     }
 
     [Fact]
+    public void WithoutAnAccountTheOverviewAndBankLinesShowNoneAndTheNextAccountShowsItsOwn()
+    {
+        Screen.WaitFor("BBCA  50  50  9,500");
+        Do("tap Fund Withdrawal");
+        Screen.WaitFor("Bank Central");
+        Do("menu", "tap 0101001 (R) - Budi Santoso", "tap Continue without an account");
+        Until(() => !Screen.Render().Contains("Bank Central"));
+        Do("tap Overview");
+        Until(() => !Screen.Render().Contains("9,500"));
+        Do("tap No Account Selected", "tap 0101002", "type PIN 654321", "tap OK");
+        Screen.WaitFor("UNVR  30  30  2,900");
+        Do("tap Fund Withdrawal");
+        Screen.WaitFor("Bank Syariah");
+    }
+
+    [Fact]
     public void AWithdrawalWithinTheCashIsConfirmedAndLowersIt()
     {
         Withdraw("123456", "1000000");

@@ -381,7 +381,12 @@ namespace POST.Pages.OrdersPages
         {
             var account = Store.AthenaSession.GetState()?.BrokerAccountId;
             if (account == null)
+            {
+                this.UpdateDataGrid(new List<Order>());
+                this.BindingContext = null;
+                this.lblBuy.Text = this.lblSell.Text = this.lblNet.Text = null;
                 return;
+            }
             this.ViewProgressDisplay.IsVisible = this.BindingContext == null;
             _cancellationTokenSource = new CancellationTokenSource(TimeSpan.FromSeconds(10));
             try

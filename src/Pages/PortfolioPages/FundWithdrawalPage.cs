@@ -62,7 +62,11 @@ namespace POST.Pages.PortfolioPages
             lblAccountId.Text = athenaSession?.BrokerAccountId;
             lblBankAccountHolderName.Text = Store.TradingAccounts.GetState()?.FirstOrDefault(account => account.BrokerAccountId == athenaSession?.BrokerAccountId)?.CustomerName;
             if (athenaSession?.BrokerAccountId == null)
+            {
+                bankAccount = null;
+                lblBankAccountNumber.Text = lblBankName.Text = lblAccountHolder.Text = lblBankAccount.Text = null;
                 return;
+            }
 
             try
             {

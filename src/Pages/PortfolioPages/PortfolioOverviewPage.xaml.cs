@@ -79,7 +79,11 @@ namespace POST.Pages.PortfolioPages
         {
             var athenaSession = Store.AthenaSession.GetState();
             if (athenaSession?.BrokerAccountId == null)
+            {
+                BindingContext = null;
+                UpdateDataGrid();
                 return;
+            }
 
             try
             {
