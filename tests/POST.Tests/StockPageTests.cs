@@ -9,6 +9,7 @@ using POST.Server;
 using POST.Stores;
 using POST.Views.StockViews;
 using Rg.Plugins.Popup.Services;
+using System.Text.RegularExpressions;
 using Xamarin.Forms;
 
 namespace POST.Tests;
@@ -143,8 +144,8 @@ public sealed class StockPageTests : AppTests
         {
             var quarters = Data("financials.json", code)["Reports"].Select(r => ((string)r["Period"]).Split('|'))
                 .Select(p => (Month: int.Parse(p[1]), Text: $"Q{int.Parse(p[1]) / 3} {p[0]}")).ToList();
-            var screen = Screen.WaitFor(quarters[0].Text);
-            Assert.All(quarters, q => Assert.Contains(q.Text, screen));
+            // Every quarter of this stock and none of the stock before: its own reports have come.
+            Until(() => Screen.Render(), s => Regex.Matches(s, @"Q\d \d{4}").Select(m => m.Value).ToHashSet().SetEquals(quarters.Select(q => q.Text)));
             Do("tap QuarterSelectorItem", "pick Compare Q1");
             Until(() => Screen.Render(), s => quarters.All(q => s.Contains(q.Text) == (q.Month == 3)));
             Do("tap QuarterSelectorItem", "pick Compare Every Quarter");
