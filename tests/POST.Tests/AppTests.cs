@@ -79,12 +79,12 @@ public abstract class AppTests : IDisposable
         Until(() => Application.Current.MainPage is MainPage && StateManager.Current.State.StockInitState == StockInitState.Received && Store.StockById.GetState().Count > 0);
     }
 
-    /// <summary>Chooses account 0101001 with its PIN in the account selector being opened.</summary>
-    protected static void ChooseAccount()
+    /// <summary>Chooses the account (0101001 unless told) with its PIN in the account selector being opened.</summary>
+    protected static void ChooseAccount(string account = "0101001", string pin = "123456")
     {
-        Screen.WaitFor("0101001 - Budi Santoso");
-        Do("tap 0101001", "type PIN 123456", "tap OK");
-        Until(() => Store.AthenaSession.GetState().BrokerAccountId == "0101001");
+        Screen.WaitFor(account + " - Budi Santoso");
+        Do("tap " + account, "type PIN " + pin, "tap OK");
+        Until(() => Store.AthenaSession.GetState().BrokerAccountId == account);
     }
 
     protected static Stock StockOf(string code) => Headless.Run(() => Store.StockById.GetState()[new StockId(code, MarketType.RG)]);

@@ -81,7 +81,8 @@ public sealed class OrdersPageTests : AppTests
         Until(() => Shown().Count == 0);
         Do("tap Trade Done");
         Until(() => !Screen.Render().Contains("ASII"));
-        Do("tap No Account Selected", "tap 0101002", "type PIN 654321", "tap OK");
+        Do("tap No Account Selected");
+        ChooseAccount("0101002", "654321");
         Screen.WaitFor("UNVR  BUY  2,900  3");
     }
 

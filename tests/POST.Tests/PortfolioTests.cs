@@ -51,7 +51,8 @@ public sealed class PortfolioTests : AppTests
         Until(() => !Screen.Render().Contains("Bank Central"));
         Do("tap Overview");
         Until(() => !Screen.Render().Contains("9,500"));
-        Do("tap No Account Selected", "tap 0101002", "type PIN 654321", "tap OK");
+        Do("tap No Account Selected");
+        ChooseAccount("0101002", "654321");
         Screen.WaitFor("UNVR  30  30  2,900");
         Do("tap Fund Withdrawal");
         Screen.WaitFor("Bank Syariah");
