@@ -152,11 +152,11 @@ namespace POST.Converters
                     precision = 0;
                 }
 
-                // If we're in OM terms at this stage, then we should check for the presence of a
-                // decimal to avoid cases when we have for example 9.000 -> 9.00K or 9.00. We want
-                // to see only 9K, and so only add the decimal portion of the number if it's a non-zero
+                // If we're in OM terms at this stage, then we should check for a non-zero fraction
+                // to avoid cases when we have for example 9.000 -> 9.00K or 9.00. We want to see
+                // only 9K, and so only add the decimal portion of the number if it's a non-zero
                 // quantity.
-                if (decValue.ToString(CultureInfo.InvariantCulture).Contains('.'))
+                if (decValue % 1 != 0)
                 {
 
                     // Return a formatted decimal to the specified precision.

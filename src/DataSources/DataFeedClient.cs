@@ -251,15 +251,15 @@ namespace POST.DataSources
                             return false;
                         }
                     case StockInitState.Requested when !(State.StockInitRequestedOrReceived is DateTime) || (DateTime.Now - State.StockInitRequestedOrReceived.Value).TotalSeconds > 5:
-                        return await SendAsync(new StockInitRequest());
+                        goto case StockInitState.NotRequested;
                     case StockInitState.Requested:
                         return false;
                     case StockInitState.Receiving when !(State.StockInitRequestedOrReceived is DateTime) || (DateTime.Now - State.StockInitRequestedOrReceived.Value).TotalSeconds > 10:
-                        return await SendAsync(new StockInitRequest());
+                        goto case StockInitState.NotRequested;
                     case StockInitState.Receiving:
                         return false;
                     case StockInitState.Received when !(State.StockInitRequestedOrReceived is DateTime) || (DateTime.Now - State.StockInitRequestedOrReceived.Value).TotalSeconds > 60:
-                        return await SendAsync(new StockInitRequest());
+                        goto case StockInitState.NotRequested;
                     case StockInitState.Received:
                         return false;
                     default:
@@ -478,9 +478,10 @@ namespace POST.DataSources
 
             try
             {
-                // This constructor connects synchronously and throws SocketException if it fails.
-                // The outer catch turns that into Disconnected.
-                _tcpClient = new TcpClient(Host, Port);
+                // The lookup and connect are awaited, so the calling (UI) thread is not held. A
+                // failure throws SocketException, which the outer catch turns into Disconnected.
+                _tcpClient = new TcpClient();
+                await _tcpClient.ConnectAsync(Host, Port);
 
                 _tcpClient.ReceiveBufferSize = BUFFER_SIZE;
 
@@ -557,10 +558,11 @@ namespace POST.DataSources
             catch (SocketException exception)
             {
                 Disconnected?.Invoke(this, new ClientDisconnectedEventArgs(exception.SocketErrorCode));
+                Dispose();
             }
             catch (Exception exception) when (exception != null)
             {
-
+                Dispose();
             }
         }
 

@@ -96,18 +96,26 @@ namespace POST.DataSources
         public async Task<SparkLineData> GetSparkLinePooledAsync(string stockCode, CancellationToken cancellationToken)
         {
             RequestPool requestPool;
+            Task<SparkLineData> request;
 
-            if (_requestQueue.Count == 0 || _requestQueue.Last().Commenced)
+            // The pool is picked and joined under the lock that its commencement takes, so it
+            // cannot commence in between.
+            lock (_requestQueue)
             {
-                requestPool = new RequestPool(this, stockCode);
-                _requestQueue.Add(requestPool);
-            }
-            else
-            {
-                requestPool = _requestQueue.Last();
+                if (_requestQueue.Count == 0 || _requestQueue.Last().Commenced)
+                {
+                    requestPool = new RequestPool(this, stockCode);
+                    _requestQueue.Add(requestPool);
+                }
+                else
+                {
+                    requestPool = _requestQueue.Last();
+                }
+
+                request = requestPool.GetSparkLineAsync(stockCode, cancellationToken);
             }
 
-            return await requestPool.GetSparkLineAsync(stockCode, cancellationToken);
+            return await request;
         }
 
         private class RequestPool
@@ -138,30 +146,30 @@ namespace POST.DataSources
 
             public async Task<SparkLineData> GetSparkLineAsync(string stockCode, CancellationToken cancellationToken)
             {
-                lock (this)
+                lock (_client._requestQueue)
                 {
                     if (Commenced)
                     {
                         throw new InvalidOperationException("This RequestPool is already locked.");
                     }
-                }
 
-                bool added = _stockCodes.Add(stockCode);
+                    bool added = _stockCodes.Add(stockCode);
 
-                if (added && _stockCodes.Count >= 10)
-                {
-                    Commence();
+                    if (added && _stockCodes.Count >= 10)
+                    {
+                        Commence();
+                    }
                 }
 
                 var stockCodes = await _commencementSource.Task;
 
-                if (_completionSource == null)
+                // Only the first caller to get here sends the pool's request. It is not tied to that
+                // caller's token, so one caller cancelling does not cancel the others.
+                if (Interlocked.CompareExchange(ref _completionSource, new TaskCompletionSource<IReadOnlyDictionary<string, SparkLineData>>(), null) == null)
                 {
-                    _completionSource = new TaskCompletionSource<IReadOnlyDictionary<string, SparkLineData>>();
-
                     try
                     {
-                        _completionSource.SetResult(await _client.GetSparkLinesAsync(stockCodes, cancellationToken));
+                        _completionSource.SetResult(await _client.GetSparkLinesAsync(stockCodes, CancellationToken.None));
                     }
                     catch (Exception ex)
                     {
@@ -170,6 +178,7 @@ namespace POST.DataSources
                 }
 
                 var completion = await _completionSource.Task;
+                cancellationToken.ThrowIfCancellationRequested();
                 if (completion.TryGetValue(stockCode, out var model))
                 {
                     return model;
@@ -180,7 +189,7 @@ namespace POST.DataSources
 
             private void Commence()
             {
-                lock (this)
+                lock (_client._requestQueue)
                 {
                     if (!Commenced)
                     {

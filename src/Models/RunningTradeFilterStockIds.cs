@@ -82,8 +82,8 @@ namespace POST.Models
         public void RenameGroup(string oldName, string newName)
         {
             List<string> accumulator = this[oldName];
-            this.Remove(oldName);
             this.Add(newName, accumulator);
+            this.Remove(oldName);
         }
     }
 }

@@ -569,6 +569,7 @@ namespace POST.Models
                 this.IsPreOpening = stock.IsPreOpening;
                 this.Previous = stock.Previous;
                 this.OHLC = stock.OHLC;
+                this.Notice = stock.Notice;
                 this.Magnitudes = stock.Magnitudes;
                 this.BestBidPrice = stock.BestBidPrice;
                 this.BestBidVolume = stock.BestBidVolume;
@@ -853,7 +854,7 @@ namespace POST.Models
                     if (this.Updated.Value.Date == DateTime.Today)
                         return this.Updated.Value.ToString("H:mm:ss");
                     else if (this.Updated.Value.Date == DateTime.Today.AddDays(-1.0))
-                        return this.Updated.Value.ToString("Yesterday H:mm");
+                        return this.Updated.Value.ToString("'Yesterday' H:mm");
                     else if (this.Updated.Value.Date < DateTime.Today && this.Updated.Value.Date >= DateTime.Today.AddDays(-(int)DateTime.Today.DayOfWeek))
                         return string.Format("{0} {1:H:mm:ss}", this.Updated.Value.DayOfWeek, this.Updated.Value);
                     else

@@ -24,8 +24,8 @@ namespace POST.Stores
 
                 case ClearPassword _:
                     // Keeps only UserId and nulls the other two fields, and this is also
-                    // persisted. A null state here, after Clear or an empty setting, throws.
-                    var newStateWithoutPassword = new LoginForm(state.UserId, null, null);
+                    // persisted. A null state here, after Clear or an empty setting, keeps no user.
+                    var newStateWithoutPassword = new LoginForm(state?.UserId, null, null);
                     AppSettings.LoginForm = newStateWithoutPassword;
                     return newStateWithoutPassword;
 

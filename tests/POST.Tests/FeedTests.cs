@@ -189,6 +189,21 @@ public sealed class FeedTests : IDisposable
     }
 
     [Fact]
+    public async Task AFailedConnectEndsTheClientAndItsSendsReturnFalse()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        var client = new DataFeedClient("127.0.0.1", port);
+        await client.ConnectAsync();
+
+        var send = client.SendAsync(new DesktopModeRequest());
+        Assert.Same(send, await Task.WhenAny(send, Task.Delay(5000)));
+        Assert.False(await send);
+    }
+
+    [Fact]
     public async Task TheServerClosingTheSocketRaisesDisconnected()
     {
         using var feed = await FakeFeed.Start();

@@ -99,6 +99,17 @@ public sealed class HttpClientTests : IDisposable
             Assert.Equal(stock.MinuteBars.Select(b => b.Time.Ticks / TimeSpan.TicksPerMinute / 10).Distinct().Count(), tens[code].Closes.Count(c => c != null));
             Assert.Equal(stock.MinuteBars.LastOrDefault()?.Close, tens[code].Closes.LastOrDefault());
         }
+
+        // Pooled calls share one request: a caller that gives up does not end the others'.
+        using var cancel = new CancellationTokenSource();
+        var (first, second) = (codes.First(), codes.Skip(1).First());
+        var (gaveUp, minute) = (SparkLineClient.Default.GetSparkLinePooledAsync(first, cancel.Token), SparkLineClient.Default.GetSparkLinePooledAsync(second, None));
+        var (gaveUpTen, ten) = (IntradaySparkLineClient.Default.GetSparkLinePooledAsync(first, cancel.Token), IntradaySparkLineClient.Default.GetSparkLinePooledAsync(second, None));
+        cancel.Cancel();
+        Assert.Equal(second, (await minute).StockCode);
+        Assert.Equal(second, (await ten).StockCode);
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => gaveUp);
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => gaveUpTen);
     }
 
     [Fact]

@@ -28,6 +28,10 @@ public class StoreTests
         store.AddStock("Banks", "BBRI");
         store.RemoveStock("Banks", "BBCA");
         store.RenameGroup("Banks", "Finance");
+        store.AddGroup("Mining");
+        // A name another group has is refused and the group keeps its stocks.
+        Assert.ThrowsAny<ArgumentException>(() => store.RenameGroup("Finance", "Mining"));
+        store.RemoveGroup("Mining");
 
         TestSettings.Restart();
         var groups = AppSettings.CustomRunningTradeFilterStockIds;
@@ -79,6 +83,8 @@ public class StoreTests
         store.Clear();
         TestSettings.Restart();
         Assert.Null(new LoginFormStore().GetState());
+        store.ClearPassword();
+        Assert.Null(store.GetState().UserId);
     }
 
     [Fact]

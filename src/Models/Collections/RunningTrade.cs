@@ -31,8 +31,6 @@ namespace POST.Models.Collections
 
         public int LastRow { get { return _trades.Count - _topIndex - 1; } }
 
-        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
-
         public RunningTrade()
         {
             _trades = new List<Trade>();
@@ -70,8 +68,8 @@ namespace POST.Models.Collections
                 {
                     _topIndex += _pageSize;
                 }
-                PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs("LastRow"));
             }
+            OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs("LastRow"));
 
             RenderCollection();
         }
