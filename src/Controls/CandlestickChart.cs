@@ -277,10 +277,11 @@ namespace POST.Controls
         {
             base.OnPaintSurface(e);
 
-            // Nothing is drawn without positive room for the price and volume areas or without
-            // data. Everything below assumes StockChart has at least one entry.
+            // Nothing is drawn without positive room for the price band (after the volume area and
+            // the 40-unit gap that ToY leaves) or without data. Everything below assumes
+            // StockChart has at least one entry.
             if (Width - Padding.Left - Padding.Right <= 0 ||
-                Height - Padding.Top - Padding.Bottom - VolumeBarsHeight <= 0 ||
+                Height - Padding.Top - Padding.Bottom - VolumeBarsHeight - 40 <= 0 ||
                 StockChart == null || StockChart.Count == 0)
                 return;
 
@@ -887,10 +888,10 @@ namespace POST.Controls
 
         private void ToVolumeY(decimal volume, out float y)
         {
-            // The largest volume reaches VolumeBarsHeight above the bottom padding. Zero volume
-            // sits on the bottom edge that DrawVolumeBars uses.
+            // The largest volume reaches VolumeBarsHeight above the bottom padding. Zero volume, and
+            // every volume of a series without any, sits on the bottom edge that DrawVolumeBars uses.
             y = (float)Height * _scale - (float)Padding.Bottom * _scale - (float)VolumeBarsHeight * _scale
-                + (float)(_maxVolume - volume) / (float)_maxVolume * (float)VolumeBarsHeight * _scale;
+                + (_maxVolume == 0 ? 1 : (float)(_maxVolume - volume) / (float)_maxVolume) * (float)VolumeBarsHeight * _scale;
         }
     }
 }

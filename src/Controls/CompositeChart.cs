@@ -107,9 +107,9 @@ namespace POST.Controls
         {
             base.OnPaintSurface(e);
             var width = Width - Padding.Left - Padding.Right;
-            var height = Height - Padding.Top - Padding.Bottom - VolumeBarsHeight;
-            // No room after padding and the volume strip, or no data, leaves the surface
-            // untouched.
+            var height = Height - Padding.Top - Padding.Bottom - VolumeBarsHeight - 40;
+            // No room after padding, the volume strip and the 40-unit gap that ToY leaves, or no
+            // data, leaves the surface untouched.
             if (width <= 0 || height <= 0 || Index == null || IndexChart == null)
             {
                 return;
@@ -1028,11 +1028,11 @@ namespace POST.Controls
         /// <summary>
         /// The volume strip sits directly above the bottom padding. _maxVolume maps to its top and
         /// 0 to its bottom: with Height 200, no padding and strip 40, the max is at 160, half is at
-        /// 180 and zero is at 200 (before _scale).
+        /// 180 and zero is at 200 (before _scale). A series without any volume sits at the bottom.
         /// </summary>
         private void ToVolumeY(decimal volume, out float y)
         {
-            y = (float)Height * _scale - (float)Padding.Bottom * _scale - (float)VolumeBarsHeight * _scale + (float)(_maxVolume - volume) / (float)_maxVolume * (float)VolumeBarsHeight * _scale;
+            y = (float)Height * _scale - (float)Padding.Bottom * _scale - (float)VolumeBarsHeight * _scale + (_maxVolume == 0 ? 1 : (float)(_maxVolume - volume) / (float)_maxVolume) * (float)VolumeBarsHeight * _scale;
         }
     }
 }

@@ -88,19 +88,24 @@ namespace POST.ViewCells
                     {
                         Decimal currentPrice;
                         // The old price was written with "N0", so this parse uses the current
-                        // culture to read back its group separators. If the label is empty or
-                        // fails to parse, no flash happens.
+                        // culture to read back its group separators, and the new price is rounded
+                        // as "N0" rounds before the two are compared. If the label is empty or
+                        // fails to parse, no flash happens and the labels are just filled.
                         bool result = Decimal.TryParse(this.lblLastOrPrevious.Text, out currentPrice);
                         if (result)
                         {
-                            if ((Decimal)stock.LastOrPrevious > currentPrice)
+                            if (Math.Round((Decimal)stock.LastOrPrevious, MidpointRounding.AwayFromZero) > currentPrice)
                             {
                                 blinkPriceBackgroundAsync(GainBackground);
                             }
-                            else if ((Decimal)stock.LastOrPrevious < currentPrice)
+                            else if (Math.Round((Decimal)stock.LastOrPrevious, MidpointRounding.AwayFromZero) < currentPrice)
                             {
                                 blinkPriceBackgroundAsync(LoseBackground);
                             }
+                        }
+                        else
+                        {
+                            SetPriceLabelForeground();
                         }
                     }
                     else

@@ -252,14 +252,15 @@ namespace POST.ViewCells
                         // a field, so it only holds the value last written by
                         // SetPriceLabelForeground. The text is formatted with "N0" under the
                         // current culture and parsed the same way, so group separators survive the
-                        // round trip; any decimals were already dropped by "N0".
+                        // round trip; any decimals were already dropped by "N0", so the new price
+                        // is rounded the same way before the two are compared.
                         if (decimal.TryParse(lblLastOrPrevious.Text, out decimal tempDeci))
                         {
-                            if (StockItem.LastOrPrevious.Value > tempDeci)
+                            if (Math.Round(StockItem.LastOrPrevious.Value, MidpointRounding.AwayFromZero) > tempDeci)
                             {
                                 blinkPriceBackgroundAsync(Colors.GainBackground);
                             }
-                            else if (StockItem.LastOrPrevious.Value < tempDeci)
+                            else if (Math.Round(StockItem.LastOrPrevious.Value, MidpointRounding.AwayFromZero) < tempDeci)
                             {
                                 blinkPriceBackgroundAsync(Colors.LoseBackground);
                             }

@@ -35,12 +35,15 @@ namespace POST.ViewCells
                         this.LblAction.TextColor = Constants.Colors.FieldValueDefaultColor;
                         break;
                 }
-                // Only the regular-market entry is looked up; a code missing from the store keeps
-                // the decoration the label already has, which on a recycled cell may belong to a
-                // previous row.
+                // Only the regular-market entry is looked up; a code missing from the store shows
+                // no decoration, so a recycled cell drops the one of its previous row.
                 if (Stores.Store.StockById.GetState().TryGetValue(new StockId(item.StockCode, MarketType.RG), out Stock stock))
                 {
                     lblStockCode.TextDecorations = stock.TextDecoration;
+                }
+                else
+                {
+                    lblStockCode.TextDecorations = TextDecorations.None;
                 }
             }
         }

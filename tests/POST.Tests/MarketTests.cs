@@ -78,6 +78,10 @@ public sealed class MarketTests : AppTests
         Thread.Sleep(600);
         var last = Last();
         Until(() => Store.CompositeChart.GetState().Last() is var bar && bar.Time == last.Time && bar.Close == last.Close);
+
+        // A view too short for the price band draws nothing instead of holding the screen.
+        var chart = Headless.Run(() => Find<Controls.CompositeChart>(Application.Current.MainPage));
+        Assert.True(Task.Run(() => chart.SetCanvasSize(360, 80)).Wait(10000));
     }
 
     [Fact]

@@ -83,6 +83,10 @@ public sealed class StockPageTests : AppTests
             Assert.Equal(Server(code).MinuteBars.Last().Close, Headless.Run(() => chart.StockChart.Last().Close));
             Screen.WaitFor("Prev  " + Server(code).Previous.ToString("N0") + "  Vol");
         });
+
+        // A view too short for the price band draws nothing instead of holding the screen.
+        chart = Headless.Run(() => Find<CandlestickChart>(_page.CurrentPage));
+        Assert.True(Task.Run(() => chart.SetCanvasSize(360, 80)).Wait(10000));
     }
 
     [Fact]
@@ -195,5 +199,12 @@ public sealed class StockPageTests : AppTests
         var dialog = Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() as OrderDialog, d => d != null);
         Assert.Equal(Server("AALI").Bids.Keys.Max(), dialog.Price);
         Assert.Equal(OrderAction.Buy, dialog.Action);
+
+        // From the second showing the help offers "never show again"; once chosen it stays away.
+        Do("back");
+        Screen.WaitFor("(switchNeverShowAgain: off)");
+        Do("tap switchNeverShowAgain", "tap " + bid);
+        Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() as OrderDialog, d => d != null && d != dialog);
+        Assert.DoesNotContain("Just tap on", Screen.Render());
     }
 }

@@ -12,8 +12,12 @@ namespace POST.Views.StockViews
 	[XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CompanyProfileView : ContentView, IContentView_Stock
     {
-        public StockId? StockId { get; set; }
-        public static BindableProperty StockIdProperty = BindableProperty.Create("StockId", typeof(StockId?), typeof(StockOverviewView), null, BindingMode.OneWay, null);
+        public StockId? StockId
+        {
+            get => (StockId?)GetValue(StockIdProperty);
+            set => SetValue(StockIdProperty, value);
+        }
+        public static BindableProperty StockIdProperty = BindableProperty.Create("StockId", typeof(StockId?), typeof(CompanyProfileView), null, BindingMode.OneWay, null);
 
         public CompanyProfileView()
         {

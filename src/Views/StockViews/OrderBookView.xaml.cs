@@ -22,7 +22,7 @@ namespace POST.Views.StockViews
         private readonly DataFeedClientStateManager<ClientState> _clientStateManager;
 
         public static readonly BindableProperty StockIdProperty
-            = BindableProperty.Create(nameof(StockId), typeof(StockId?), typeof(StockOverviewView));
+            = BindableProperty.Create(nameof(StockId), typeof(StockId?), typeof(OrderBookView));
 
         /// <summary>
         /// Set through SetStock by the hosting page; OnAppearing reads it to decide whether the
@@ -105,9 +105,23 @@ namespace POST.Views.StockViews
                        TimeSpan.FromSeconds(2))
                },
                CreateClient);
+        }
 
+        /// <summary>
+        /// Subscriptions still held when the view is collected are released here.
+        /// </summary>
+        ~OrderBookView()
+        {
+            foreach (var observer in _observers)
+            {
+                observer.Dispose();
+            }
+        }
+
+        public void OnAppearing()
+        {
             // The store state is itself the list's items source, bound through "{Binding .}" in
-            // the XAML.
+            // the XAML. Both subscriptions last while the view shows.
             _observers.Add(
                Store.OrderBook
                    .Subscribe(orderBook =>
@@ -137,21 +151,7 @@ namespace POST.Views.StockViews
                             Store.OrderBook.SetPrevious(previous.Value);
                         }
                     }));
-        }
 
-        /// <summary>
-        /// Subscriptions live as long as this view, so they are released only on finalisation.
-        /// </summary>
-        ~OrderBookView()
-        {
-            foreach (var observer in _observers)
-            {
-                observer.Dispose();
-            }
-        }
-
-        public void OnAppearing()
-        {
             // Clears the book only when switching stocks, so returning to the same stock keeps its
             // levels visible while the feed reconnects.
             if (StockId != null &&
@@ -176,6 +176,12 @@ namespace POST.Views.StockViews
         public void OnDisappearing()
         {
             _clientStateManager.StopClient();
+
+            foreach (var observer in _observers)
+            {
+                observer.Dispose();
+            }
+            _observers.Clear();
         }
 
         public void SetStock(StockId? stockId)

@@ -18,6 +18,7 @@ namespace POST.Views.StockViews
     public partial class OrderBookViewType2 : ContentView, IContentView_Stock
     {
         const string keyIsOrderBookTappedByUser = "IsOrderBookTappedByUser";
+        const string keyNeverShowOrderBookHelp = "NeverShowOrderBookHelp";
         private readonly DataFeedClientStateManager<ClientState> _clientStateManager;
         private readonly ICollection<IDisposable> _observers = new List<IDisposable>();
 
@@ -29,6 +30,7 @@ namespace POST.Views.StockViews
         Label lblAskVolSum;
         RelativeLayout layoutHelp;
         Frame FrameBidPriceHelp;
+        Frame askPriceHelpFrame;
         Label lblHelpBidOfferPrice;
         Label lblHelpBidOfferMap;
         Image imgPointFinger;
@@ -197,7 +199,7 @@ namespace POST.Views.StockViews
             Grid.SetColumn(FrameBidPriceHelp, 2);
             helpPriceGrid.Children.Add(FrameBidPriceHelp);
 
-            var askPriceHelpFrame = new Frame
+            askPriceHelpFrame = new Frame
             {
                 Margin = new Thickness(0),
                 Padding = new Thickness(0),
@@ -319,8 +321,10 @@ namespace POST.Views.StockViews
 
         async void SwithNeverShowAgain_Toggled(object sender, ToggledEventArgs e)
         {
-            // Toggling the switch in either direction, or a tap on the overlay, closes it. The
-            // handler does not read the switch state.
+            // Toggling the switch in either direction, or a tap on the overlay, closes it. With
+            // the switch on, the choice is kept and the overlay is not shown again.
+            if (switchNeverShowAgain.IsToggled)
+                CrossSettings.Current.AddOrUpdateValue(keyNeverShowOrderBookHelp, true);
             layoutHelp.IsVisible = false;
             imgPointFinger.IsVisible = false;
             imgTapToBuySell.IsVisible = false;
@@ -347,6 +351,9 @@ namespace POST.Views.StockViews
 
         private async Task<bool> OverlayFunction(string bidOfferIndicator)
         {
+            // After "never show again" the overlay stays hidden.
+            if (CrossSettings.Current.Contains(keyNeverShowOrderBookHelp))
+                return true;
 
             // On the first tap the overlay is built and animated. While it is still visible, later
             // taps only bring back the dismiss hint, the switch and the background.
@@ -397,7 +404,7 @@ namespace POST.Views.StockViews
 
                     case "Sell":
                         layoutHelp.IsVisible = true;
-                        FrameBidPriceHelp.BorderColor = ((Style)this.Resources["HelpOfferColor"]).Setters[0].Value as Color? ?? Color.Transparent;
+                        askPriceHelpFrame.BorderColor = ((Style)this.Resources["HelpOfferColor"]).Setters[0].Value as Color? ?? Color.Transparent;
                         lblHelpBidOfferMap.TextColor = ((Style)this.Resources["HelpOfferColor"]).Setters[0].Value as Color? ?? Color.Transparent;
                         lblHelpBidOfferPrice.TextColor = ((Style)this.Resources["HelpOfferColor"]).Setters[0].Value as Color? ?? Color.Transparent;
                         lblHelpBidOfferMap.Text = "Just tap on “Ask” Price to Sell.";
@@ -491,14 +498,17 @@ namespace POST.Views.StockViews
             OrderBookView.OpenOrderDialog(Navigation, OrderAction.Sell, StockId, e.Price);
         }
 
-        public StockId? StockId { get; set; }
+        public StockId? StockId
+        {
+            get => (StockId?)GetValue(StockIdProperty);
+            set => SetValue(StockIdProperty, value);
+        }
 
         /// <summary>
-        /// StockIdProperty declares StockOverviewView as its owner while the property lives on
-        /// OrderBookViewType2, and the StockId CLR property uses a backing field instead of
-        /// GetValue/SetValue, so bindings on it never reach the getter or setter.
+        /// The StockId CLR property reads and writes this bindable property, so a binding and
+        /// SetStock set the same stock.
         /// </summary>
-        public static readonly BindableProperty StockIdProperty = BindableProperty.Create(propertyName: "StockId", returnType: typeof(StockId?), declaringType: typeof(StockOverviewView), defaultValue: default(StockId?), defaultBindingMode: BindingMode.TwoWay);
+        public static readonly BindableProperty StockIdProperty = BindableProperty.Create(propertyName: "StockId", returnType: typeof(StockId?), declaringType: typeof(OrderBookViewType2), defaultValue: default(StockId?), defaultBindingMode: BindingMode.TwoWay);
 
         class ClientState
         {

@@ -18,7 +18,7 @@ public static class StockFinancialsDecimalExtensions
             return "-";
 
         if (valueInMillions.Value < 0)
-            return $"({valueInMillions.Value:N0} M)"; /* Negative numbers in parentheses. */
+            return $"({-valueInMillions.Value:N0} M)"; /* Negative numbers in parentheses. */
 
         // Zero takes this branch and shows "0 M". N0 rounds to whole millions and uses the current
         // culture's group separator, so 1234.5 shows as "1,235 M" under an en-US culture.
@@ -34,7 +34,7 @@ public static class StockFinancialsDecimalExtensions
             return "-";
 
         if (value.Value < 0)
-            return $"({value.Value:N0})"; /* Negative numbers in parentheses. */
+            return $"({-value.Value:N0})"; /* Negative numbers in parentheses. */
 
         return $"{value.Value:N0}";
     }
@@ -48,7 +48,7 @@ public static class StockFinancialsDecimalExtensions
             return "-";
 
         if (value.Value < 0)
-            return $"({value.Value:N})"; /* Negative numbers in parentheses. */
+            return $"({-value.Value:N})"; /* Negative numbers in parentheses. */
 
         // Plain "N" takes its decimal count from the current culture, so 1234.5 shows as
         // "1,234.50" where that count is two.
@@ -66,7 +66,7 @@ public static class StockFinancialsDecimalExtensions
         // The " x" suffix sits outside the parentheses here, while the "M" suffix sits inside them
         // for millions.
         if (value.Value < 0)
-            return $"({value.Value:N2}) x"; /* Negative numbers in parentheses. */
+            return $"({-value.Value:N2}) x"; /* Negative numbers in parentheses. */
 
         return $"{value.Value:N2} x";
     }
@@ -81,7 +81,7 @@ public static class StockFinancialsDecimalExtensions
             return "-";
 
         if (valueInPercent.Value < 0)
-            return $"({valueInPercent.Value:N2}) %"; /* Negative numbers in parentheses. */
+            return $"({-valueInPercent.Value:N2}) %"; /* Negative numbers in parentheses. */
 
         return $"{valueInPercent.Value:N2} %";
     }
