@@ -287,9 +287,9 @@ namespace POST.Dialogs
             {
                 TRate = Base * TRate;
 
-                // N4 always prints four decimals, so trimming zeros and then the dot touches only
-                // the fraction: 15000 gives "15,000.0000", then "15,000".
-                this.TxtTarget.Text = TRate.ToString("N4").TrimEnd('0').TrimEnd('.');
+                // N4 always prints four decimals, so trimming zeros and then the decimal separator
+                // touches only the fraction: 15000 gives "15,000.0000", then "15,000".
+                this.TxtTarget.Text = TRate.ToString("N4").TrimEnd('0').TrimEnd(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator.ToCharArray());
 
             } catch(Exception)
             {

@@ -543,11 +543,12 @@ namespace POST.Dialogs
                                     // the quote's previous close.
                                     if (OpenPrice == 0)
                                     {
-                                        // Previous.Value and Last.Value throw if the quote has no
-                                        // value.
+                                        // Previous.Value throws if the quote has no value.
                                         OpenPrice = quoteMessage.Previous.Value;
                                     }
-                                    Price = quoteMessage.Last.Value;
+                                    // Before the stock's first trade the quote has no last
+                                    // price, and the previous close stands for it.
+                                    Price = quoteMessage.Last ?? quoteMessage.Previous.Value;
                                     lblPrice.Text = string.Format("{0:N0}", Price);
                                     // Total is the last price times the shares in the current lot.
                                     // For example, a price of 1,250 and 3 lots of 100 shares gives
@@ -2301,11 +2302,10 @@ namespace POST.Dialogs
                                     // user cannot tell the two apart.
                                     if (tradingLimit != null)
                                     {
-                                        // The lot formula runs only when CashT1 is a whole amount
-                                        // of at least 1. A fractional or below-one balance falls
-                                        // to the zero-lot branch instead of an error, so the form
-                                        // still opens.
-                                        if (tradingLimit.CashT1 >= 1 && decimal.Remainder(tradingLimit.CashT1, 1) == 0)
+                                        // The lot formula runs only when CashT1 is at least 1. A
+                                        // below-one balance falls to the zero-lot branch instead
+                                        // of an error, so the form still opens.
+                                        if (tradingLimit.CashT1 >= 1)
                                         {
                                             // Largest whole lot count whose cost plus buy fee fits
                                             // in T+1 cash. Each lot costs Price * SharesPerLot *
@@ -2366,9 +2366,9 @@ namespace POST.Dialogs
 
                                     if (tradingLimit != null)
                                     {
-                                        // Same gate for CashT3: anything fractional or below 1
-                                        // yields zero lots rather than a toast.
-                                        if (tradingLimit.CashT3 >= 1 && decimal.Remainder(tradingLimit.CashT3, 1) == 0)
+                                        // Same gate for CashT3: anything below 1 yields zero lots
+                                        // rather than a toast.
+                                        if (tradingLimit.CashT3 >= 1)
                                         {
                                             // Same sizing as All Limit but against T+3 cash:
                                             // floor(CashT3 / (Price * SharesPerLot * (1 +
@@ -2380,7 +2380,7 @@ namespace POST.Dialogs
                                         else
                                         {
                                             // Same zero-lot fallback as All Limit when T+3 cash is
-                                            // fractional or below 1.
+                                            // below 1.
                                             Lot = new Models.Primitives.Lot(0, SharesPerLot);
                                             Content = GetFormView();
                                         }

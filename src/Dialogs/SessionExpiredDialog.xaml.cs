@@ -18,12 +18,12 @@ namespace POST.Dialogs
             this.CloseWhenBackgroundIsClicked = true;
         }
 
-        protected virtual Task OnAppearingAnimationEnd()
+        protected override Task OnAppearingAnimationEnd()
         {
             return Content.FadeTo(0.5d, length: 250u, Easing.Linear);
         }
 
-        protected virtual Task OnDisappearingAnimationBegin()
+        protected override Task OnDisappearingAnimationBegin()
         {
             return Content.FadeTo(1d, length: 250u, Easing.Linear);
         }

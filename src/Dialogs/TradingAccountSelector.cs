@@ -578,9 +578,9 @@ namespace POST.Dialogs
 
                 if (loginResponse.IsSuccessStatusMessage)
                 {
-                    // Validation uses only the popup's token, not the linked token passed in, so
-                    // the 30 second timeout does not apply to this second call.
-                    var validatePinResponse = await Store.AthenaSession.GetState().Client.PinValidateAsync(tradingAccount.BrokerAccountId, _cancellationTokenSource.Token);
+                    // Validation takes the same linked token as the login, so the 30 second timeout
+                    // and the popup closing end it too.
+                    var validatePinResponse = await Store.AthenaSession.GetState().Client.PinValidateAsync(tradingAccount.BrokerAccountId, cancellationToken);
 
                     if (validatePinResponse.IsSuccessStatusMessage)
                     {

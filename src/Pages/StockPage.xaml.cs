@@ -147,6 +147,10 @@ namespace POST.Pages
                         // later quote updates change only colour, not decoration.
                         stockPage.StockCodeLabel.TextDecorations = stock.TextDecoration;
                     }
+                    else
+                    {
+                        stockPage.StockCodeLabel.TextDecorations = TextDecorations.None;
+                    }
                 }
                 else
                 {
@@ -188,7 +192,7 @@ namespace POST.Pages
                     // The second section of the format applies to negative values, so no minus
                     // sign is printed and "0" is used as its pattern; e.g. -1500 shows as "1,500",
                     // with direction given by the glyph.
-                    StockChangePointLabel.Text = stock.Change.Value.ToString("#,##0;0");
+                    StockChangePointLabel.Text = stock.Change.Value.ToString("#,##0;#,##0");
                     StockChangePointLabel.TextColor = stock.ChangeForeground;
                 }
                 else

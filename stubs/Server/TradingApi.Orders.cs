@@ -17,8 +17,8 @@ public static partial class TradingApi
         state.MapAccount(http, "/trade/order/sell", (session, account, request) => PlaceOrder(state, account, request, "Sell"));
         state.MapAccount(http, "/trade/tradinglimit", (session, account, request) => HttpAnswer.Json(new
         {
-            CashT1 = Math.Floor(account.TradingLimit - Reserved(state, account)),
-            CashT3 = Math.Floor(account.Cash - Reserved(state, account)),
+            CashT1 = account.TradingLimit - Reserved(state, account),
+            CashT3 = account.Cash - Reserved(state, account),
             FeeBuy,
         }));
         state.MapAccount(http, "/trade/portfolio/ai1", (session, account, request) => HttpAnswer.Json(new

@@ -50,6 +50,9 @@ public sealed class OrderDialogTests : AppTests
     public void AllLimitAndAllCashSizeTheLotsFromTheLimitAndFee()
     {
         var lot = Open(OrderAction.Buy).SharesPerLot.Value * Headless.Run(() => _dialog.Price) * 1.0015M;
+        // Balances with cents, as fees leave them.
+        OnServer(account => account.TradingLimit += 0.5M);
+        OnServer(account => account.Cash += 0.25M);
         Do("tap lblVolume", "tap All Limit");
         Until(() => _dialog.Lot.Value == Math.Floor(OnServer(account => account.TradingLimit) / lot));
         Do("tap lblVolume", "tap All Cash");

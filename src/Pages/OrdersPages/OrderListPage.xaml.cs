@@ -333,10 +333,14 @@ namespace POST.Pages.OrdersPages
 
                 // The cell text is also looked up as a stock code in the RG market, so only
                 // columns whose values are stock codes pick up a decoration. A label that was
-                // reused keeps its old decoration when the lookup fails.
+                // reused drops its old decoration when the lookup fails.
                 if (Store.StockById.GetState().TryGetValue(new Models.StockId(item, Models.MarketType.RG), out var st))
                 {
                     label.TextDecorations = st.TextDecoration;
+                }
+                else
+                {
+                    label.TextDecorations = TextDecorations.None;
                 }
 
                 //for next grid row

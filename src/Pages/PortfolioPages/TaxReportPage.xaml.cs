@@ -101,10 +101,13 @@ namespace POST.Pages.PortfolioPages
                 
                 // The token source times out after 10 seconds; a timeout surfaces as
                 // OperationCanceledException and maps to result 3.
-                tradingAccounts = await Store.AthenaSession.GetState().Client.GetTradingAccountsAsync(new CancellationTokenSource(TimeSpan.FromSeconds(10)).Token);
-                if (tradingAccounts != null)
+                // A null answer keeps the accounts already shown, which the picker still lists.
+                var accounts = await Store.AthenaSession.GetState().Client.GetTradingAccountsAsync(new CancellationTokenSource(TimeSpan.FromSeconds(10)).Token);
+                if (accounts != null)
                 {
-                    lstAccountId.Clear();
+                    tradingAccounts = accounts;
+                    // A new list, so the picker takes the new items rather than keeping the old.
+                    lstAccountId = new List<string>();
 
                     // lstAccountId is filled in the same order as tradingAccounts, so a picker
                     // index also indexes tradingAccounts; the detail labels and the request both

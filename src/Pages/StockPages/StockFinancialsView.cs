@@ -716,9 +716,9 @@ namespace POST.Pages.StockPages
         #region Lifecycle
         public async void OnAppearing()
         {
-            // Every time the page appears it asks for the every-quarter view. This call is skipped
-            // when that data is already loaded.
-            await LoadDataAsync(FinancialsComparison.Quarterly);
+            // The page first asks for the every-quarter view; on a return it keeps the comparison
+            // the picker chose, whose data is then already loaded.
+            await LoadDataAsync(CurrentFinancials != null ? CurrentFinancialsComparison : FinancialsComparison.Quarterly);
         }
 
         public void OnDisappearing()
