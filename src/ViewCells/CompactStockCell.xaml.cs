@@ -94,11 +94,12 @@ namespace POST.ViewCells
                         bool result = Decimal.TryParse(this.lblLastOrPrevious.Text, out currentPrice);
                         if (result)
                         {
-                            if (Math.Round((Decimal)stock.LastOrPrevious, MidpointRounding.AwayFromZero) > currentPrice)
+                            var newPrice = Math.Round((Decimal)stock.LastOrPrevious, MidpointRounding.AwayFromZero);
+                            if (newPrice > currentPrice)
                             {
                                 blinkPriceBackgroundAsync(GainBackground);
                             }
-                            else if (Math.Round((Decimal)stock.LastOrPrevious, MidpointRounding.AwayFromZero) < currentPrice)
+                            else if (newPrice < currentPrice)
                             {
                                 blinkPriceBackgroundAsync(LoseBackground);
                             }

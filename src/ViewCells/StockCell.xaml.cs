@@ -256,11 +256,12 @@ namespace POST.ViewCells
                         // is rounded the same way before the two are compared.
                         if (decimal.TryParse(lblLastOrPrevious.Text, out decimal tempDeci))
                         {
-                            if (Math.Round(StockItem.LastOrPrevious.Value, MidpointRounding.AwayFromZero) > tempDeci)
+                            var newPrice = Math.Round(StockItem.LastOrPrevious.Value, MidpointRounding.AwayFromZero);
+                            if (newPrice > tempDeci)
                             {
                                 blinkPriceBackgroundAsync(Colors.GainBackground);
                             }
-                            else if (Math.Round(StockItem.LastOrPrevious.Value, MidpointRounding.AwayFromZero) < tempDeci)
+                            else if (newPrice < tempDeci)
                             {
                                 blinkPriceBackgroundAsync(Colors.LoseBackground);
                             }
