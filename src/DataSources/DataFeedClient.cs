@@ -449,9 +449,7 @@ namespace POST.DataSources
                 {
                     NetworkStream stream = client.GetStream();
                     byte[] messageBytes = request.ToBinary();
-                    {
-                        await stream.WriteAsync(messageBytes, 0, messageBytes.Length);
-                    }
+                    await stream.WriteAsync(messageBytes, 0, messageBytes.Length);
 
                     return true;
                 }
@@ -539,7 +537,7 @@ namespace POST.DataSources
                     {
                         Disconnected?.Invoke(this, new ClientDisconnectedEventArgs(SocketError.ConnectionReset));
                     }
-                    catch (Exception exception) when (exception != null)
+                    catch (Exception)
                     {
 
                     }
@@ -560,7 +558,7 @@ namespace POST.DataSources
                 Disconnected?.Invoke(this, new ClientDisconnectedEventArgs(exception.SocketErrorCode));
                 Dispose();
             }
-            catch (Exception exception) when (exception != null)
+            catch (Exception)
             {
                 Dispose();
             }

@@ -28,6 +28,6 @@ namespace POST.DataSources.DataFeedMessages {
 		[JsonIgnore]
 		public MarketType MarketType => Enum.TryParse(board, out MarketType output) ? output : MarketType.RG;
 		[JsonIgnore]
-		public Decimal? PrevPrice => prev == 0M ? default(Decimal?) : new Decimal?(prev);
+		public Decimal? PrevPrice => prev == 0M ? default(Decimal?) : prev;
 	}
 }

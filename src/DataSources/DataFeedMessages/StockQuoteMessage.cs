@@ -98,7 +98,7 @@ namespace POST.DataSources.DataFeedMessages {
 		/// Turns a zero into null so a missing value is told apart from a real amount, for example
 		/// 0 gives null and 1500 gives 1500.
 		/// </summary>
-		private static Decimal? NullIfZero(Int32 i) => i == 0 ? default(Decimal?) : new Decimal?(i);
-		private static Decimal? NullIfZero(Int64 l) => l == 0 ? default(Decimal?) : new Decimal?(l);
+		private static Decimal? NullIfZero(Int32 i) => i == 0 ? default(Decimal?) : i;
+		private static Decimal? NullIfZero(Int64 l) => l == 0 ? default(Decimal?) : l;
 	}
 }
