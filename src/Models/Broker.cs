@@ -93,29 +93,29 @@ namespace POST.Models
         /// other market the stored field is returned.
         /// </summary>
         public decimal BuyFreq => Id.MarketType == BrokerQuoteMarketType.ALL ?
-            (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.RG), out var rg) ? (decimal)rg.BuyFreq : 0)
-          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.NG), out var gf) ? (decimal)gf.BuyFreq : 0)
-          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.TN), out var nt) ? (decimal)nt.BuyFreq : 0) : buyFreq;
+            (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.RG), out var rg) ? rg.BuyFreq : 0)
+          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.NG), out var gf) ? gf.BuyFreq : 0)
+          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.TN), out var nt) ? nt.BuyFreq : 0) : buyFreq;
         public decimal BuyVol => Id.MarketType == BrokerQuoteMarketType.ALL ?
-            (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.RG), out var rg) ? (decimal)rg.BuyVol : 0)
-          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.NG), out var gf) ? (decimal)gf.BuyVol : 0)
-          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.TN), out var nt) ? (decimal)nt.BuyVol : 0) : buyVol;
+            (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.RG), out var rg) ? rg.BuyVol : 0)
+          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.NG), out var gf) ? gf.BuyVol : 0)
+          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.TN), out var nt) ? nt.BuyVol : 0) : buyVol;
         public decimal BuyVal => Id.MarketType == BrokerQuoteMarketType.ALL ?
-            (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.RG), out var rg) ? (decimal)rg.BuyVal : 0)
-          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.NG), out var gf) ? (decimal)gf.BuyVal : 0)
-          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.TN), out var nt) ? (decimal)nt.BuyVal : 0) : buyVal;
+            (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.RG), out var rg) ? rg.BuyVal : 0)
+          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.NG), out var gf) ? gf.BuyVal : 0)
+          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.TN), out var nt) ? nt.BuyVal : 0) : buyVal;
         public decimal SellFreq => Id.MarketType == BrokerQuoteMarketType.ALL ?
-            (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.RG), out var rg) ? (decimal)rg.SellFreq : 0)
-          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.NG), out var gf) ? (decimal)gf.SellFreq : 0)
-          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.TN), out var nt) ? (decimal)nt.SellFreq : 0) : sellFreq;
+            (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.RG), out var rg) ? rg.SellFreq : 0)
+          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.NG), out var gf) ? gf.SellFreq : 0)
+          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.TN), out var nt) ? nt.SellFreq : 0) : sellFreq;
         public decimal SellVol => Id.MarketType == BrokerQuoteMarketType.ALL ?
-            (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.RG), out var rg) ? (decimal)rg.SellVol : 0)
-          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.NG), out var gf) ? (decimal)gf.SellVol : 0)
-          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.TN), out var nt) ? (decimal)nt.SellVol : 0) : sellVol;
+            (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.RG), out var rg) ? rg.SellVol : 0)
+          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.NG), out var gf) ? gf.SellVol : 0)
+          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.TN), out var nt) ? nt.SellVol : 0) : sellVol;
         public decimal SellVal => Id.MarketType == BrokerQuoteMarketType.ALL ?
-            (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.RG), out var rg) ? (decimal)rg.SellVal : 0)
-          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.NG), out var gf) ? (decimal)gf.SellVal : 0)
-          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.TN), out var nt) ? (decimal)nt.SellVal : 0) : sellVal;
+            (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.RG), out var rg) ? rg.SellVal : 0)
+          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.NG), out var gf) ? gf.SellVal : 0)
+          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.TN), out var nt) ? nt.SellVal : 0) : sellVal;
 
         /// <summary>
         /// Totals and nets are recomputed on each read, so an ALL broker changes whenever a
@@ -131,7 +131,7 @@ namespace POST.Models
         /// <summary>
         /// Type indexes the colour table directly; a Type with no entry there fails on read.
         /// </summary>
-        public Color BrokerCodeForeground => (Color)AppSettings.BrokerTypeColor[Type];
+        public Color BrokerCodeForeground => AppSettings.BrokerTypeColor[Type];
         public Color BuyValForeground => Colors.GainForeground;
         public Color BuyVolForeground => Colors.GainForeground;
         public Color SellValForeground => Colors.LoseForeground;

@@ -83,7 +83,7 @@ namespace POST.Models
             // order and the left-to-right order of the two columns within each category.
             foreach (BrokerAccDist broker in lstBrokerAccDistTopBuyer)
             {
-                _columnSeriesBuy.Items.Add((new ColumnItem((double)broker.BuyTVol)));
+                _columnSeriesBuy.Items.Add(new ColumnItem((double)broker.BuyTVol));
             }
 
             var _columnSeriesSell = new ColumnSeries
@@ -97,7 +97,7 @@ namespace POST.Models
             {
                 // This chart is ranked by buy volume, but it still shows each broker's sell volume
                 // next to it for comparison.
-                _columnSeriesSell.Items.Add((new ColumnItem((double)broker.SellTVol)));
+                _columnSeriesSell.Items.Add(new ColumnItem((double)broker.SellTVol));
             }
 
             // This pads up to ten categories so the column width and spacing stay the same however
@@ -108,8 +108,8 @@ namespace POST.Models
             for (int i = k; i < 10; i++)
             {
                 _yaxis.Labels.Add("");
-                _columnSeriesBuy.Items.Add((new ColumnItem(0)));
-                _columnSeriesSell.Items.Add((new ColumnItem(0)));
+                _columnSeriesBuy.Items.Add(new ColumnItem(0));
+                _columnSeriesSell.Items.Add(new ColumnItem(0));
             }
 
             var plotModel = new PlotModel
@@ -196,8 +196,8 @@ namespace POST.Models
             for (int i = 0; i < 10; i++)
             {
                 _yaxis.Labels.Add("");
-                _columnSeriesBuy.Items.Add((new ColumnItem(0)));
-                _columnSeriesSell.Items.Add((new ColumnItem(0)));
+                _columnSeriesBuy.Items.Add(new ColumnItem(0));
+                _columnSeriesSell.Items.Add(new ColumnItem(0));
             }
 
             var plotModel = new PlotModel
@@ -285,7 +285,7 @@ namespace POST.Models
             // list so the positions line up.
             foreach (BrokerAccDist broker in lstBrokerAccDistTopBuyer)
             {
-                _columnSeriesBuy.Items.Add((new ColumnItem((double)broker.BuyTVol)));
+                _columnSeriesBuy.Items.Add(new ColumnItem((double)broker.BuyTVol));
             }
 
             var _columnSeriesSell = new ColumnSeries
@@ -297,7 +297,7 @@ namespace POST.Models
 
             foreach (BrokerAccDist broker in lstBrokerAccDistTopBuyer)
             {
-                _columnSeriesSell.Items.Add((new ColumnItem((double)broker.SellTVol)));
+                _columnSeriesSell.Items.Add(new ColumnItem((double)broker.SellTVol));
             }
 
             // This pads to ten categories, keeping the label and both series in step.
@@ -305,8 +305,8 @@ namespace POST.Models
             for (int i = k; i < 10; i++)
             {
                 _yaxis.Labels.Add("");
-                _columnSeriesBuy.Items.Add((new ColumnItem(0)));
-                _columnSeriesSell.Items.Add((new ColumnItem(0)));
+                _columnSeriesBuy.Items.Add(new ColumnItem(0));
+                _columnSeriesSell.Items.Add(new ColumnItem(0));
             }
 
             var plotModel = new PlotModel
@@ -388,8 +388,8 @@ namespace POST.Models
             for (int i = 0; i < 10; i++)
             {
                 _yaxis.Labels.Add("");
-                _columnSeriesBuy.Items.Add((new ColumnItem(0)));
-                _columnSeriesSell.Items.Add((new ColumnItem(0)));
+                _columnSeriesBuy.Items.Add(new ColumnItem(0));
+                _columnSeriesSell.Items.Add(new ColumnItem(0));
             }
 
             var plotModel = new PlotModel
@@ -477,7 +477,7 @@ namespace POST.Models
             // both.
             foreach (BrokerAccDist broker in lstBrokerAccDistTopBuyer)
             {
-                _columnSeriesNetBuy.Items.Add((new ColumnItem((double)broker.NetTVol)));
+                _columnSeriesNetBuy.Items.Add(new ColumnItem((double)broker.NetTVol));
             }
             
             // This pads to ten categories with blank labels and zero columns.
@@ -485,7 +485,7 @@ namespace POST.Models
             for (int i = k; i < 10; i++)
             {
                 _yaxis.Labels.Add("");
-                _columnSeriesNetBuy.Items.Add((new ColumnItem(0)));
+                _columnSeriesNetBuy.Items.Add(new ColumnItem(0));
             }
 
             var plotModel = new PlotModel
@@ -559,7 +559,7 @@ namespace POST.Models
             for (int i = 0; i < 10; i++)
             {
                 _yaxis.Labels.Add("");
-                _columnSeriesNetBuy.Items.Add((new ColumnItem(0)));
+                _columnSeriesNetBuy.Items.Add(new ColumnItem(0));
             }
 
             var plotModel = new PlotModel
@@ -649,7 +649,7 @@ namespace POST.Models
             {
                 // The value is negated so the column height is the size of the net sale. For
                 // example, -1,500,000 is plotted as 1,500,000 and labelled "1.5M".
-                _columnSeriesNetBuy.Items.Add((new ColumnItem((double)(- broker.NetTVol))));
+                _columnSeriesNetBuy.Items.Add(new ColumnItem((double)(- broker.NetTVol)));
             }
             
             // This pads to ten categories so the layout matches the other charts.
@@ -657,7 +657,7 @@ namespace POST.Models
             for (int i = k; i < 10; i++)
             {
                 _yaxis.Labels.Add("");
-                _columnSeriesNetBuy.Items.Add((new ColumnItem(0)));
+                _columnSeriesNetBuy.Items.Add(new ColumnItem(0));
             }
 
             var plotModel = new PlotModel
@@ -732,7 +732,7 @@ namespace POST.Models
             for (int i = 0; i < 10; i++)
             {
                 _yaxis.Labels.Add("");
-                _columnSeriesNetBuy.Items.Add((new ColumnItem(0)));
+                _columnSeriesNetBuy.Items.Add(new ColumnItem(0));
             }
 
             var plotModel = new PlotModel

@@ -81,8 +81,7 @@ namespace POST.Models
 
         public void RenameGroup(string oldName, string newName)
         {
-            List<string> accumulator = this[oldName];
-            this.Add(newName, accumulator);
+            this.Add(newName, this[oldName]);
             this.Remove(oldName);
         }
     }

@@ -595,9 +595,9 @@ namespace POST.Models
             get
             {
                 if (this.SectorId.HasValue)
-                    return (Xamarin.Forms.Color)Stores.AppSettings.SectorColor[this.SectorId.Value];
+                    return Stores.AppSettings.SectorColor[this.SectorId.Value];
                 else
-                    return (Xamarin.Forms.Color)Stores.AppSettings.SectorColor[0];
+                    return Stores.AppSettings.SectorColor[0];
             }
         }
 
