@@ -94,28 +94,28 @@ namespace POST.Models
         /// </summary>
         public decimal BuyFreq => Id.MarketType == BrokerQuoteMarketType.ALL ?
             (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.RG), out var rg) ? rg.BuyFreq : 0)
-          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.NG), out var gf) ? gf.BuyFreq : 0)
-          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.TN), out var nt) ? nt.BuyFreq : 0) : buyFreq;
+          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.NG), out var ng) ? ng.BuyFreq : 0)
+          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.TN), out var tn) ? tn.BuyFreq : 0) : buyFreq;
         public decimal BuyVol => Id.MarketType == BrokerQuoteMarketType.ALL ?
             (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.RG), out var rg) ? rg.BuyVol : 0)
-          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.NG), out var gf) ? gf.BuyVol : 0)
-          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.TN), out var nt) ? nt.BuyVol : 0) : buyVol;
+          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.NG), out var ng) ? ng.BuyVol : 0)
+          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.TN), out var tn) ? tn.BuyVol : 0) : buyVol;
         public decimal BuyVal => Id.MarketType == BrokerQuoteMarketType.ALL ?
             (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.RG), out var rg) ? rg.BuyVal : 0)
-          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.NG), out var gf) ? gf.BuyVal : 0)
-          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.TN), out var nt) ? nt.BuyVal : 0) : buyVal;
+          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.NG), out var ng) ? ng.BuyVal : 0)
+          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.TN), out var tn) ? tn.BuyVal : 0) : buyVal;
         public decimal SellFreq => Id.MarketType == BrokerQuoteMarketType.ALL ?
             (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.RG), out var rg) ? rg.SellFreq : 0)
-          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.NG), out var gf) ? gf.SellFreq : 0)
-          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.TN), out var nt) ? nt.SellFreq : 0) : sellFreq;
+          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.NG), out var ng) ? ng.SellFreq : 0)
+          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.TN), out var tn) ? tn.SellFreq : 0) : sellFreq;
         public decimal SellVol => Id.MarketType == BrokerQuoteMarketType.ALL ?
             (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.RG), out var rg) ? rg.SellVol : 0)
-          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.NG), out var gf) ? gf.SellVol : 0)
-          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.TN), out var nt) ? nt.SellVol : 0) : sellVol;
+          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.NG), out var ng) ? ng.SellVol : 0)
+          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.TN), out var tn) ? tn.SellVol : 0) : sellVol;
         public decimal SellVal => Id.MarketType == BrokerQuoteMarketType.ALL ?
             (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.RG), out var rg) ? rg.SellVal : 0)
-          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.NG), out var gf) ? gf.SellVal : 0)
-          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.TN), out var nt) ? nt.SellVal : 0) : sellVal;
+          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.NG), out var ng) ? ng.SellVal : 0)
+          + (Store.BrokerById.GetState().TryGetValue(new BrokerId(Id.Code, BrokerQuoteMarketType.TN), out var tn) ? tn.SellVal : 0) : sellVal;
 
         /// <summary>
         /// Totals and nets are recomputed on each read, so an ALL broker changes whenever a

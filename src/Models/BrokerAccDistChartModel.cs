@@ -245,8 +245,8 @@ namespace POST.Models
             
             // Brokers with no sell volume are excluded. The highest sell volume comes first and
             // the list is capped at ten.
-            List<BrokerAccDist> lstBrokerAccDistTopBuyer = lstBrokerAccDist.Where(br => br.SellTVol > 0).OrderByDescending(br => br.SellTVol).Take(10).ToList();
-            foreach (BrokerAccDist broker in lstBrokerAccDistTopBuyer)
+            List<BrokerAccDist> lstBrokerAccDistTopSeller = lstBrokerAccDist.Where(br => br.SellTVol > 0).OrderByDescending(br => br.SellTVol).Take(10).ToList();
+            foreach (BrokerAccDist broker in lstBrokerAccDistTopSeller)
             {
                 _yaxis.Labels.Add(broker.BrokerCode);
             }
@@ -283,7 +283,7 @@ namespace POST.Models
 
             // The buy column is shown alongside each top seller's sell column, taken from the same
             // list so the positions line up.
-            foreach (BrokerAccDist broker in lstBrokerAccDistTopBuyer)
+            foreach (BrokerAccDist broker in lstBrokerAccDistTopSeller)
             {
                 _columnSeriesBuy.Items.Add(new ColumnItem((double)broker.BuyTVol));
             }
@@ -295,13 +295,13 @@ namespace POST.Models
                 IsStacked = false,
             };
 
-            foreach (BrokerAccDist broker in lstBrokerAccDistTopBuyer)
+            foreach (BrokerAccDist broker in lstBrokerAccDistTopSeller)
             {
                 _columnSeriesSell.Items.Add(new ColumnItem((double)broker.SellTVol));
             }
 
             // This pads to ten categories, keeping the label and both series in step.
-            int k = lstBrokerAccDistTopBuyer.Count;
+            int k = lstBrokerAccDistTopSeller.Count;
             for (int i = k; i < 10; i++)
             {
                 _yaxis.Labels.Add("");
@@ -607,8 +607,8 @@ namespace POST.Models
             // Ascending order puts the most negative net figure first, so the largest net seller
             // takes the first slot. For example, net figures of -500, -20 and 30 give the order
             // -500, then -20, and 30 is excluded.
-            List<BrokerAccDist> lstBrokerAccDistTopBuyer = lstBrokerAccDist.Where(br => br.NetTVol < 0).OrderBy(br => br.NetTVol).Take(10).ToList();
-            foreach (BrokerAccDist broker in lstBrokerAccDistTopBuyer)
+            List<BrokerAccDist> lstBrokerAccDistTopSeller = lstBrokerAccDist.Where(br => br.NetTVol < 0).OrderBy(br => br.NetTVol).Take(10).ToList();
+            foreach (BrokerAccDist broker in lstBrokerAccDistTopSeller)
             {
                 _yaxis.Labels.Add(broker.BrokerCode);
             }
@@ -638,26 +638,26 @@ namespace POST.Models
 
             // This uses the red sell colour and a net-sell title, because the bars show how much
             // was sold on net.
-            var _columnSeriesNetBuy = new ColumnSeries
+            var _columnSeriesNetSell = new ColumnSeries
             {
                 FillColor = OxyColor.FromRgb(255, 65, 58),
                 Title = "Net Sell Vol (Shares)",
                 IsStacked = false
             };
 
-            foreach (BrokerAccDist broker in lstBrokerAccDistTopBuyer)
+            foreach (BrokerAccDist broker in lstBrokerAccDistTopSeller)
             {
                 // The value is negated so the column height is the size of the net sale. For
                 // example, -1,500,000 is plotted as 1,500,000 and labelled "1.5M".
-                _columnSeriesNetBuy.Items.Add(new ColumnItem((double)(- broker.NetTVol)));
+                _columnSeriesNetSell.Items.Add(new ColumnItem((double)(- broker.NetTVol)));
             }
             
             // This pads to ten categories so the layout matches the other charts.
-            int k = lstBrokerAccDistTopBuyer.Count;
+            int k = lstBrokerAccDistTopSeller.Count;
             for (int i = k; i < 10; i++)
             {
                 _yaxis.Labels.Add("");
-                _columnSeriesNetBuy.Items.Add(new ColumnItem(0));
+                _columnSeriesNetSell.Items.Add(new ColumnItem(0));
             }
 
             var plotModel = new PlotModel
@@ -675,7 +675,7 @@ namespace POST.Models
 
             plotModel.Axes.Add(_yaxis);
             plotModel.Axes.Add(_xaxis);
-            plotModel.Series.Add(_columnSeriesNetBuy);
+            plotModel.Series.Add(_columnSeriesNetSell);
 
             return plotModel;
         }
@@ -721,7 +721,7 @@ namespace POST.Models
                 }
             };
 
-            var _columnSeriesNetBuy = new ColumnSeries
+            var _columnSeriesNetSell = new ColumnSeries
             {
                 FillColor = OxyColor.FromRgb(255, 65, 58),
                 Title = "Net Sell Vol (Shares)",
@@ -732,7 +732,7 @@ namespace POST.Models
             for (int i = 0; i < 10; i++)
             {
                 _yaxis.Labels.Add("");
-                _columnSeriesNetBuy.Items.Add(new ColumnItem(0));
+                _columnSeriesNetSell.Items.Add(new ColumnItem(0));
             }
 
             var plotModel = new PlotModel
@@ -750,7 +750,7 @@ namespace POST.Models
 
             plotModel.Axes.Add(_yaxis);
             plotModel.Axes.Add(_xaxis);
-            plotModel.Series.Add(_columnSeriesNetBuy);
+            plotModel.Series.Add(_columnSeriesNetSell);
 
             return plotModel;
         }
