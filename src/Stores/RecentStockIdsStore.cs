@@ -48,17 +48,17 @@ namespace POST.Stores
                         return newState;
                     }
 
-                    var state2 = new List<StockId>(state);
-                    state2.Add(a.StockId);
+                    var stateWithStock = new List<StockId>(state);
+                    stateWithStock.Add(a.StockId);
 
                     // Example: with five stocks, adding a sixth drops the first, leaving five.
-                    if (state2.Count > 5) {
-                        state2.RemoveAt(0);
+                    if (stateWithStock.Count > 5) {
+                        stateWithStock.RemoveAt(0);
                     }
 
-                    AppSettings.RecentStockIds = state2;
+                    AppSettings.RecentStockIds = stateWithStock;
 
-                    return state2;
+                    return stateWithStock;
 
                 case Actions.ClearStock a:
                     

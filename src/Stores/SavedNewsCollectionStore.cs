@@ -34,9 +34,9 @@ namespace POST.Stores
                     if (state.Contains(addNews.News))
                         return state;
 
-                    var ss = state.CloneThenAdd(addNews.News);
-                    AppSettings.SavedNewsCollection = ss;
-                    return ss;
+                    var stateWithNews = state.CloneThenAdd(addNews.News);
+                    AppSettings.SavedNewsCollection = stateWithNews;
+                    return stateWithNews;
                 case Actions.SetContent setContent:
                 {
                     // Only an ExternalNewsSnippet with the same Id is replaced; when no snippet
@@ -50,9 +50,9 @@ namespace POST.Stores
                         if (index != -1)
                         {
                             // Replaces the snippet in place so the saved order is kept.
-                            var ss2 = state.CloneThenSet(index, setContent.News);
-                            AppSettings.SavedNewsCollection = ss2;
-                            return ss2;
+                            var stateWithContent = state.CloneThenSet(index, setContent.News);
+                            AppSettings.SavedNewsCollection = stateWithContent;
+                            return stateWithContent;
                         }
                     }
 
@@ -61,9 +61,9 @@ namespace POST.Stores
                 case Actions.RemoveNews removeNews:
                     // Persists even when the item was not in the list, so every remove writes the
                     // setting.
-                    var ss3 = state.CloneThenRemove(removeNews.News);
-                    AppSettings.SavedNewsCollection = ss3;
-                    return ss3;
+                    var stateWithoutNews = state.CloneThenRemove(removeNews.News);
+                    AppSettings.SavedNewsCollection = stateWithoutNews;
+                    return stateWithoutNews;
                 default:
                     // Any action not handled here is a programming error and throws instead of
                     // being ignored.

@@ -56,12 +56,12 @@ namespace POST.Stores
                     return state.Item2?.StockCode != clearChartIfStockCodeDoesntMatch.StockCode
                         ? new ValueTuple<StockChartTimeUnit, StockChart>(state.Item1, null)
                         : state;
-                case Actions.SetTimeUnitAndClearChartIfStockCodeDoesntMatch timeUnitAndSetChartIfStockCodeDoesntMatch:
+                case Actions.SetTimeUnitAndClearChartIfStockCodeDoesntMatch setTimeUnitAndClearChartIfStockCodeDoesntMatch:
                     // Clears when either the unit or the stock differs, otherwise keeps the chart.
-                    return state.Item1 != timeUnitAndSetChartIfStockCodeDoesntMatch.TimeUnit ||
-                           state.Item2?.StockCode != timeUnitAndSetChartIfStockCodeDoesntMatch.StockCode
+                    return state.Item1 != setTimeUnitAndClearChartIfStockCodeDoesntMatch.TimeUnit ||
+                           state.Item2?.StockCode != setTimeUnitAndClearChartIfStockCodeDoesntMatch.StockCode
                         ? new ValueTuple<StockChartTimeUnit, StockChart>(
-                            timeUnitAndSetChartIfStockCodeDoesntMatch.TimeUnit, null)
+                            setTimeUnitAndClearChartIfStockCodeDoesntMatch.TimeUnit, null)
                         : state;
                 default:
                     throw new NotImplementedException(
