@@ -46,7 +46,7 @@ namespace POST.Stores
                         news is ExternalNewsSnippet externalNews && externalNews.Id == setContent.News.Id) as ExternalNewsSnippet;
                     if (externalNew != null)
                     {
-                        var index = ((IEnumerable<object>) state).IndexOf(externalNew);
+                        var index = state.IndexOf(externalNew);
                         if (index != -1)
                         {
                             // Replaces the snippet in place so the saved order is kept.
