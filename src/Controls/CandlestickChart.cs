@@ -656,7 +656,7 @@ namespace POST.Controls
             ToY(low, out float lowY);
             SKColor boxColor, textColor;
             string str;
-            float lowStrWidth;
+            float labelWidth;
             float labelX;
             if (Stock != null)
                 if (Stock.Previous != null)
@@ -689,19 +689,19 @@ namespace POST.Controls
             }
             PRICE_LABELS_PAINT_LAZY.Value.Color = textColor;
             str = $"L: {low:N0}";
-            lowStrWidth = PRICE_LABELS_PAINT_LAZY.Value.MeasureText(str);
+            labelWidth = PRICE_LABELS_PAINT_LAZY.Value.MeasureText(str);
             // The box is 6 units wider than the text, centred on the point and clamped into the
             // padded width. It spans 5 to 23 units below the point.
-            labelX = lowX - lowStrWidth / 2 - 3 * _scale;
+            labelX = lowX - labelWidth / 2 - 3 * _scale;
             if (labelX < Padding.Left * _scale)
                 labelX = (float)Padding.Left * _scale;
-            if (labelX + lowStrWidth + 6 * _scale > Width * _scale - Padding.Right * _scale)
-                labelX = (float)Width * _scale - (float)Padding.Right * _scale - lowStrWidth - 6 * _scale;
+            if (labelX + labelWidth + 6 * _scale > Width * _scale - Padding.Right * _scale)
+                labelX = (float)Width * _scale - (float)Padding.Right * _scale - labelWidth - 6 * _scale;
             HIGH_LOW_PLACEHOLDERS_PAINT_LAZY.Value.Color = boxColor;
             canvas.DrawRect(
                 labelX,
                 lowY + 5 * _scale,
-                lowStrWidth + 6 * _scale,
+                labelWidth + 6 * _scale,
                 18 * _scale,
                 HIGH_LOW_PLACEHOLDERS_PAINT_LAZY.Value);
             canvas.DrawText(str,
@@ -751,19 +751,19 @@ namespace POST.Controls
             }
             PRICE_LABELS_PAINT_LAZY.Value.Color = textColor;
             str = $"H: {high:N0}";
-            // lowStrWidth holds the high label's width from here on.
-            lowStrWidth = PRICE_LABELS_PAINT_LAZY.Value.MeasureText(str);
-            labelX = highX - lowStrWidth / 2 - 3 * _scale;
+            // labelWidth holds the high label's width from here on.
+            labelWidth = PRICE_LABELS_PAINT_LAZY.Value.MeasureText(str);
+            labelX = highX - labelWidth / 2 - 3 * _scale;
             if (labelX < Padding.Left * _scale)
                 labelX = (float)Padding.Left * _scale;
-            if (labelX + lowStrWidth + 6 * _scale > Width * _scale - Padding.Right * _scale)
-                labelX = (float)Width * _scale - (float)Padding.Right * _scale - lowStrWidth - 6 * _scale;
+            if (labelX + labelWidth + 6 * _scale > Width * _scale - Padding.Right * _scale)
+                labelX = (float)Width * _scale - (float)Padding.Right * _scale - labelWidth - 6 * _scale;
             HIGH_LOW_PLACEHOLDERS_PAINT_LAZY.Value.Color = boxColor;
             // Mirrors the low box, spanning 23 to 5 units above the point.
             canvas.DrawRect(
                 labelX,
                 highY - 23 * _scale,
-                lowStrWidth + 6 * _scale,
+                labelWidth + 6 * _scale,
                 18 * _scale,
                 HIGH_LOW_PLACEHOLDERS_PAINT_LAZY.Value);
             canvas.DrawText(str,

@@ -332,11 +332,11 @@ namespace POST.Controls
                         continue;
                     }
 
-                    ToX(i, out var leftX);
+                    ToX(i, out var pointX);
                     // The tick sits on the boundary between slot i and slot i − 1, half a slot
                     // left of point i.
-                    ToX(i - 1, out var rightX);
-                    var middleX = (leftX + rightX) / 2f;
+                    ToX(i - 1, out var previousPointX);
+                    var middleX = (pointX + previousPointX) / 2f;
                     canvas.DrawLine(new SKPoint(middleX, 0), new SKPoint(middleX, (float)(Height - Padding.Bottom + 5) * _scale), tickPaint);
 
                     string text;
