@@ -799,15 +799,15 @@ namespace POST.Controls
             decimal increment;
 
             if (_minPrice < 200)
-                increment = (decimal)1;
+                increment = 1;
             else if (_minPrice < 500)
-                increment = (decimal)2;
+                increment = 2;
             else if (_minPrice < 2000)
-                increment = (decimal)5;
+                increment = 5;
             else if (_minPrice < 5000)
-                increment = (decimal)10;
+                increment = 10;
             else
-                increment = (decimal)25;
+                increment = 25;
 
             decimal dif;
             for (dif = increment; ; dif += increment)

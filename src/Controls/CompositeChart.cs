@@ -235,13 +235,12 @@ namespace POST.Controls
 
         private static readonly Lazy<SKPaint> PREV_LINE_PAINT_LAZY = new Lazy<SKPaint>(() =>
         {
-            var paint = new SKPaint
+            return new SKPaint
             {
                 Style = SKPaintStyle.Stroke,
                 PathEffect = SKPathEffect.CreateDash(new float[] { 1, 9 }, 10),
                 Color = new SKColor(85, 85, 85)
             };
-            return paint;
         });
 
         private void DrawPreviousLine(SKCanvas canvas)
@@ -294,7 +293,7 @@ namespace POST.Controls
             Style = SKPaintStyle.Fill,
             Color = SKColors.White,
             IsAntialias = true,
-            Typeface = SKTypeface.FromFamilyName((string)(OnPlatform<string>)Xamarin.Forms.Application.Current.Resources["DINProBold"], weight: 900, width: 7, slant: SKFontStyleSlant.Upright),
+            Typeface = SKTypeface.FromFamilyName((string)(OnPlatform<string>)Xamarin.Forms.Application.Current.Resources["DINProBold"], weight: SKFontStyleWeight.Black, width: SKFontStyleWidth.Expanded, slant: SKFontStyleSlant.Upright),
             TextEncoding = SKTextEncoding.Utf32
         });
 
@@ -313,12 +312,11 @@ namespace POST.Controls
             labelPaint.TextSize = 11 * _scale;
 
             var tickPaint = TIME_TICKS_PAINT_LAZY.Value;
-            tickPaint.StrokeWidth = 1f * _scale;
+            tickPaint.StrokeWidth = STROKE_WIDTH * _scale;
 
             for (int i = 0; i < IndexChart.Count; i++)
             {
-                var tuple = IndexChart[i];
-                var time = tuple.Time.TimeOfDay;
+                var time = IndexChart[i].Time.TimeOfDay;
                 // A tick goes on the first point, on an hour mark at least 1 h after the last
                 // tick, or on a half-hour mark at least 90 min after it. previousTime changes only
                 // when a tick passes this test, so spacing is measured from the last tick. Times
@@ -408,7 +406,7 @@ namespace POST.Controls
             Style = SKPaintStyle.Fill,
             Color = SKColors.White,
             IsAntialias = true,
-            Typeface = SKTypeface.FromFamilyName((string)(OnPlatform<string>)Xamarin.Forms.Application.Current.Resources["DINProBold"], weight: 900, width: 7, slant: SKFontStyleSlant.Upright),
+            Typeface = SKTypeface.FromFamilyName((string)(OnPlatform<string>)Xamarin.Forms.Application.Current.Resources["DINProBold"], weight: SKFontStyleWeight.Black, width: SKFontStyleWidth.Expanded, slant: SKFontStyleSlant.Upright),
             TextEncoding = SKTextEncoding.Utf32
         });
 
@@ -546,13 +544,13 @@ namespace POST.Controls
                 if (Index.Change >= 0)
                 {
                     var paint = AREA_STROKE_PAINT_GAIN_LAZY.Value;
-                    paint.StrokeWidth = 1f * _scale;
+                    paint.StrokeWidth = STROKE_WIDTH * _scale;
                     canvas.DrawPath(_path, paint);
                 }
                 else
                 {
                     var paint = AREA_STROKE_PAINT_LOSE_LAZY.Value;
-                    paint.StrokeWidth = 1f * _scale;
+                    paint.StrokeWidth = STROKE_WIDTH * _scale;
                     canvas.DrawPath(_path, paint);
                 }
             }
@@ -588,13 +586,13 @@ namespace POST.Controls
         private void DrawCandlesticks(SKCanvas canvas)
         {
             var greenStickPaint = GREEN_STICK_PAINT_LAZY.Value;
-            greenStickPaint.StrokeWidth = 1f * _scale;
+            greenStickPaint.StrokeWidth = STROKE_WIDTH * _scale;
 
             var redStickPaint = RED_STICK_PAINT_LAZY.Value;
-            redStickPaint.StrokeWidth = 1f * _scale;
+            redStickPaint.StrokeWidth = STROKE_WIDTH * _scale;
 
             var yellowStickPaint = YELLOW_STICK_PAINT_LAZY.Value;
-            yellowStickPaint.StrokeWidth = 1f * _scale;
+            yellowStickPaint.StrokeWidth = STROKE_WIDTH * _scale;
 
             for (int i = 0; i < IndexChart.Count; i++)
             {
@@ -629,7 +627,7 @@ namespace POST.Controls
         {
             Style = SKPaintStyle.Fill,
             IsAntialias = true,
-            Typeface = SKTypeface.FromFamilyName((string)(OnPlatform<string>)Xamarin.Forms.Application.Current.Resources["DINProBold"], weight: 900, width: 7, slant: SKFontStyleSlant.Upright),
+            Typeface = SKTypeface.FromFamilyName((string)(OnPlatform<string>)Xamarin.Forms.Application.Current.Resources["DINProBold"], weight: SKFontStyleWeight.Black, width: SKFontStyleWidth.Expanded, slant: SKFontStyleSlant.Upright),
             TextEncoding = SKTextEncoding.Utf32
         });
 
