@@ -388,13 +388,13 @@ namespace POST.Views.StockViews
                         lblHelpBidOfferMap.FontFamily = "DINRoundProMedium";
 
                         // A missing or empty preference counts as false.
-                        var iWantHelpOrderBook = CrossSettings.Current.GetValueOrDefault(keyIsOrderBookTappedByUser, null);
-                        if (string.IsNullOrEmpty(iWantHelpOrderBook))
-                            iWantHelpOrderBook = false.ToString();
+                        var tappedBeforeBuy = CrossSettings.Current.GetValueOrDefault(keyIsOrderBookTappedByUser, null);
+                        if (string.IsNullOrEmpty(tappedBeforeBuy))
+                            tappedBeforeBuy = false.ToString();
 
                         // On the first run the flag is stored as true and the never-show switch
                         // stays hidden. The switch can only appear on later showings.
-                        if (!Convert.ToBoolean(iWantHelpOrderBook))
+                        if (!Convert.ToBoolean(tappedBeforeBuy))
                         {
                             CrossSettings.Current.AddOrUpdateValue(keyIsOrderBookTappedByUser, true.ToString());
                             switchNeverShowAgain.IsVisible = false;
@@ -417,11 +417,11 @@ namespace POST.Views.StockViews
                         lblHelpBidOfferPrice.FontFamily = "DINRoundProMedium";
                         lblHelpBidOfferMap.FontFamily = "DINRoundProMedium";
 
-                        var iWantHelpOrderBook2 = CrossSettings.Current.GetValueOrDefault(keyIsOrderBookTappedByUser, null);
-                        if (string.IsNullOrEmpty(iWantHelpOrderBook2))
-                            iWantHelpOrderBook2 = false.ToString();
+                        var tappedBeforeSell = CrossSettings.Current.GetValueOrDefault(keyIsOrderBookTappedByUser, null);
+                        if (string.IsNullOrEmpty(tappedBeforeSell))
+                            tappedBeforeSell = false.ToString();
 
-                        if (!Convert.ToBoolean(iWantHelpOrderBook2))
+                        if (!Convert.ToBoolean(tappedBeforeSell))
                         {
                             CrossSettings.Current.AddOrUpdateValue(keyIsOrderBookTappedByUser, true.ToString());
                             switchNeverShowAgain.IsVisible = false;
@@ -443,14 +443,14 @@ namespace POST.Views.StockViews
                 switch (bidOfferIndicator)
                 {
                     case "Buy":
-                        var iWantHelpOrderBook = CrossSettings.Current.GetValueOrDefault(keyIsOrderBookTappedByUser, null);
-                        if (string.IsNullOrEmpty(iWantHelpOrderBook))
-                            iWantHelpOrderBook = false.ToString();
+                        var tappedBeforeBuy = CrossSettings.Current.GetValueOrDefault(keyIsOrderBookTappedByUser, null);
+                        if (string.IsNullOrEmpty(tappedBeforeBuy))
+                            tappedBeforeBuy = false.ToString();
 
                         lblHelpBidOfferPrice.FontFamily = "DINRoundProMedium";
                         lblHelpBidOfferMap.FontFamily = "DINRoundProMedium";
 
-                        if (!Convert.ToBoolean(iWantHelpOrderBook))
+                        if (!Convert.ToBoolean(tappedBeforeBuy))
                         {
                             CrossSettings.Current.AddOrUpdateValue(keyIsOrderBookTappedByUser, true.ToString());
                             switchNeverShowAgain.IsVisible = false;
@@ -459,14 +459,14 @@ namespace POST.Views.StockViews
                         break;
 
                     case "Sell":
-                        var iWantHelpOrderBook2 = CrossSettings.Current.GetValueOrDefault(keyIsOrderBookTappedByUser, null);
-                        if (string.IsNullOrEmpty(iWantHelpOrderBook2))
-                            iWantHelpOrderBook2 = false.ToString();
+                        var tappedBeforeSell = CrossSettings.Current.GetValueOrDefault(keyIsOrderBookTappedByUser, null);
+                        if (string.IsNullOrEmpty(tappedBeforeSell))
+                            tappedBeforeSell = false.ToString();
 
                         lblHelpBidOfferPrice.FontFamily = "DINRoundProMedium";
                         lblHelpBidOfferMap.FontFamily = "DINRoundProMedium";
 
-                        if (!Convert.ToBoolean(iWantHelpOrderBook2))
+                        if (!Convert.ToBoolean(tappedBeforeSell))
                         {
                             CrossSettings.Current.AddOrUpdateValue(keyIsOrderBookTappedByUser, true.ToString());
                             switchNeverShowAgain.IsVisible = false;
