@@ -79,8 +79,8 @@ namespace POST.ViewCells
                     gridChangeForeground.BackgroundColor = StockItem.ChangeForeground;
                     lblStockCode.TextColor = StockItem.StockCodeForeground;
 
-                    // HasMagnitudes is taken to mean that Volume has a value; line 74 reads .Value
-                    // without checking it.
+                    // HasMagnitudes is taken to mean that Volume has a value; the Vol line below
+                    // reads .Value without checking it.
                     if (StockItem.HasMagnitudes)
                     {
                         lblVolNull.IsVisible = false;
@@ -355,8 +355,8 @@ namespace POST.ViewCells
         /// <summary>
         /// Fire-and-forget flash of about 500 ms. While one flash runs, later calls are dropped
         /// rather than queued, so a second price change inside that window shows no flash; the
-        /// labels still end up on the latest values because line 326 reads the binding context
-        /// again after the delay.
+        /// labels still end up on the latest values because the SetPriceLabelForeground call
+        /// after the delay reads the binding context again.
         /// </summary>
         async void blinkPriceBackgroundAsync(Color colorBackground)
         {
