@@ -26,10 +26,10 @@ namespace POST.ViewCells
                 {
                     // The price comes from the cell's current binding, so a recycled cell reports
                     // its current row's price. Taps with no OrderBookLevelType2 bound are ignored.
-                    var tag = BindingContext as OrderBookLevelType2;
-                    if (tag != null)
+                    var orderBookLevel = BindingContext as OrderBookLevelType2;
+                    if (orderBookLevel != null)
                     {
-                        BidPriceClicked?.Invoke(this, new OrderButtonEventArgs(tag.BidPrice));
+                        BidPriceClicked?.Invoke(this, new OrderButtonEventArgs(orderBookLevel.BidPrice));
                     }
                 })
             });
@@ -38,10 +38,10 @@ namespace POST.ViewCells
             {
                 Command = new Command(() =>
                 {
-                    var tag = BindingContext as OrderBookLevelType2;
-                    if (tag != null)
+                    var orderBookLevel = BindingContext as OrderBookLevelType2;
+                    if (orderBookLevel != null)
                     {
-                        AskPriceClicked?.Invoke(this, new OrderButtonEventArgs(tag.AskPrice));
+                        AskPriceClicked?.Invoke(this, new OrderButtonEventArgs(orderBookLevel.AskPrice));
                     }
                 })
             });
@@ -60,10 +60,10 @@ namespace POST.ViewCells
             {
                 Command = new Command(() =>
                 {
-                    var tag = BindingContext as OrderBookLevelType2;
-                    if (tag != null)
+                    var orderBookLevel = BindingContext as OrderBookLevelType2;
+                    if (orderBookLevel != null)
                     {
-                        BidPriceClicked?.Invoke(this, new OrderButtonEventArgs(tag.BidPrice));
+                        BidPriceClicked?.Invoke(this, new OrderButtonEventArgs(orderBookLevel.BidPrice));
                     }
                 })
             });
@@ -72,10 +72,10 @@ namespace POST.ViewCells
             {
                 Command = new Command(() =>
                 {
-                    var tag = BindingContext as OrderBookLevelType2;
-                    if (tag != null)
+                    var orderBookLevel = BindingContext as OrderBookLevelType2;
+                    if (orderBookLevel != null)
                     {
-                        AskPriceClicked?.Invoke(this, new OrderButtonEventArgs(tag.AskPrice));
+                        AskPriceClicked?.Invoke(this, new OrderButtonEventArgs(orderBookLevel.AskPrice));
                     }
                 })
             });

@@ -254,14 +254,14 @@ namespace POST.ViewCells
                         // current culture and parsed the same way, so group separators survive the
                         // round trip; any decimals were already dropped by "N0", so the new price
                         // is rounded the same way before the two are compared.
-                        if (decimal.TryParse(lblLastOrPrevious.Text, out decimal tempDeci))
+                        if (decimal.TryParse(lblLastOrPrevious.Text, out decimal shownPrice))
                         {
                             var newPrice = Math.Round(StockItem.LastOrPrevious.Value, MidpointRounding.AwayFromZero);
-                            if (newPrice > tempDeci)
+                            if (newPrice > shownPrice)
                             {
                                 blinkPriceBackgroundAsync(Colors.GainBackground);
                             }
-                            else if (newPrice < tempDeci)
+                            else if (newPrice < shownPrice)
                             {
                                 blinkPriceBackgroundAsync(Colors.LoseBackground);
                             }

@@ -32,17 +32,17 @@ namespace POST.ViewCells.RunningTradeFilter
 
                     if (data is Stock)
                     {
-                        Stock val = (data as Stock);
+                        Stock stock = data as Stock;
                         // The confirmation is only shown when the store holds at least one group;
                         // with an empty store a tap does nothing.
                         if(CustomRunningTradeFilterStockIdsStore.GetState().Keys.Count > 0)
                         {
-                            var result = await Application.Current.MainPage.DisplayAlert("Clear Confirmation", "Are you sure want to remove " + val.Id.Code + "?", "Ok", "Cancel");
+                            var result = await Application.Current.MainPage.DisplayAlert("Clear Confirmation", "Are you sure want to remove " + stock.Id.Code + "?", "Ok", "Cancel");
                             if (!result) return;
 
                             // Removal is keyed by the group name passed to the constructor plus
                             // the stock code, so one cell instance only ever edits its own group.
-                            CustomRunningTradeFilterStockIdsStore.RemoveStock(strGroupName, val.Id.Code);
+                            CustomRunningTradeFilterStockIdsStore.RemoveStock(strGroupName, stock.Id.Code);
                         }
                     }
                 })
