@@ -91,8 +91,7 @@ namespace POST.ViewCells
                         // culture to read back its group separators, and the new price is rounded
                         // as "N0" rounds before the two are compared. If the label is empty or
                         // fails to parse, no flash happens and the labels are just filled.
-                        bool result = Decimal.TryParse(this.lblLastOrPrevious.Text, out currentPrice);
-                        if (result)
+                        if (Decimal.TryParse(this.lblLastOrPrevious.Text, out currentPrice))
                         {
                             var newPrice = Math.Round((Decimal)stock.LastOrPrevious, MidpointRounding.AwayFromZero);
                             if (newPrice > currentPrice)

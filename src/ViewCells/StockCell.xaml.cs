@@ -271,13 +271,12 @@ namespace POST.ViewCells
                             // With no readable previous price the comparison is against zero, so
                             // any positive price blinks green, a negative one red, and exactly
                             // zero does not blink.
-                            var temp = default(decimal);
 
-                            if (StockItem.LastOrPrevious.Value > temp)
+                            if (StockItem.LastOrPrevious.Value > 0)
                             {
                                 blinkPriceBackgroundAsync(Colors.GainBackground);
                             }
-                            else if (StockItem.LastOrPrevious.Value < temp)
+                            else if (StockItem.LastOrPrevious.Value < 0)
                             {
                                 blinkPriceBackgroundAsync(Colors.LoseBackground);
                             }
