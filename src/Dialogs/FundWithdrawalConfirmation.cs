@@ -115,7 +115,7 @@ namespace POST.Dialogs
                             }
                         },
                         Padding = new Thickness(10),
-                        BackgroundColor = (Color)GetTitleBackgroundColor()
+                        BackgroundColor = GetTitleBackgroundColor()
                     },
                     new Grid {
                         Padding = new Thickness(10),
@@ -336,7 +336,7 @@ namespace POST.Dialogs
                             }
                         },
                         Padding = new Thickness(10),
-                        BackgroundColor = (Color)GetTitleBackgroundColor()
+                        BackgroundColor = GetTitleBackgroundColor()
                     },
                     new Label {
                         TextColor = POST.Constants.Colors.PageTextDialogColor,

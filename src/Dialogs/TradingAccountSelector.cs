@@ -179,11 +179,11 @@ namespace POST.Dialogs
         {
             if (!Store.TradingAccounts.IsSyariahAcc)
             {
-                imgLogo.Source = (ImageSource)ImageSource.FromFile("logo.png");
+                imgLogo.Source = ImageSource.FromFile("logo.png");
             }
             else
             {
-                imgLogo.Source = (ImageSource)ImageSource.FromFile("icon_syariah.png");
+                imgLogo.Source = ImageSource.FromFile("icon_syariah.png");
             }
         }
 
