@@ -389,10 +389,9 @@ namespace POST.Dialogs
             {
                 IsEnabled = false;
 
-                var athenaClient = AthenaClient.Current;
                 // Argument order must match PlaceCashWithdrawAsync. The date goes as "dd-MM-yyyy"
                 // text, e.g. 05-02-2024, and the amount goes as the full decimal.
-                OperationResponse response = await athenaClient.PlaceCashWithdrawAsync(
+                OperationResponse response = await AthenaClient.Current.PlaceCashWithdrawAsync(
                     brokerAccountId,
                     pin,
                     dateRequested.ToString("dd-MM-yyyy"),
