@@ -40,17 +40,17 @@ namespace POST.Pages {
         {
             // The current tab is either the Active or the Triggered page. A tab of any other type
             // falls through both checks and nothing is refreshed.
-            var page = this.CurrentPage as Pages.AlertPages.StockAlertPage;
-            if (page != null) {
+            var stockAlertPage = this.CurrentPage as Pages.AlertPages.StockAlertPage;
+            if (stockAlertPage != null) {
                 // The returned task is not awaited, so the click handler returns before the
                 // refresh finishes.
-                page.RefreshPageAsync (true);
+                stockAlertPage.RefreshPageAsync (true);
                 return;
             }
             
-            var page1 = this.CurrentPage as Pages.AlertPages.AlertNotificationPage;
-            if (page1 != null) {
-                page1.RefreshPageAsync (true);
+            var alertNotificationPage = this.CurrentPage as Pages.AlertPages.AlertNotificationPage;
+            if (alertNotificationPage != null) {
+                alertNotificationPage.RefreshPageAsync (true);
             }
         }
 
