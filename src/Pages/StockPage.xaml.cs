@@ -92,8 +92,7 @@ namespace POST.Pages
             {
                 // A null assignment throws here because Value is read before anything else;
                 // callers must always pass a stock.
-                var stockId = value.Value;
-                SetValue(StockIdProperty, stockId);
+                SetValue(StockIdProperty, value.Value);
 
                 // The client is stopped before restarting so its Connected handler re-sends the
                 // quote subscription for the newly set StockId.
@@ -358,8 +357,7 @@ namespace POST.Pages
         private async void StockSearchButton_Clicked(object sender, EventArgs e)
         {
             // The string tells the search page which page opened it.
-            var stockSearchPage = new StockSearchPage("StockPage");
-            await MainPage.NavigationPage.PushAsync(stockSearchPage);
+            await MainPage.NavigationPage.PushAsync(new StockSearchPage("StockPage"));
         }
 
         private void ChangeStock(StockId stockId)
