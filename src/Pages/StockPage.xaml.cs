@@ -22,7 +22,7 @@ namespace POST.Pages
         private int iPosPriceChange = 0;
         private IContentView_Stock PreviousView;
 
-        private readonly ICollection<IDisposable> _observersMarketType = new List<IDisposable>();
+        private readonly ICollection<IDisposable> _observersDisplayStock = new List<IDisposable>();
         private readonly ICollection<IDisposable> _observersStockQuote = new List<IDisposable>();
 
         //#2.Constructor
@@ -233,7 +233,7 @@ namespace POST.Pages
 
             // Changes to the displayed stock made elsewhere, such as from stock search, switch
             // this page; the inequality check avoids restarting the client for the same stock.
-            this._observersMarketType.Add(Store.CurrentDisplayStockStore
+            this._observersDisplayStock.Add(Store.CurrentDisplayStockStore
                 .Subscribe(
                     (StockId stockId) =>
                     {
@@ -252,9 +252,9 @@ namespace POST.Pages
             this._clientStateManager.StopClient();
 
             // clean up when page is disappeared
-            foreach (var observer in _observersMarketType)
+            foreach (var observer in _observersDisplayStock)
                 observer.Dispose();
-            _observersMarketType.Clear();
+            _observersDisplayStock.Clear();
 
             foreach (var observer in _observersStockQuote)
                 observer.Dispose();
