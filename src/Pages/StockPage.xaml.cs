@@ -322,7 +322,6 @@ namespace POST.Pages
             }
         }
 
-        //#6.4
         private void StockOverviewChartModeButton_Clicked(object sender, EventArgs e)
         {
             // Toolbar clicks are forwarded only if the Overview view has been created; before that
@@ -334,7 +333,6 @@ namespace POST.Pages
             }
         }
 
-        //#7.8
         private void StockOverviewTechnicalChartButton_Clicked(object sender, EventArgs e)
         {
             var stockOverview = StockOverview.Content as StockOverviewView;
@@ -344,7 +342,6 @@ namespace POST.Pages
             }
         }
 
-        //#8.8
         private void StockFinancialsQuarterSelectorItem_Clicked(object sender, EventArgs e)
         {
             var stockFinancials = StockFinancials.Content as StockFinancialsView;
