@@ -146,17 +146,14 @@ namespace POST.Pages.StockPages
         private void SetupRowHeaders(FieldRestriction? fieldRestriction)
         {
             IEnumerable<FieldDefinition> fieldDefinitions;
-            FieldRestriction fieldRestrictionCase;
 
-            fieldRestrictionCase = FieldRestriction.FinanceOnly;
-            if (fieldRestriction == fieldRestrictionCase)
+            if (fieldRestriction == FieldRestriction.FinanceOnly)
             {
                 fieldDefinitions = FieldDefinitions.Where(f => f.IsForFinanceCompany);
             }
             else
             {
-                fieldRestrictionCase = FieldRestriction.NonFinanceOnly;
-                if (fieldRestriction == fieldRestrictionCase)
+                if (fieldRestriction == FieldRestriction.NonFinanceOnly)
                 {
                     fieldDefinitions = FieldDefinitions.Where(f => f.IsForNonFinanceCompany);
                 }
