@@ -233,7 +233,7 @@ namespace POST.Pages.OrdersPages
                         HorizontalOptions = layoutOptions,
                         Text = item,
                         TextColor = POST.Constants.Colors.FieldValueDefaultColor,
-                        FontFamily = (string)(OnPlatform<string>)Application.Current.Resources["DINProMedium"],
+                        FontFamily = (OnPlatform<string>)Application.Current.Resources["DINProMedium"],
                         VerticalOptions = LayoutOptions.Center,
                         FontSize = 12,
                         LineBreakMode = LineBreakMode.TailTruncation
@@ -641,7 +641,7 @@ namespace POST.Pages.OrdersPages
 
             BuyButton = new Button {
                 Text = "BUY",
-                FontFamily = (string)(OnPlatform<string>)appResources["DINProBold"],
+                FontFamily = (OnPlatform<string>)appResources["DINProBold"],
                 BackgroundColor = (Color)appResources["DangerColor"],
                 TextColor = (Color)appResources["FieldValueDefaultColor"]
             };
@@ -651,7 +651,7 @@ namespace POST.Pages.OrdersPages
 
             SellButton = new Button {
                 Text = "SELL",
-                FontFamily = (string)(OnPlatform<string>)appResources["DINProBold"],
+                FontFamily = (OnPlatform<string>)appResources["DINProBold"],
                 BackgroundColor = (Color)appResources["SuccessColor"],
                 TextColor = (Color)appResources["FieldValueDefaultColor"]
             };

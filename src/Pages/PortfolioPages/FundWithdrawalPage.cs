@@ -165,7 +165,7 @@ namespace POST.Pages.PortfolioPages
             {
                 IsPassword = true,
                 VerticalTextAlignment = TextAlignment.Center,
-                FontFamily = (string)(OnPlatform<string>)FindResource("DINProBold"),
+                FontFamily = (OnPlatform<string>)FindResource("DINProBold"),
                 FontSize = 15d,
                 TextColor = (Color)FindResource("FieldValueDefaultColor")
             };
@@ -183,7 +183,7 @@ namespace POST.Pages.PortfolioPages
             pickerRequestDate = new Picker
             {
                 Title = "Choose Date",
-                FontFamily = (string)(OnPlatform<string>)FindResource("DINProBold"),
+                FontFamily = (OnPlatform<string>)FindResource("DINProBold"),
                 FontSize = 15d,
                 TextColor = (Color)FindResource("FieldValueDefaultColor")
             };
@@ -192,7 +192,7 @@ namespace POST.Pages.PortfolioPages
             AddFieldName("Amount", 5);
             txtAmount = new Editor
             {
-                FontFamily = (string)(OnPlatform<string>)FindResource("DINProBold"),
+                FontFamily = (OnPlatform<string>)FindResource("DINProBold"),
                 FontSize = 15d,
                 Keyboard = Keyboard.Numeric,
                 TextColor = (Color)FindResource("FieldValueDefaultColor")
@@ -203,7 +203,7 @@ namespace POST.Pages.PortfolioPages
             txtInWords = new Editor
             {
                 Placeholder = "Input Amound in Words",
-                FontFamily = (string)(OnPlatform<string>)FindResource("DINProBold"),
+                FontFamily = (OnPlatform<string>)FindResource("DINProBold"),
                 FontSize = 15d,
                 TextColor = (Color)FindResource("FieldValueDefaultColor")
             };
@@ -231,7 +231,7 @@ namespace POST.Pages.PortfolioPages
                 FontSize = 15d,
                 TextColor = (Color)FindResource("FieldValueDefaultColor"),
                 BackgroundColor = (Color)FindResource("AccentColor"),
-                FontFamily = (string)(OnPlatform<string>)FindResource("DINProRegular"),
+                FontFamily = (OnPlatform<string>)FindResource("DINProRegular"),
                 IsTabStop = false
             };
             btnExecute.Clicked += btnExecute_Clicked;
@@ -242,7 +242,7 @@ namespace POST.Pages.PortfolioPages
                 Margin = new Thickness(5d),
                 HorizontalOptions = LayoutOptions.StartAndExpand,
                 VerticalOptions = LayoutOptions.StartAndExpand,
-                FontFamily = (string)(OnPlatform<string>)FindResource("DINProMedium"),
+                FontFamily = (OnPlatform<string>)FindResource("DINProMedium"),
                 FontSize = 11d,
                 TextColor = (Color)FindResource("FieldNameColor")
             };
@@ -267,7 +267,7 @@ namespace POST.Pages.PortfolioPages
                 Text = text,
                 HorizontalTextAlignment = TextAlignment.End,
                 VerticalTextAlignment = TextAlignment.Center,
-                FontFamily = (string)(OnPlatform<string>)FindResource("DINProMedium"),
+                FontFamily = (OnPlatform<string>)FindResource("DINProMedium"),
                 FontSize = 13d,
                 TextColor = (Color)FindResource("FieldNameColor")
             };
@@ -280,7 +280,7 @@ namespace POST.Pages.PortfolioPages
             return new Label
             {
                 VerticalTextAlignment = TextAlignment.Center,
-                FontFamily = (string)(OnPlatform<string>)FindResource("DINProBold"),
+                FontFamily = (OnPlatform<string>)FindResource("DINProBold"),
                 FontSize = 15d,
                 TextColor = (Color)FindResource("FieldValueDefaultColor")
             };

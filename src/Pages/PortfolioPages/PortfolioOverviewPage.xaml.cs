@@ -333,7 +333,7 @@ namespace POST.Pages.PortfolioPages
                     FontSize = 12,
                     VerticalOptions = LayoutOptions.Center,
                     Margin = new Thickness(0, 0, 0, -2),
-                    FontFamily = (string)(OnPlatform<string>)Application.Current.Resources["FontAwesomeProSolid"],
+                    FontFamily = (OnPlatform<string>)Application.Current.Resources["FontAwesomeProSolid"],
                     HorizontalOptions = LayoutOptions.Start
                 };
 
@@ -346,7 +346,7 @@ namespace POST.Pages.PortfolioPages
                     FontSize = 11,
                     VerticalOptions = LayoutOptions.Center,
                     Margin = new Thickness(0, 0, 0, -2),
-                    FontFamily = (string)(OnPlatform<string>)Application.Current.Resources["FontAwesomeProSolid"],
+                    FontFamily = (OnPlatform<string>)Application.Current.Resources["FontAwesomeProSolid"],
                     HorizontalOptions = LayoutOptions.Start
                 };
 
