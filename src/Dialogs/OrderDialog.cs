@@ -573,21 +573,21 @@ namespace POST.Dialogs
 
             _observers.Add(
                 Store.StockById
-                    .Select(stockById => stockById.TryGetValue(StockId, out var stock2) ? stock2 : null)
-                    .Where(stock2 => stock2 != null)
-                    .Subscribe(stock2 =>
+                    .Select(stockById => stockById.TryGetValue(StockId, out var updatedStock) ? updatedStock : null)
+                    .Where(updatedStock => updatedStock != null)
+                    .Subscribe(updatedStock =>
                     {
                         // LastOrPrevious lets the book be priced from the previous close before
                         // any trade has occurred.
-                        if (stock2.LastOrPrevious.HasValue)
+                        if (updatedStock.LastOrPrevious.HasValue)
                         {
-                            Store.OrderBookTwoColumn.SetLastPrice(stock2.LastOrPrevious.Value);
+                            Store.OrderBookTwoColumn.SetLastPrice(updatedStock.LastOrPrevious.Value);
                         }
-                        if (stock2.Previous.HasValue)
+                        if (updatedStock.Previous.HasValue)
                         {
-                            Store.OrderBookTwoColumn.SetPrevious(stock2.Previous.Value);
+                            Store.OrderBookTwoColumn.SetPrevious(updatedStock.Previous.Value);
                         }
-                        UpdateTitleView(stock2);
+                        UpdateTitleView(updatedStock);
                     }));
             _observers.Add(
                 Store.OrderBookTwoColumn
