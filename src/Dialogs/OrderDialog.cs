@@ -1277,8 +1277,8 @@ namespace POST.Dialogs
                                                         // a right-aligned grid.
                                                         Grid.SetColumn(label, 0);
                                                     }),
-                                                    lblTN.Apply(button => {
-                                                        Grid.SetColumn(button, 1);
+                                                    lblTN.Apply(label => {
+                                                        Grid.SetColumn(label, 1);
                                                     })
                                                 }
                                             }
@@ -1311,8 +1311,8 @@ namespace POST.Dialogs
                                                         // two-column layout as the board row.
                                                         Grid.SetColumn(label, 0);
                                                     }),
-                                                    lblSession.Apply(button => {
-                                                        Grid.SetColumn(button, 1);
+                                                    lblSession.Apply(label => {
+                                                        Grid.SetColumn(label, 1);
                                                     })
                                                 }
                                             }
