@@ -2121,7 +2121,7 @@ namespace POST.Dialogs
                     {
                         Text = $"{price.Value:N0}",
                         FontSize = 13,
-                        FontFamily = (string)(OnPlatform<string>)Application.Current.Resources["DINProMedium"],
+                        FontFamily = (OnPlatform<string>)Application.Current.Resources["DINProMedium"],
                         TextColor = Colors.PageTextDialogColor,
                         HorizontalTextAlignment = TextAlignment.End,
                         Margin = new Thickness(0, 0, 40, 0)
@@ -2130,7 +2130,7 @@ namespace POST.Dialogs
                     {
                         Text = "IDR",
                         FontSize = 13,
-                        FontFamily = (string)(OnPlatform<string>)Application.Current.Resources["DINProRegular"],
+                        FontFamily = (OnPlatform<string>)Application.Current.Resources["DINProRegular"],
                         TextColor = Colors.PageTextDialogColor,
                         HorizontalTextAlignment = TextAlignment.End
                     });
@@ -2219,7 +2219,7 @@ namespace POST.Dialogs
                         {
                             gridColumn.Width = GridLength.Star;
                         }),
-                        new ColumnDefinition { Width = (double)60 },
+                        new ColumnDefinition { Width = 60 },
                     },
                     Children =
                     {
