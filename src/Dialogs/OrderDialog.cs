@@ -786,7 +786,9 @@ namespace POST.Dialogs
         /// </summary>
         private View GetFormView(double translationX = 0)
         {
-            StackLayout formStackLayout = new StackLayout()
+            // The shared label fields are placed into this tree, so building the form a second
+            // time would re-parent them.
+            return new StackLayout()
             {
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
@@ -1423,9 +1425,6 @@ namespace POST.Dialogs
                 }
 
             };
-            // The shared label fields are placed into this tree, so building the form a second
-            // time would re-parent them.
-            return formStackLayout;
         }
 
         /// <summary>
