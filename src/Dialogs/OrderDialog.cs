@@ -2058,7 +2058,7 @@ namespace POST.Dialogs
             }
         }
 
-        private void recenterArrowGrid_LLowRec(Xamarin.Forms.Grid grid)
+        private void SelectLowerLimitOnTap(Xamarin.Forms.Grid grid)
         {
             grid.GestureRecognizers.Add(new TapGestureRecognizer()
             {
@@ -2076,7 +2076,7 @@ namespace POST.Dialogs
             });
         }
 
-        private void recenterArrowGrid_LHighRec(Xamarin.Forms.Grid grid)
+        private void SelectUpperLimitOnTap(Xamarin.Forms.Grid grid)
         {
             grid.GestureRecognizers.Add(new TapGestureRecognizer()
             {
@@ -2619,9 +2619,9 @@ namespace POST.Dialogs
                 Children = { new Label { Text = $"{text} {limit:N0}", FontSize = 13, TextColor = PageTextDialogColor, HorizontalTextAlignment = TextAlignment.Center } }
             };
             return GetEntryView("Set Price (IDR)", entryPrice, translationX,
-                LimitRow("Lower limit", priceTmp.LLow).Apply(recenterArrowGrid_LLowRec),
+                LimitRow("Lower limit", priceTmp.LLow).Apply(SelectLowerLimitOnTap),
                 scrollView,
-                LimitRow("Upper limit", priceTmp.LHigh).Apply(recenterArrowGrid_LHighRec));
+                LimitRow("Upper limit", priceTmp.LHigh).Apply(SelectUpperLimitOnTap));
         }
 
         /// <summary>
