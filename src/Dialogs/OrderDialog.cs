@@ -2097,7 +2097,7 @@ namespace POST.Dialogs
 
         #region Price Changer
 
-        private void UpdateSignHintPosition(StackLayout stackLayout)
+        private void AddPriceLadderRows(StackLayout stackLayout)
         {
             // Builds one tappable row for each price in the spread around the current price.
             // Tapping a row selects that price.
@@ -2609,7 +2609,7 @@ namespace POST.Dialogs
             priceTmp = new PriceRange(Price, Store.OrderBookTwoColumn.GetState().Previous ?? 0);
             entryPrice.ReturnCommand = new Command(btnDonePriceChanger_Clicked);
             var ladder = new StackLayout { Spacing = 0 };
-            UpdateSignHintPosition(ladder);
+            AddPriceLadderRows(ladder);
             var scrollView = new ScrollView { HeightRequest = PRICE_SELECTOR_HEIGHT, Content = ladder };
             UpdateStackScrollPosition(scrollView);
             Grid LimitRow(string text, decimal limit) => new Grid
