@@ -2065,9 +2065,9 @@ namespace POST.Dialogs
                 Command = new Command(() =>
                 {
                     // A zero lower limit means none is known, so the tap is ignored.
-                    if (priceTmp.LLow != 0)
+                    if (priceRange.LLow != 0)
                     {
-                        Price = priceTmp.LLow;
+                        Price = priceRange.LLow;
                         // Tints the tapped row as feedback before the form is rebuilt.
                         grid.BackgroundColor = Color.FromRgb(242, 242, 242);
                         Content = GetFormView();
@@ -2083,9 +2083,9 @@ namespace POST.Dialogs
                 Command = new Command(() =>
                 {
                     // A zero upper limit means none is known, so the tap is ignored.
-                    if (priceTmp.LHigh != 0)
+                    if (priceRange.LHigh != 0)
                     {
-                        Price = priceTmp.LHigh;
+                        Price = priceRange.LHigh;
                         grid.BackgroundColor = Color.FromRgb(242, 242, 242);
                         Content = GetFormView();
                     }
@@ -2101,7 +2101,7 @@ namespace POST.Dialogs
         {
             // Builds one tappable row for each price in the spread around the current price.
             // Tapping a row selects that price.
-            priceTmp.Spread(PRICE_SPREAD_STEPS)
+            priceRange.Spread(PRICE_SPREAD_STEPS)
                 .Select(price =>
                 {
                     var grid = new Grid
@@ -2156,7 +2156,7 @@ namespace POST.Dialogs
             // added to the layout.
             Device.BeginInvokeOnMainThread(async () =>
             {
-                var spread = priceTmp.Spread(PRICE_SPREAD_STEPS).ToList();
+                var spread = priceRange.Spread(PRICE_SPREAD_STEPS).ToList();
                 var less = spread.Count(p => p.Value < Price);
 
                 // Scrolls so the selected price sits near the middle of the list. The offset comes
@@ -2468,7 +2468,7 @@ namespace POST.Dialogs
             }
         }; }
 
-        private PriceRange priceTmp;
+        private PriceRange priceRange;
 
         /// <summary>
         /// The price selector's ladder: valid prices around Centre, kept within the day's auto-rejection
@@ -2498,7 +2498,7 @@ namespace POST.Dialogs
 
         private bool IsValidPrice(decimal price) =>
             price >= 1 && price % Models.Primitives.Price.TickSize(price) == 0
-            && (priceTmp.LLow == 0 || price >= priceTmp.LLow && price <= priceTmp.LHigh);
+            && (priceRange.LLow == 0 || price >= priceRange.LLow && price <= priceRange.LHigh);
 
         /// <summary>
         /// Typed price, volume or total in red while its OK would refuse it.
@@ -2606,7 +2606,7 @@ namespace POST.Dialogs
 
         View GetPriceSelectorView(double translationX = 0)
         {
-            priceTmp = new PriceRange(Price, Store.OrderBookTwoColumn.GetState().Previous ?? 0);
+            priceRange = new PriceRange(Price, Store.OrderBookTwoColumn.GetState().Previous ?? 0);
             entryPrice.ReturnCommand = new Command(btnDonePriceChanger_Clicked);
             var ladder = new StackLayout { Spacing = 0 };
             AddPriceLadderRows(ladder);
@@ -2619,9 +2619,9 @@ namespace POST.Dialogs
                 Children = { new Label { Text = $"{text} {limit:N0}", FontSize = 13, TextColor = PageTextDialogColor, HorizontalTextAlignment = TextAlignment.Center } }
             };
             return GetEntryView("Set Price (IDR)", entryPrice, translationX,
-                LimitRow("Lower limit", priceTmp.LLow).Apply(SelectLowerLimitOnTap),
+                LimitRow("Lower limit", priceRange.LLow).Apply(SelectLowerLimitOnTap),
                 scrollView,
-                LimitRow("Upper limit", priceTmp.LHigh).Apply(SelectUpperLimitOnTap));
+                LimitRow("Upper limit", priceRange.LHigh).Apply(SelectUpperLimitOnTap));
         }
 
         /// <summary>
