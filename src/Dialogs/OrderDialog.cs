@@ -298,7 +298,7 @@ namespace POST.Dialogs
                 VerticalOptions = Xamarin.Forms.LayoutOptions.Center,
             };
             // Price, total and volume entries all share one TextChanged handler.
-            entryPrice.TextChanged += EntryPrice_TextChanged;
+            entryPrice.TextChanged += Entry_TextChanged;
 
             entryTotal = new Xamarin.Forms.Entry
             {
@@ -349,7 +349,7 @@ namespace POST.Dialogs
                 }),
             }.Apply(it =>
             {
-                it.TextChanged += EntryPrice_TextChanged;
+                it.TextChanged += Entry_TextChanged;
                 // The entry passes itself as the command parameter, so the return command can read
                 // its text.
                 it.ReturnCommandParameter = it;
@@ -399,7 +399,7 @@ namespace POST.Dialogs
                 }),
             }.Apply(it =>
             {
-                it.TextChanged += EntryPrice_TextChanged;
+                it.TextChanged += Entry_TextChanged;
                 it.ReturnCommandParameter = it;
             });
 
@@ -2503,7 +2503,7 @@ namespace POST.Dialogs
         /// <summary>
         /// Typed price, volume or total in red while its OK would refuse it.
         /// </summary>
-        private void EntryPrice_TextChanged(object sender, TextChangedEventArgs e)
+        private void Entry_TextChanged(object sender, TextChangedEventArgs e)
         {
             var entry = (Entry)sender;
             var valid = string.IsNullOrWhiteSpace(e.NewTextValue) || decimal.TryParse(e.NewTextValue, out var value)
