@@ -84,6 +84,18 @@ namespace POST.Stores
         }
 
         /// <summary>
+        /// Drops what arrived since the last flush, so none of it is handed on.
+        /// </summary>
+        public void Discard()
+        {
+            lock (_buffer)
+            {
+                _buffer.Clear();
+                _lastAppend = null;
+            }
+        }
+
+        /// <summary>
         /// Hands on a copy of what arrived since the last flush and empties the buffer.
         /// </summary>
         private void Flush(DateTime now)

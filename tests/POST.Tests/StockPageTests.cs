@@ -111,6 +111,11 @@ public sealed class StockPageTests : AppTests
         decimal[] OnServer() { lock (_server.Market.Sync) return Server("AALI").Bids.Keys.OrderByDescending(p => p).ToArray(); }
         Func<decimal[]> shown = () => Store.OrderBook.GetState().Where(l => l.BidVolume.Value > 0).Select(l => l.Price.Value).ToArray();
         Until(shown, bids => bids.SequenceEqual(OnServer()));
+        // With nothing held, the Overview goes to the Order Book tab and back, and goes again while the book that
+        // came back is held for up to 2 s; the best bid goes before the Overview is back.
+        Thread.Sleep(2500);
+        Do("tap Order Book", "tap Overview");
+        Thread.Sleep(300);
         Do("tap Order Book");
         lock (_server.Market.Sync) Server("AALI").Bids.Remove(OnServer()[0]);
         Do("tap Overview");

@@ -97,6 +97,7 @@ namespace POST.Views.StockViews
         public void OnDisappearing()
         {
             _clientStateManager.StopClient();
+            _clientStateManager.State.Discard();
             foreach (var observer in _observers)
                 observer.Dispose();
             _observers.Clear();

@@ -176,6 +176,7 @@ namespace POST.Views.StockViews
         public void OnDisappearing()
         {
             _clientStateManager.StopClient();
+            _clientStateManager.State.ThrottledDispatcher.Discard();
 
             foreach (var observer in _observers)
             {
